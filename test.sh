@@ -13,5 +13,5 @@ total=$(sed -E 's/.*Total: ([0-9]+).*/\1/' <<<"$summary")
 errors=$(sed -E 's/.*Errors: ([0-9]+).*/\1/' <<<"$summary")
 failed=$(sed -E 's/.*Failed: ([0-9]+).*/\1/' <<<"$summary")
 skipped=$(sed -E 's/.*Skipped: ([0-9]+).*/\1/' <<<"$summary")
-echo "$((total - failed - skipped)) passed, $((failed + errors)) failed, $skipped skipped"
+echo "$((total - failed - skipped)) passed, $((failed + errors)) failed"
 [ "$status" -eq 0 ] && [ -n "$summary" ]
