@@ -24,6 +24,12 @@ using we.LicenseTool.BuildInfo;
 // COM, set the ComVisible attribute to true on that type.
 [assembly: ComVisible(true)]
 
+// The apps and the tests read internal members of the Licensing code (GalroTixLicense.Config).
+[assembly: InternalsVisibleTo("Pinboard")]
+[assembly: InternalsVisibleTo("Qualadex")]
+[assembly: InternalsVisibleTo("Paper")]
+[assembly: InternalsVisibleTo("Tests")]
+
 
 [assembly: SecurityPermission(SecurityAction.RequestMinimum, UnmanagedCode = true)]
 // Version information for an assembly consists of the following four values:

@@ -76,6 +76,7 @@ namespace LicProtector
         lpEmptyInstcode = 2049,
         lpNoSerial = 4103,
         lpSerialIsNotAllowedHere = 4104,
+        lpNoLic = 4105, // named by Licensing.cs; its value is not known from the code, so it takes the next free one
     }
 }
 namespace Licensing

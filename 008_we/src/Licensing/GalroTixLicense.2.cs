@@ -75,8 +75,10 @@ namespace Licensing
         internal static LicProtectorEXE410 CreateLicProtectorEXE410()
         {
             // Creates the LicProtector object through COM by class id. A COMException here usually
-            // means the component is not registered, and callers catch it.
-            var comObject = Marshal.GetTypeFromCLSID(new Guid("36A5857F-681B-4DCE-A9DD-DC451EECAEDD"));
+            // means the component is not registered, and callers catch it. Mono has no COM activation:
+            // there the component's refusing stand-in is created.
+            var comObject = Type.GetType("Mono.Runtime") != null ? typeof(LicProtectorEXE410Class)
+                : Marshal.GetTypeFromCLSID(new Guid("36A5857F-681B-4DCE-A9DD-DC451EECAEDD"));
             var result = (LicProtectorEXE410)Activator.CreateInstance(comObject);
 
             var defaultProxy = WebRequest.DefaultWebProxy;

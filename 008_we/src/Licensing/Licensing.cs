@@ -797,13 +797,13 @@ namespace Licensing
 		string _licenseFilename;
 		GalroTixApplications _application;
 
-		public SimpleAppLicense(string readKey, GalroTixApplications application, string productName, string mainModule, string licenseFile, GalroTixConfig config)
-			: base(readKey, config)
+		public SimpleAppLicense(string licenseCode, GalroTixApplications applicationID, string friendlyName, string serial, string customLicenseFilename, GalroTixConfig config)
+			: base(licenseCode, config)
 		{
-			_application = application;
-			_productName = productName;
-			_mainModule = mainModule;
-			_licenseFilename = licenseFile;
+			_application = applicationID;
+			_productName = friendlyName;
+			_mainModule = serial;
+			_licenseFilename = customLicenseFilename;
 		}
 
 		public override bool CanHandleApplication(GalroTixApplications application)
