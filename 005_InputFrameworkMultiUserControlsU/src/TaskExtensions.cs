@@ -52,5 +52,23 @@ namespace InputFramework.MultiUserControls.Utilities
         {
             AwaitInUiThreadAsync(task, uiDispatcher).Forget();
         }
+
+        /// <summary>
+        /// Blocks until the task has finished, waiting on a pool thread so that a task whose
+        /// continuations need the caller's thread cannot deadlock; its exception is rethrown.
+        /// </summary>
+        public static void WaitInSeparateThread(this Task task)
+        {
+            Task.Run(async () => await task).Wait();
+        }
+
+        /// <summary>
+        /// Awaits the task on a pool thread without blocking the caller; its outcome is not
+        /// observed.
+        /// </summary>
+        public static void BeginAwaitInSeparateThread(this Task task)
+        {
+            Task.Run(async () => await task).Forget();
+        }
     }
 }

@@ -247,6 +247,22 @@ namespace InputFramework.MultiUserControls.Utilities
             }
         }
 
+        /// <summary>
+        /// Log folder of a program, e.g. "%LocalAppData%\Jalnezo\SollaTroServer\Logs".
+        /// </summary>
+        public static string GetLogDir(string applicationName)
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Jalnezo", applicationName, "Logs");
+        }
+
+        /// <summary>
+        /// Name of a new log file, named after the current local time like the file Start opens.
+        /// </summary>
+        public static string GetLogFileName()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH.mm.ss} Trace.log", DateTime.Now);
+        }
+
         public static void Start(string logfolder)
         {
             Instance.DoStart(logfolder);

@@ -133,9 +133,9 @@ namespace SollaTroServer
 
         /// <summary>
         /// Allowed once per process; a second call throws. With the default template, names look
-        /// like crash-&lt;yyyy-MM-dd_hh-mm-ss&gt;.crashdata.
+        /// like crash-&lt;yyyy-MM-dd_HH-mm-ss&gt;.crashdata.
         /// </summary>
-        public static HockeyAppCrashReporter Configure(string hockeyAppId, string crashDataDir = null, string crashInfoFileNameTemplate = "crash-{0:yyyy-MM-dd_hh-mm-ss}.crashdata")
+        public static HockeyAppCrashReporter Configure(string hockeyAppId, string crashDataDir = null, string crashInfoFileNameTemplate = "crash-{0:yyyy-MM-dd_HH-mm-ss}.crashdata")
         {
             if (_instance == null)
             {

@@ -8,6 +8,8 @@ using Neosmartpen.Net.Protocol.v1;
 using Neosmartpen.Net.Protocol.v2;
 using SollaTroServer.Extensions;
 using TelroFen;
+using Dot = Neosmartpen.Net.Dot;
+using DotTypes = Neosmartpen.Net.DotTypes;
 
 namespace SollaTroServer
 {
@@ -330,7 +332,7 @@ namespace SollaTroServer
         {
             // Updating the scale here changes how every later dot and offline stroke is converted.
             _maxForce = maxForce;
-            PenStatusReceived?.Invoke(this, new PenStatusReceivedEventArgs(BluetoothDevice.Address, locked, passwdRetryCount,
+            PenStatusReceived?.Invoke(this, new PenStatusReceivedEventArgs(BluetoothDevice.Address, locked, passwdMaxReTryCount,
                 passwdRetryCount, timestamp, autoShutdownTime, battery, usedmem, useOfflineData, autoPowerOn, penCapPower, hoverMode,
                 beep, penSensitivity, btLocalName));
         }

@@ -146,13 +146,13 @@ namespace SollaTroServer
                             _connectionsInProgress.TryRemove(penConnection.BluetoothDevice.Address, out _);
                             // set up event handlers:
                             penConnection.Authenticated += (sender, args) => Authenticated?.Invoke(sender, args);
-                            penConnection.BatteryAlarmReceived += BatteryAlarmReceived;
-                            penConnection.Connected += Connected;
+                            penConnection.BatteryAlarmReceived += (sender, args) => BatteryAlarmReceived?.Invoke(sender, args);
+                            penConnection.Connected += (sender, args) => Connected?.Invoke(sender, args);
                             penConnection.Disconnected += OnPenDisconnected;
                             penConnection.DotReceived += OnPenDotReceived;
                             penConnection.ImageProcessingInfoReceived += OnImageProcessingInfoReceived;
-                            penConnection.ImageProcessingErrorReceived += ImageProcessingErrorReceived;
-                            penConnection.PasswordChanged += PasswordChanged;
+                            penConnection.ImageProcessingErrorReceived += (sender, args) => ImageProcessingErrorReceived?.Invoke(sender, args);
+                            penConnection.PasswordChanged += (sender, args) => PasswordChanged?.Invoke(sender, args);
                             penConnection.PasswordRequested += (sender, args) =>
                             {
                                 // The default password covers the first half of the retries. For
@@ -168,7 +168,7 @@ namespace SollaTroServer
                                     PasswordRequested?.Invoke(sender, args);
                                 }
                             };
-                            penConnection.PenStatusReceived += PenStatusReceived;
+                            penConnection.PenStatusReceived += (sender, args) => PenStatusReceived?.Invoke(sender, args);
 
                             Trace.TraceInformation($"{nameof(SollaTroManager)}: Connected to pen {device}");
                             // Stored only after the handlers are attached, so that Disconnect can
@@ -382,7 +382,7 @@ namespace SollaTroServer
                         foundPens = true;
                         foreach (var p in pens)
                         {
-                            Trace.TraceInformation($"Found pen ${p.Address}, auth={p.Authenticated}, rem={p.Remembered}, last seen={p.LastSeen}, last used={p.LastUsed}");
+                            Trace.TraceInformation($"Found pen {p.Address}, auth={p.Authenticated}, rem={p.Remembered}, last seen={p.LastSeen}, last used={p.LastUsed}");
                         }
                     }
                 }

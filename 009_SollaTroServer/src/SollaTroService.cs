@@ -62,6 +62,8 @@ namespace SollaTroServer
 		private readonly CancellationTokenSource _shutdownTokenSource = new CancellationTokenSource();
 		private readonly PatternAddressRegistry _registeredPages = new PatternAddressRegistry();
 		private readonly HashSet<string> _usedPens = new HashSet<string>();
+		private int _disposed;
+		private static readonly object CallbackLock = new object();
 
 		public SollaTroService()
 		{
@@ -215,7 +217,12 @@ namespace SollaTroServer
 					var action = _actionCollection?.Take(_shutdownTokenSource.Token);
 					try
 					{
-						action();
+						// Mono's WCF shares one unlocked serializer cache among the callback channels of
+						// all sessions, so callbacks are sent one at a time.
+						lock (CallbackLock)
+						{
+							action();
+						}
 					}
 					catch (Exception exc)
 					{
@@ -242,7 +249,7 @@ namespace SollaTroServer
 		/// </summary>
 		public void EnumeratePens()
 		{
-			foreach (var penInfo in _sollaTroManager.ConnectedPens)
+			foreach (var penInfo in _sollaTroManager.ConnectedPens.Where(p => p.ConnectedEventArgs != null))
 			{
 				_actionCollection?.Add(() => CallbackChannel?.Connected(penInfo.ConnectedEventArgs));
 			}
@@ -409,9 +416,9 @@ namespace SollaTroServer
 			}).Forget();
 		}
 
-		public async Task<bool> PairWithPenAsync(string address)
+		public bool PairWithPen(string address)
 		{
-			return await _sollaTroManager.PairWithPenAsync(address);
+			return _sollaTroManager.PairWithPenAsync(address).Result;
 		}
 
 		public void RemovePairedPen(string address)
@@ -447,6 +454,10 @@ namespace SollaTroServer
 		/// </summary>
 		public void Dispose()
 		{
+			// WCF may dispose a session twice; only the first call cleans up.
+			if (Interlocked.Exchange(ref _disposed, 1) == 1)
+				return;
+
 			// Try to cancel any pending tasks before we fall through
 			_shutdownTokenSource.Cancel();
 			Task.Delay(1000).WaitInSeparateThread();

@@ -101,9 +101,10 @@ namespace TelroFen
         /// <summary>
         /// Pairs with the pen with the specified address. You can use the 
         /// results from the <see cref="TelroFen.Client.SollaTroManagerClient.ScanningCompleted"/> event.
+        /// Synchronous, because Mono's WCF does not complete Task-based operations.
         /// </summary>
         [OperationContract]
-        Task<bool> PairWithPenAsync(string address);
+        bool PairWithPen(string address);
 
         /// <summary>
         /// Removes pairing with the pen with the specified address. This will 
@@ -196,7 +197,9 @@ namespace TelroFen
         PEN_DOWN = 0,
         PEN_MOVE = 1,
         PEN_UP = 2,
-        PEN_HOVER = 3
+        PEN_HOVER = 3,
+        Paper = 4,
+        NeoStudy = 5
     }
 
     /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
@@ -168,7 +170,8 @@ namespace TelroFen.Client
                     // reaches the caller.
                     await ConnectToService();
                 }
-                catch (EndpointNotFoundException ex)
+                // Mono reports a server that is not listening as a SocketException.
+                catch (Exception ex) when (ex is EndpointNotFoundException || ex is SocketException)
                 {
                     Trace.TraceWarning($"SollaTroManagerClient: Server endpoint not found: {ex.Message}");
 
@@ -197,9 +200,8 @@ namespace TelroFen.Client
             // reply.
             _serviceProxy?.Goodbye("Client exiting");
 
-            (_serviceProxy as ICommunicationObject)?.Close();
-            // Dispose closes the channel again and cancels any reconnect loop. IsStarted is
-            // already false, so closing the channel does not start a new loop.
+            // Dispose closes the channel and cancels any reconnect loop. IsStarted is already
+            // false, so closing the channel does not start a new loop.
             Dispose();
         }
 
@@ -239,7 +241,7 @@ namespace TelroFen.Client
 
         public async Task PairWithPenAsync(string address)
         {
-            await ServiceProxy.PairWithPenAsync(address);
+            await Task.Run(() => ServiceProxy.PairWithPen(address));
         }
 
         public bool SetPenLedColor(string penId, PenDevice.PenTipColor color)
@@ -269,8 +271,14 @@ namespace TelroFen.Client
                 // A faulted channel cannot be closed gracefully, so it is only aborted.
                 if (channelState != CommunicationState.Faulted)
                 {
-                    channel.Close();
+                    channel.Close(ServiceConnectionDetails.Binding.CloseTimeout);
                 }
+            }
+            catch (TimeoutException exception)
+            {
+                // Mono's duplex channel closes the connection but never reports its receive loop
+                // as ended, so its Close always runs into the timeout.
+                Trace.TraceWarning($"SollaTroManagerClient: Closing the channel timed out: {exception.Message}");
             }
             finally
             {
@@ -289,8 +297,20 @@ namespace TelroFen.Client
         private static bool ServerProcessIsRunning()
         {
             // Process names have no ".exe" extension. Any process with this name counts as the
-            // server.
-            return Process.GetProcessesByName("SollaTroServer").Length > 0;
+            // server. Under Mono the server is a "mono" process with SollaTroServer.exe on its
+            // command line.
+            return Process.GetProcessesByName("SollaTroServer").Length > 0
+                || Directory.Exists("/proc") && Directory.GetDirectories("/proc").Any(d =>
+                {
+                    try
+                    {
+                        return File.ReadAllText(Path.Combine(d, "cmdline")).Contains("SollaTroServer.exe");
+                    }
+                    catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
+                    {
+                        return false;
+                    }
+                });
         }
 
         private static bool StartServerProcess()
@@ -301,12 +321,13 @@ namespace TelroFen.Client
 
             try
             {
-                // The working directory is the entry assembly's folder, so the server is expected
-                // to sit beside the application.
+                // The server is expected to sit beside this library in the application's folder,
+                // which is also its working directory.
+                var folder = Path.GetDirectoryName(typeof(SollaTroManagerClient).Assembly.Location);
                 Process.Start(new ProcessStartInfo
                 {
-                    FileName = serverFileName,
-                    WorkingDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)
+                    FileName = Path.Combine(folder, serverFileName),
+                    WorkingDirectory = folder
                 });
                 return true;
             }
@@ -353,7 +374,7 @@ namespace TelroFen.Client
                             _startCancellationTokenSource.Cancel();
                         }
                     }
-                    catch (EndpointNotFoundException exception)
+                    catch (Exception exception) when (exception is EndpointNotFoundException || exception is SocketException)
                     {
                         Trace.TraceError($"SollaTroManagerClient: Could not reconnect: {exception.Message}");
                         // The server is most likely still starting up, so the next attempt comes
