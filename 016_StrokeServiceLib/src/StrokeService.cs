@@ -19,7 +19,7 @@ namespace StrokeServiceLib
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class StrokeService : IDisposable, IPenEvent
     {
-        private static Dictionary<IPenEventCallback, Subscriber> subscribers = new Dictionary<IPenEventCallback, Subscriber>();
+        private static Dictionary<IPenEventCallback, Subscriber> subscribers = new Dictionary<IPenEventCallback, Subscriber>(new CallbackSessionComparer());
 
         private static bool IsSessionUnlocked = true;
 
@@ -52,6 +52,40 @@ namespace StrokeServiceLib
         private object callbackWorkerSync = new object();
 
         private Dictionary<string, PenEvent> _lastPenEvent = new Dictionary<string, PenEvent>();
+
+        public StrokeService()
+        {
+            this.penEventDao = DALFactory.Instance.CreatePenEventDao();
+            this.subscriberDao = DALFactory.Instance.CreateSubscriberDao();
+            this.penInfoDao = DALFactory.Instance.CreatePenInfoDao();
+
+            this._penManager = new DPPenManagerClass();
+            this._penManager.PenUp += this.DpPenManager_PenUp;
+            this._penManager.PenDown += this.DpPenManager_PenDown;
+            this._penManager.NewCoordinate += this.DpPenManager_NewCoordinate;
+            this._penManager.PenInfo += this.DpPenManager_PenInfo;
+            this._penManager.PenConnected += this.DpPenManager_PenConnected;
+            this._penManager.PenDisconnected += this.DpPenManager_PenDisconnected;
+            this._penManager.PenBatteryWarning += this.DpPenManager_PenBatteryWarning;
+            this._penManager.PenBatteryCritical += this.DpPenManager_PenBatteryCritical;
+            this._penManager.PenStartSend += this.DpPenManager_PenStartSend;
+            this._penManager.RemainingBatteryCapacity += this.DpPenManager_RemainingBatteryCapacity;
+            this._penManager.PenDecodingStatus += this.DpPenManager_PenDecodingStatus;
+            this._penManager.OperatingModeStatus += this.DpPenManager_OperatingModeStatus;
+
+            this._penManagerLegacy = new EvmetixGenericStreamer.PenManager();
+            this._penManagerLegacy.PenUp += this.LegacyPenManager_PenUp;
+            this._penManagerLegacy.PenDown += this.LegacyPenManager_PenDown;
+            this._penManagerLegacy.NewCoordinate += this.LegacyPenManager_NewCoordinate;
+            this._penManagerLegacy.PenInfo += this.LegacyPenManager_PenInfo;
+            this._penManagerLegacy.PenConnected += this.LegacyPenManager_PenConnected;
+            this._penManagerLegacy.PenDisconnected += this.LegacyPenManager_PenDisconnected;
+            this._penManagerLegacy.PenBatteryWarning += this.LegacyPenManager_PenBatteryWarning;
+            this._penManagerLegacy.PenBatteryCritical += this.LegacyPenManager_PenBatteryCritical;
+            this._penManagerLegacy.PenStartSend += this.LegacyPenManager_PenStartSend;
+            this._penManagerLegacy.RemainingBatteryCapacity += this.LegacyPenManager_RemainingBatteryCapacity;
+            this._penManagerLegacy.PenDecodingStatus += this.LegacyPenManager_PenDecodingStatus;
+        }
 
         public static ServiceHost Create()
         {
@@ -115,7 +149,8 @@ namespace StrokeServiceLib
                 MetadataExchangeBindings.CreateMexNamedPipeBinding(),
                 "mex");
 
-            if (listener != null)
+            // Mono cannot serve two endpoints on one TCP port: there the TCP metadata endpoint is left out.
+            if (listener != null && Type.GetType("Mono.Runtime") == null)
             {
                 host.AddServiceEndpoint(
                     "IMetadataExchange",
@@ -169,8 +204,8 @@ namespace StrokeServiceLib
 
                 try
                 {
-                    this.callbackWorkerTokenSource.Cancel();
-                    this.callbackWorkerTask.Wait(1000);
+                    this.callbackWorkerTokenSource?.Cancel();
+                    this.callbackWorkerTask?.Wait(1000);
                 }
                 catch (ObjectDisposedException)
                 {
@@ -203,7 +238,7 @@ namespace StrokeServiceLib
                     {
                         foreach (PenEvent pe in peList)
                         {
-                            if (callback.State == CommunicationState.Opened)
+                            if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                             {
                                 SendCallback(callback, pe, "db");
 
@@ -467,10 +502,18 @@ namespace StrokeServiceLib
                                 {
                                     IPenEventCallback callback = subscriber.Key;
 
-                                    if (callback.State == CommunicationState.Opened)
+                                    if (((ICommunicationObject)callback).State == CommunicationState.Opened)
                                     {
-                                        SendCallback(callback, peEvent, "CallbackWorker");
-                                        sentCallback.Add(subscriber.Value.Id);
+                                        try
+                                        {
+                                            SendCallback(callback, peEvent, "CallbackWorker");
+                                            sentCallback.Add(subscriber.Value.Id);
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            WriteLogEntry("send failed: " + e.Message, "CallbackWorker");
+                                            subsToRemove.Add(callback);
+                                        }
                                     }
                                     else
                                     {
@@ -506,16 +549,14 @@ namespace StrokeServiceLib
                     }
                 }, this.callbackWorkerTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
+                var tokenSource = this.callbackWorkerTokenSource;
                 this.callbackWorkerTask.ContinueWith(task =>
                 {
                     WriteLogEntry("task ended", "CallbackWorker");
 
-                    if (this.callbackWorkerTokenSource != null)
-                    {
-                        this.callbackWorkerTokenSource.Dispose();
-                    }
+                    tokenSource.Dispose();
 
-                    this.callbackWorkerTask = null;
+                    Interlocked.CompareExchange(ref this.callbackWorkerTask, null, task);
                 });
             }
         }

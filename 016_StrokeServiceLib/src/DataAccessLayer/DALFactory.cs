@@ -17,14 +17,14 @@ namespace StrokeServiceLib.DataAccessLayer
         {
             // The folder has to exist first, because SQLite cannot open a file in a missing
             // directory.
-            string sDbPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\galrotix\StrokeService";
+            string sDbPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "galrotix", "StrokeService");
             if (!Directory.Exists(sDbPath))
             {
                 Directory.CreateDirectory(sDbPath);
             }
             // The false argument stores DateTime values such as Subscriber.LastTimeActive as text
             // rather than ticks.
-            _connection = new SQLiteConnection(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\galrotix\StrokeService\Strokes.db", false);
+            _connection = new SQLiteConnection(Path.Combine(sDbPath, "Strokes.db"), false);
         }
 
         public static DALFactory Instance
