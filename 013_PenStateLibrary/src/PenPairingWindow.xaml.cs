@@ -1,9 +1,7 @@
 using System.Windows;
 using InputFramework;
 using InputFramework.MultiUserControls;
-using InputFramework.MultiUserControls.Dialogs;
 using StrokeServiceProxyLib;
-using PenConfigLibrary.UserConfig.OptionToolbar;
 using InputFramework.MultiUserControls.Utilities;
 
 

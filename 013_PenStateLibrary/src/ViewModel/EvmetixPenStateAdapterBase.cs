@@ -214,6 +214,20 @@ namespace PenStateLibrary.ViewModel
     {
         private readonly DPPenManagerClass _penManager;
 
+        public EvmetixSpcdPenStateAdapter(StateViewModel viewModel, DPPenManagerClass penManager) : base(viewModel)
+        {
+            _penManager = penManager;
+            penManager.PenConnected += PenManagerOnPenConnected;
+            penManager.PenDisconnected += PenManagerOnPenDisconnected;
+            penManager.PenBatteryWarning += PenManagerOnPenBatteryWarning;
+            penManager.PenBatteryCritical += PenManagerOnPenBatteryCritical;
+            penManager.RemainingBatteryCapacity += PenManagerOnRemainingBatteryCapacity;
+            penManager.PenDown += PenManagerOnPenDown;
+            penManager.PenUp += PenManagerOnPenUp;
+            penManager.NewCoordinate += PenManagerOnNewCoordinate;
+            penManager.PenDecodingStatus += PenManagerOnPenDecodingStatus;
+        }
+
         protected override void RequestRemainingBatteryCapacity(string penSerial)
         {
             _penManager.RequestRemainingBatteryCapacity(penSerial);

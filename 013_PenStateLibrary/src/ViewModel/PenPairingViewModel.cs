@@ -220,11 +220,11 @@ namespace PenStateLibrary.ViewModel
             }
 
             // Remembered devices are skipped, so only pens not yet paired are listed. FoundPens is
-            // changed here outside the dispatcher.
+            // bound, so it is changed on the dispatcher thread.
             foreach (var device in e.FoundDevices)
             {
                 if (device.Remembered == false)
-                    FoundPens.Add(new PenStateViewModel
+                    _dispatcher.Invoke(() => FoundPens.Add(new PenStateViewModel
                     {
                         IsBluetoothDevice = true,
                         PenSerial = device.Address,
@@ -232,7 +232,7 @@ namespace PenStateLibrary.ViewModel
                         PenConnected = true,
                         PenName = device.Name,
                         PenCanBePaired = true
-                    });
+                    }));
             }
 
             _dispatcher.Invoke(() =>

@@ -30,11 +30,11 @@ namespace PenStateLibrary.ViewModel
             var penStateModel = ViewModel.GetConnectedPenStateModel(e.PenId);
             if (penStateModel != null)
             {
-                // Only stroke start dots toggle activity; other dot types leave PenActive as it
-                // was.
-                if (e.Dot.DotType == DotTypes.PendownStart)
+                // Only a stroke's first (PEN_DOWN) and last (PEN_UP) dots toggle activity; other
+                // dot types leave PenActive as it was.
+                if (e.Dot.DotType == DotTypes.PEN_DOWN)
                     penStateModel.PenActive = true;
-                else if (e.Dot.DotType == DotTypes.PenupStart)
+                else if (e.Dot.DotType == DotTypes.PEN_UP)
                     penStateModel.PenActive = false;
             }
         }

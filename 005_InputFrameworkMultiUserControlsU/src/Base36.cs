@@ -1,0 +1,30 @@
+using System;
+
+namespace InputFramework.MultiUserControls.Utilities
+{
+    /// <summary>
+    /// Numbers written in base 36 with the digits 0-9 and A-Z (case does not matter).
+    /// </summary>
+    public static class Base36
+    {
+        private const string Digits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+
+        /// <summary>
+        /// For example "Z" gives 35 and "10" gives 36; an empty string gives 0.
+        /// </summary>
+        public static long Base36ToNumber(string base36)
+        {
+            long result = 0;
+            foreach (char ch in base36.ToUpperInvariant())
+            {
+                int digit = Digits.IndexOf(ch);
+                if (digit < 0)
+                {
+                    throw new ArgumentException("Not a base 36 digit: " + ch, nameof(base36));
+                }
+                result = result * 36 + digit;
+            }
+            return result;
+        }
+    }
+}
