@@ -16,7 +16,8 @@ class Program
     {
         CatalogPluginManager.ConfigurationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "configuration");
         var file = Path.Combine(CatalogPluginManager.ConfigurationPath, "BIMobject.json");
-        File.Delete(file);
+        if (File.Exists(file))
+            File.Delete(file);
         using (var server = new BimObjectServer("example-client", "example-secret", 3600))
         {
             new CatalogPluginManager().Initialize();

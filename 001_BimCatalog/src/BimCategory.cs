@@ -17,7 +17,6 @@ namespace BimCatalog
     private string _filterStart;
     private bool _hasChildren;
     private Func<string, Task<string>> _getJson;
-    private bool _isTopLevel;
 
     public string Name { get; set; }
 
@@ -33,16 +32,12 @@ namespace BimCatalog
       _filterStart = filterStart;
       _hasChildren = hasChildren;
       _getJson = getJson;
-      _isTopLevel = isTopLevel;
     }
 
     public async Task<IEnumerable<ICatalogCategory>> GetChildrenAsync()
     {
-      if (Children == null)
-      {
-        Children = _isTopLevel ? ReadNodes(JObject.Parse(await _getJson(_path))["data"]) : new BimCategory[0];
-      }
-      return Children;
+      // Only a top-level node has no children yet; its nodes get theirs when read.
+      return Children = Children ?? ReadNodes(JObject.Parse(await _getJson(_path))["data"]);
     }
 
     private BimCategory[] ReadNodes(JToken nodes)

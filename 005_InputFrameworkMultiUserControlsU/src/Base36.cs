@@ -1,9 +1,7 @@
-using System;
-
 namespace InputFramework.MultiUserControls.Utilities
 {
     /// <summary>
-    /// Numbers written in base 36 with the digits 0-9 and A-Z (case does not matter).
+    /// Numbers written in base 36 with the digits 0-9 and A-Z.
     /// </summary>
     public static class Base36
     {
@@ -15,14 +13,9 @@ namespace InputFramework.MultiUserControls.Utilities
         public static long Base36ToNumber(string base36)
         {
             long result = 0;
-            foreach (char ch in base36.ToUpperInvariant())
+            foreach (char ch in base36)
             {
-                int digit = Digits.IndexOf(ch);
-                if (digit < 0)
-                {
-                    throw new ArgumentException("Not a base 36 digit: " + ch, nameof(base36));
-                }
-                result = result * 36 + digit;
+                result = result * 36 + Digits.IndexOf(ch);
             }
             return result;
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
@@ -33,18 +32,9 @@ namespace InputFramework.MultiUserControls.Utilities
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>
-        /// True when every CanExecuteTargets handler agrees, or none is attached.
-        /// </summary>
         public bool CanExecute(object parameter)
         {
-            var handlers = CanExecuteTargets;
-            if (handlers == null)
-            {
-                return true;
-            }
-            var commandParameter = Wrap(parameter);
-            return handlers.GetInvocationList().Cast<Func<CommandParameterObject, bool>>().All(h => h(commandParameter));
+            return CanExecuteTargets?.Invoke(Wrap(parameter)) ?? true;
         }
 
         public void Execute(object parameter)

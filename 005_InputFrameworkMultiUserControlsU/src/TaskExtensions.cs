@@ -54,21 +54,19 @@ namespace InputFramework.MultiUserControls.Utilities
         }
 
         /// <summary>
-        /// Blocks until the task has finished, waiting on a pool thread so that a task whose
-        /// continuations need the caller's thread cannot deadlock; its exception is rethrown.
+        /// Blocks until the task has finished; its exception is rethrown.
         /// </summary>
         public static void WaitInSeparateThread(this Task task)
         {
-            Task.Run(async () => await task).Wait();
+            Task.Run(() => task).Wait();
         }
 
         /// <summary>
-        /// Awaits the task on a pool thread without blocking the caller; its outcome is not
-        /// observed.
+        /// Lets the task run on without blocking the caller; its outcome is not observed.
         /// </summary>
         public static void BeginAwaitInSeparateThread(this Task task)
         {
-            Task.Run(async () => await task).Forget();
+            task.Forget();
         }
     }
 }

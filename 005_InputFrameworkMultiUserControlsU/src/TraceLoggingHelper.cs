@@ -256,7 +256,7 @@ namespace InputFramework.MultiUserControls.Utilities
         }
 
         /// <summary>
-        /// Name of a new log file, named after the current local time like the file Start opens.
+        /// Name of a new log file, named after the current local time; Start opens a file of this name.
         /// </summary>
         public static string GetLogFileName()
         {
@@ -293,7 +293,7 @@ namespace InputFramework.MultiUserControls.Utilities
                 }
 
                 // Create log file
-                LogFile = logFolder + @"\" + string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH.mm.ss} Trace.log", DateTime.Now);
+                LogFile = logFolder + @"\" + GetLogFileName();
                 // Name example: a folder "C:\Logs" started at 14:03:27 on 5 March 2021 gives
                 // "C:\Logs\2021-03-05 14.03.27 Trace.log".
                 _traceListener = new DateTimeTraceListener(LogFile);

@@ -24,7 +24,7 @@ using we.LicenseTool.BuildInfo;
 // COM, set the ComVisible attribute to true on that type.
 [assembly: ComVisible(true)]
 
-// The apps and the tests read internal members of the Licensing code (GalroTixLicense.Config).
+// The apps read internal members such as GalroTixLicense.Config; the tests read the LicenseTool's internal options classes.
 [assembly: InternalsVisibleTo("Pinboard")]
 [assembly: InternalsVisibleTo("Qualadex")]
 [assembly: InternalsVisibleTo("Paper")]

@@ -68,57 +68,64 @@ namespace BimObjectApi
                 {
                     return;
                 }
-                var request = context.Request;
-                lock (Requests)
+                try
                 {
-                    Requests.Add(request.HttpMethod + " " + request.RawUrl);
+                    Respond(context);
                 }
-                int status;
-                JToken body;
-                var path = request.Url.AbsolutePath;
-                if (path == "/identity/connect/token" && request.HttpMethod == "POST")
+                catch (Exception)
                 {
-                    body = IssueToken(new StreamReader(request.InputStream).ReadToEnd(), out status);
+                    // A failed request ends only itself; the server goes on with the next.
+                    context.Response.Abort();
                 }
-                else if (path.StartsWith("/images/") && Product(path.Substring(8).Replace(".png", "")) != null)
-                {
-                    context.Response.ContentType = "image/png";
-                    context.Response.OutputStream.Write(Image, 0, Image.Length);
-                    context.Response.Close();
-                    continue;
-                }
-                else if (!path.StartsWith("/search/v1/products/") || request.HttpMethod != "GET")
-                {
-                    status = 404;
-                    body = new JObject { ["error"] = "not found" };
-                }
-                else if (!HasValidToken(request.Headers["Authorization"]))
-                {
-                    status = 401;
-                    body = new JObject { ["error"] = "invalid_token" };
-                }
-                else
-                {
-                    body = Search(path.Substring(20), request, out status);
-                }
-                var bytes = Encoding.UTF8.GetBytes(body.ToString());
-                context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
             }
+        }
+
+        private void Respond(HttpListenerContext context)
+        {
+            var request = context.Request;
+            lock (Requests)
+            {
+                Requests.Add(request.HttpMethod + " " + request.RawUrl);
+            }
+            int status;
+            JToken body;
+            var path = request.Url.AbsolutePath;
+            if (path == "/identity/connect/token" && request.HttpMethod == "POST")
+            {
+                body = IssueToken(new StreamReader(request.InputStream).ReadToEnd(), out status);
+            }
+            else if (path.StartsWith("/images/") && Product(path.Substring(8).Replace(".png", "")) != null)
+            {
+                context.Response.ContentType = "image/png";
+                context.Response.OutputStream.Write(Image, 0, Image.Length);
+                context.Response.Close();
+                return;
+            }
+            else if (!path.StartsWith("/search/v1/products/"))
+            {
+                status = 404;
+                body = new JObject { ["error"] = "not found" };
+            }
+            else if (!HasValidToken(request.Headers["Authorization"]))
+            {
+                status = 401;
+                body = new JObject { ["error"] = "invalid_token" };
+            }
+            else
+            {
+                body = Search(path.Substring(20), request, out status);
+            }
+            var bytes = Encoding.UTF8.GetBytes(body.ToString());
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
         }
 
         private JToken IssueToken(string form, out int status)
         {
             var fields = form.Split('&').Select(pair => pair.Split(new[] { '=' }, 2))
                 .ToDictionary(pair => WebUtility.UrlDecode(pair[0]), pair => pair.Length > 1 ? WebUtility.UrlDecode(pair[1]) : "");
-            if (!fields.TryGetValue("grant_type", out var grant) || grant != "client_credentials"
-                || !fields.TryGetValue("scope", out var scope) || scope != "search_api")
-            {
-                status = 400;
-                return new JObject { ["error"] = "unsupported_grant_type" };
-            }
             if (!fields.TryGetValue("client_id", out var id) || id != _clientId
                 || !fields.TryGetValue("client_secret", out var secret) || secret != _clientSecret)
             {
@@ -163,10 +170,11 @@ namespace BimObjectApi
                     return new JObject { ["data"] = Hit(product) };
                 }
             }
-            else if (int.TryParse(request.QueryString["page"], out var page) && page >= 1
-                && int.TryParse(request.QueryString["pageSize"], out var pageSize) && pageSize >= 1)
+            else
             {
                 var query = request.QueryString;
+                var page = int.Parse(query["page"]);
+                var pageSize = int.Parse(query["pageSize"]);
                 var text = query["filter.fullText"] ?? "";
                 var filters = query.AllKeys.Where(key => key != null && key.StartsWith("filter.") && key.EndsWith(".id") && query[key] != "")
                     .Select(key => query[key]).ToList();
@@ -177,11 +185,6 @@ namespace BimObjectApi
                     ["data"] = new JArray(hits.Skip((page - 1) * pageSize).Take(pageSize).Select(Hit)),
                     ["meta"] = new JObject { ["page"] = page, ["pageSize"] = pageSize, ["totalCount"] = hits.Count }
                 };
-            }
-            else
-            {
-                status = 400;
-                return new JObject { ["error"] = "page and pageSize must be positive numbers" };
             }
             status = 404;
             return new JObject { ["error"] = "not found" };

@@ -46,10 +46,9 @@ namespace CommandLine.Text
             var verb = property.GetCustomAttribute<VerbOptionAttribute>();
             var option = property.GetCustomAttribute<OptionAttribute>();
             if (verb != null)
-               AddOption(AddDashesToOption ? "--" + verb.LongName : verb.LongName, verb.HelpText);
+               AddOption(verb.LongName, verb.HelpText);
             else if (option != null)
-               AddOption((AddDashesToOption ? $"-{option.ShortName}, --" : $"{option.ShortName}, ") + option.LongName,
-                  (option.Required ? "Required. " : "") + option.HelpText);
+               AddOption($"-{option.ShortName}, --{option.LongName}", (option.Required ? "Required. " : "") + option.HelpText);
          }
       }
 

@@ -19,8 +19,6 @@ namespace CommandLine
       /// </summary>
       public bool ParseArguments(string[] args, object options, Action<string, object> onVerbCommand)
       {
-         if (args == null || args.Length == 0)
-            return false;
          var type = options.GetType();
          if (args[0] == "help" || args[0] == "--help")
          {
@@ -94,8 +92,7 @@ namespace CommandLine
                value = args[++i];
             }
 
-            var property = optionProperties[index].Property;
-            property.SetValue(verbOptions, Convert.ChangeType(value, property.PropertyType));
+            optionProperties[index].Property.SetValue(verbOptions, value);
             seen[index] = true;
          }
 

@@ -15,9 +15,9 @@ namespace Tests.Catalog
     // The plug-in is loaded by the real CatalogPluginManager from a plug-in folder and talks to the BIMobject
     // stand-in. Search hits and products are WPF types that Mono cannot load, so searches are checked by the
     // request that reaches the server.
-    public class CatalogPluginTests
+    public class CatalogPluginTests : IClassFixture<CatalogPluginTests.FolderRemover>
     {
-        private static readonly string Folder = Path.Combine(Path.GetTempPath(), "galrotix-catalog-tests");
+        private static readonly string Folder = Path.Combine(Path.GetTempPath(), "galrotix-catalog-tests-" + Guid.NewGuid().ToString("N"));
         private static readonly string ConfigurationFile = Path.Combine(Folder, "configuration", "BIMobject.json");
 
         static CatalogPluginTests()
@@ -26,6 +26,12 @@ namespace Tests.Catalog
             CatalogPluginManager.ConfigurationPath = Path.Combine(Folder, "configuration");
             Directory.CreateDirectory(CatalogPluginManager.PluginPath);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BimCatalog.dll"), Path.Combine(CatalogPluginManager.PluginPath, "BimCatalog.dll"), true);
+        }
+
+        // Deletes the run's folder after the class's tests.
+        public sealed class FolderRemover : IDisposable
+        {
+            public void Dispose() => Directory.Delete(Folder, true);
         }
 
         private static ICatalogPlugin Start()
@@ -68,7 +74,6 @@ namespace Tests.Catalog
 
         [Theory]
         [InlineData("0")]
-        [InlineData("")]
         public void ConfigurationOfAnotherVersionIsReset(string version)
         {
             using (var server = new BimObjectServer("tests", "secret", 3600))

@@ -26,6 +26,9 @@ namespace Tests.Foundation
 			}
 		}
 
+		// Also removes keys a killed run left behind.
+		public RegisterProtocolHandlerTests() => Dispose();
+
 		public void Dispose()
 		{
 			foreach (var name in new[] { "galrotixtestinst", "galrotixtestuninst", "galrotixtestreg" })

@@ -1,4 +1,5 @@
 namespace Licensing {
+    using System;
     using System.Reflection;
     using System.IO;
 
@@ -20,15 +21,15 @@ namespace Licensing {
     }
 
     /// <summary>
-    /// An edition licence covers every application; a passed check also enables the edition's window mode.
+    /// An edition licence covers every application; a passed check also enables the edition's window mode, if it has one.
     /// </summary>
     [Obfuscation(Exclude = false, Feature = "preset(normal)")]
     internal abstract class EditionLicense : SimpleAppLicense {
-        private readonly WindowModes _windowMode;
+        private readonly Action<GalroTixConfig> _enableWindowMode;
 
-        protected EditionLicense(string licenseCode, string friendlyName, string serial, string customLicenseFilename, WindowModes windowMode, GalroTixConfig config)
+        protected EditionLicense(string licenseCode, string friendlyName, string serial, string customLicenseFilename, Action<GalroTixConfig> enableWindowMode, GalroTixConfig config)
             : base(licenseCode, GalroTixApplications.Any, friendlyName, serial, customLicenseFilename, config) {
-            _windowMode = windowMode;
+            _enableWindowMode = enableWindowMode;
         }
 
         public override bool CanHandleApplication(GalroTixApplications application) => true;
@@ -43,7 +44,7 @@ namespace Licensing {
 
         private bool EnableWindowMode(bool passed) {
             if (passed)
-                Config.EnabledWindowModes |= _windowMode;
+                _enableWindowMode?.Invoke(Config);
             return passed;
         }
     }
@@ -60,7 +61,7 @@ namespace Licensing {
               friendlyName: "galrotix wall edition",
               serial: "WALL00",
               customLicenseFilename: _licenseFilename,
-              windowMode: WindowModes.Wall,
+              enableWindowMode: c => c.EnableWallMode(),
               config: config) { }
     }
 
@@ -76,7 +77,7 @@ namespace Licensing {
               friendlyName: "galrotix display edition",
               serial: "DISPLA",
               customLicenseFilename: _licenseFilename,
-              windowMode: WindowModes.Display,
+              enableWindowMode: c => c.EnableDisplayMode(),
               config: config) { }
     }
 
@@ -92,7 +93,7 @@ namespace Licensing {
               friendlyName: "galrotix desktop bundle",
               serial: "BUNDLE",
               customLicenseFilename: _licenseFilename,
-              windowMode: WindowModes.Desktop,
+              enableWindowMode: null,
               config: config) { }
     }
 }
