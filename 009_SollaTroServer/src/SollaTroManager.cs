@@ -172,7 +172,7 @@ namespace SollaTroServer
 
                             Trace.TraceInformation($"{nameof(SollaTroManager)}: Connected to pen {device}");
                             // Stored only after the handlers are attached, so that Disconnect can
-                            // detach them.
+                            // detach the On... handlers (the forwarding lambdas go with the disposed connection).
                             _connectedPens[device.Address] = newPen;
                             tcs.SetResult(penConnection);
                         }

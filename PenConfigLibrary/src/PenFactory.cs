@@ -28,7 +28,7 @@ namespace PenConfigLibrary
         }
 
         /// <summary>
-        /// The stored pens; empty when there is no file yet or it cannot be read.
+        /// The stored pens; empty when there is no file yet.
         /// </summary>
         public List<PenConfig> PenConfigs
         {
@@ -41,17 +41,9 @@ namespace PenConfigLibrary
                     {
                         return new List<PenConfig>();
                     }
-                    try
+                    using (Stream stream = new FileStream(file, FileMode.Open, FileAccess.Read))
                     {
-                        using (Stream stream = new FileStream(file, FileMode.Open, FileAccess.Read))
-                        {
-                            return (List<PenConfig>)new DataContractSerializer(typeof(List<PenConfig>)).ReadObject(stream);
-                        }
-                    }
-                    catch (Exception e)
-                    {
-                        System.Diagnostics.Trace.TraceError("Error reading pen configuration " + file + ": " + e.Message);
-                        return new List<PenConfig>();
+                        return (List<PenConfig>)new DataContractSerializer(typeof(List<PenConfig>)).ReadObject(stream);
                     }
                 }
             }

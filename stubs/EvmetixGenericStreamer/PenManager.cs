@@ -1,6 +1,7 @@
 // Stand-in for EvmetixGenericStreamer, the legacy digital-pen driver (PenManager, its events and enums).
 // No pen is attached here: the driver's events are raised when a run or a test plays the pen with
-// PenManager.Play, one line per pen action, in the same form as the DPMainController stand-in's lines.
+// PenManager.Play, one line per pen action, in the form of the DPMainController stand-in's lines, except that
+// "battery SERIAL CAPACITY" raises RemainingBatteryCapacity at once (this driver is never asked for it).
 using System;
 
 namespace EvmetixGenericStreamer

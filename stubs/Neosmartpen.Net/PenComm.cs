@@ -120,14 +120,12 @@ namespace Neosmartpen.Net.Protocol.v2
     {
         public enum UsbMode
         {
-            Disk,
-            Bulk
+            Disk
         }
 
         public enum DataTransmissionType
         {
-            Event,
-            RequestResponse
+            Event
         }
 
         private readonly PenCommV2Callbacks _callbacks;

@@ -8,8 +8,7 @@ namespace Neosmartpen.Net
     {
         PEN_DOWN = 0,
         PEN_MOVE = 1,
-        PEN_UP = 2,
-        PEN_HOVER = 3
+        PEN_UP = 2
     }
 
     public class Dot
@@ -41,14 +40,6 @@ namespace Neosmartpen.Net
 
     public enum ErrorType
     {
-        MissingPenUp,
-        MissingPenDown,
-        InvalidTime,
-        MissingPenDownPenMove,
-        ImageProcessingError,
-        InvalidEventCount,
-        MissingPageChange,
-        MissingPenMove
     }
 
     public class ImageProcessErrorInfo

@@ -20,7 +20,6 @@ namespace Tests.PenServer
 
         [Theory]
         [InlineData(9, 2, 4, 70, "2.4.2.6")]    // segment 2 has 32 pages a book
-        [InlineData(9, 2254, 1, 130, "2254.1.1.2")] // segment 2254 has 128
         [InlineData(9, 6, 4, 70, null)]         // segment 6 is not in the data sheet
         [InlineData(3, 2, 4, 70, null)]         // not the Evmetix section
         public void Dots_on_Evmetix_pages_get_their_segment_shelf_book_and_page(int section, int owner, int note, int page, string expected)

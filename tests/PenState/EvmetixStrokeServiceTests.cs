@@ -15,13 +15,14 @@ namespace Tests.PenState
     /// </summary>
     public class EvmetixStrokeServiceTests : PenStateTestBase
     {
+        private const string serial = "AJ3-AAE-NP7-7R";
         private readonly Process host;
         private readonly StrokeServiceProxy proxy;
 
         public EvmetixStrokeServiceTests()
         {
             string uri = $"net.tcp://127.0.0.1:{FreePort()}/jalnezo.strokeservice";
-            host = StartProgram("StrokeServiceHost/bin/Debug/net48/StrokeServiceHost.exe", uri, "stroke service");
+            host = StartProgram("StrokeServiceHost.exe", uri, "stroke service");
             proxy = new StrokeServiceProxy("PenStateTests", uri + "/ISubscribe");
         }
 
@@ -33,6 +34,7 @@ namespace Tests.PenState
             {
                 host.Kill();
             }
+            StrokeService.StrokeServiceHost.Clean("PenStateTests", serial);
             base.Dispose();
         }
 
@@ -73,7 +75,6 @@ namespace Tests.PenState
             vm.OnPenDecodingErrorOccured += (p, type) => errors.Enqueue(type);
             new EvmetixStrokeServicePenStateAdapter(vm, proxy);
 
-            const string serial = "AJ3-AAE-NP7-7R";
             Play($"battery {serial} 42", $"connect {serial} ADP_601 1 1.0 hw1 sw1 00:11:22:33:44:55 1", $"info {serial}");
             WaitFor(() => vm.GetConnectedPenStateModel(serial)?.PenRemainingBatteryCapacity == 42);
             var pen = vm.GetConnectedPenStateModel(serial);

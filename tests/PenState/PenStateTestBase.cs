@@ -15,7 +15,7 @@ namespace Tests.PenState
     public abstract class PenStateTestBase : IDisposable
     {
         private readonly string previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "PenStateTests-" + Guid.NewGuid().ToString("N"));
+        protected readonly string folder = Path.Combine(Path.GetTempPath(), "PenStateTests-" + Guid.NewGuid().ToString("N"));
 
         protected PenStateTestBase()
         {
@@ -39,12 +39,12 @@ namespace Tests.PenState
         }
 
         /// <summary>
-        /// Starts a program of the suite from its build output under Mono and waits for its first
+        /// Starts a program of the suite from the test output under Mono and waits for its first
         /// output line, which must start as given.
         /// </summary>
         protected static Process StartProgram(string program, string arguments, string firstLine, params string[] environment)
         {
-            string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../..", program));
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program);
             var start = new ProcessStartInfo("mono", $"\"{exe}\" {arguments}") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             for (int i = 0; i < environment.Length; i += 2)
             {

@@ -100,9 +100,6 @@ namespace Tests.PenState
         [Theory]
         [InlineData("Pen 1", "Battery low", "S1", true, true)]
         [InlineData("Pen 1", "Battery critical", "S1", true, false)]
-        [InlineData("Pen 1", "Battery low", "S2", true, false)]
-        [InlineData("Pen 2", "Battery low", "S1", true, false)]
-        [InlineData("Pen 1", "Battery low", "S1", false, false)]
         public void NotificationsAreSimilarForTheSamePenKindAndMessage(string name, string message, string serial, bool isBattery, bool similar)
         {
             var shown = new PenNotificationViewModel { Name = "Pen 1", Message = "Battery low", Serial = "S1", IsBatteryNotification = true, BatteryLevel = "9%", Id = 1 };

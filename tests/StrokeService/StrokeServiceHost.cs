@@ -164,13 +164,14 @@ namespace Tests.StrokeService
             Clean();
         }
 
-        private static void Clean()
+        // Removes the subscribers and pens whose names match (SQL like) with their events.
+        public static void Clean(string subscribers = Prefix + "%", string pens = "T-%")
         {
             using (var store = OpenStore())
             {
-                store.Execute("delete from PenEvents where SubscriberId in (select Id from Subscriber where Name like ?)", Prefix + "%");
-                store.Execute("delete from Subscriber where Name like ?", Prefix + "%");
-                store.Execute("delete from PenInfo where Serial like ?", "T-%");
+                store.Execute("delete from PenEvents where SubscriberId in (select Id from Subscriber where Name like ?)", subscribers);
+                store.Execute("delete from Subscriber where Name like ?", subscribers);
+                store.Execute("delete from PenInfo where Serial like ?", pens);
             }
         }
     }

@@ -174,29 +174,37 @@ namespace Tests.StrokeService
         {
             string target = Path.Combine(Path.GetTempPath(), $"galrotix-autostart-{unlocked}.sh");
             File.Delete(target + ".ran");
-            File.WriteAllText(target, "#!/bin/sh\necho > \"$0.ran\"\n");
-            Process.Start("chmod", $"+x \"{target}\"").WaitForExit();
-            this.host.Play(unlocked ? "unlock" : "lock");
-            this.host.Play("connect T-autostart ADP_601 7");
-            Assert.StartsWith("connected T-autostart", this.host.App.Next("T-autostart"));
-            this.host.App.Proxy.RegisterForAutoStart("100.1.0.0", "100.1.9.9", "galrotix-autostart", target, "");
-            // Answered once the registration before it on the same session is done.
-            this.host.App.Proxy.RequestRemainingBatteryCapacity("T-autostart");
-            Assert.StartsWith("capacity T-autostart", this.host.App.Next("T-autostart"));
-
-            this.host.Play("down T-autostart");
-            this.host.Play("coord T-autostart 100.1.2.3 1 1 120");
-            this.host.Play("up T-autostart");
-            this.host.Play("unlock");
-            Assert.Equal("up T-autostart", Take(this.host.App, "T-autostart", 3)[2]);
-
-            bool ran = false;
-            for (int i = 0; i < (unlocked ? 50 : 5) && !ran; i++)
+            try
             {
-                Thread.Sleep(100);
-                ran = File.Exists(target + ".ran");
+                File.WriteAllText(target, "#!/bin/sh\necho > \"$0.ran\"\n");
+                Process.Start("chmod", $"+x \"{target}\"").WaitForExit();
+                this.host.Play(unlocked ? "unlock" : "lock");
+                this.host.Play("connect T-autostart ADP_601 7");
+                Assert.StartsWith("connected T-autostart", this.host.App.Next("T-autostart"));
+                this.host.App.Proxy.RegisterForAutoStart("100.1.0.0", "100.1.9.9", "galrotix-autostart", target, "");
+                // Answered once the registration before it on the same session is done.
+                this.host.App.Proxy.RequestRemainingBatteryCapacity("T-autostart");
+                Assert.StartsWith("capacity T-autostart", this.host.App.Next("T-autostart"));
+
+                this.host.Play("down T-autostart");
+                this.host.Play("coord T-autostart 100.1.2.3 1 1 120");
+                this.host.Play("up T-autostart");
+                this.host.Play("unlock");
+                Assert.Equal("up T-autostart", Take(this.host.App, "T-autostart", 3)[2]);
+
+                bool ran = false;
+                for (int i = 0; i < (unlocked ? 50 : 5) && !ran; i++)
+                {
+                    Thread.Sleep(100);
+                    ran = File.Exists(target + ".ran");
+                }
+                Assert.Equal(unlocked, ran);
             }
-            Assert.Equal(unlocked, ran);
+            finally
+            {
+                File.Delete(target);
+                File.Delete(target + ".ran");
+            }
         }
     }
 }

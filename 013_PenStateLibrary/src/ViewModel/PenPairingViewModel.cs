@@ -221,22 +221,22 @@ namespace PenStateLibrary.ViewModel
 
             // Remembered devices are skipped, so only pens not yet paired are listed. FoundPens is
             // bound, so it is changed on the dispatcher thread.
-            foreach (var device in e.FoundDevices)
-            {
-                if (device.Remembered == false)
-                    _dispatcher.Invoke(() => FoundPens.Add(new PenStateViewModel
-                    {
-                        IsBluetoothDevice = true,
-                        PenSerial = device.Address,
-                        PenId = PenEventArgs.GetPenIdFromBluetoothAddress(device.Address),
-                        PenConnected = true,
-                        PenName = device.Name,
-                        PenCanBePaired = true
-                    }));
-            }
-
             _dispatcher.Invoke(() =>
             {
+                foreach (var device in e.FoundDevices)
+                {
+                    if (device.Remembered == false)
+                        FoundPens.Add(new PenStateViewModel
+                        {
+                            IsBluetoothDevice = true,
+                            PenSerial = device.Address,
+                            PenId = PenEventArgs.GetPenIdFromBluetoothAddress(device.Address),
+                            PenConnected = true,
+                            PenName = device.Name,
+                            PenCanBePaired = true
+                        });
+                }
+
                 // Evaluated after the list is filled so an empty scan shows the no-pens message.
                 NoPensFound = FoundPens.Count == 0;
                 IsScanning = false;
