@@ -97,12 +97,20 @@ namespace Tests.StrokeService
         {
             var vanished = this.host.Subscribe(new Client(StrokeServiceHost.Prefix + "vanished", this.host.Address));
             vanished.Dispose();
+            // The service finds the app gone only when a send to it fails (a one-way send to the closed connection may
+            // still pass), so another pen's disconnects, stored at once, are played until one is kept for the app.
+            for (int i = 0; i < 40 && StrokeServiceHost.StoredEvents("vanished") == 0; i++)
+            {
+                this.host.Play("disconnect T-vanished-probe");
+                this.host.Sync(this.host.App);
+            }
+            int probes = StrokeServiceHost.StoredEvents("vanished");
             this.host.Play("down T-vanished");
             this.host.Play("up T-vanished");
 
             Assert.Equal(new[] { "down T-vanished", "up T-vanished" }, Take(this.host.App, "T-vanished", 2));
             this.host.Sync(this.host.App);
-            Assert.Equal(2, StrokeServiceHost.StoredEvents("vanished"));
+            Assert.Equal(probes + 2, StrokeServiceHost.StoredEvents("vanished"));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using SQLite;
 using StrokeServiceLib.DataAccessLayer.Domain;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace StrokeServiceLib.DataAccessLayer.SQLite
 {
@@ -19,6 +20,8 @@ namespace StrokeServiceLib.DataAccessLayer.SQLite
             _connection.CreateTable<Subscriber>();
         }
 
+        // Synchronized with GetAllSubscribers: a list read before an update must not be cached after it.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void InsertOrUpdateSubscriber(Subscriber subscriber)
         {
             // Name is unique, so at most one row can match.
@@ -61,6 +64,7 @@ namespace StrokeServiceLib.DataAccessLayer.SQLite
 
         // We want an in memory cache of subscribers, so that the database
         // is only read again after a subscriber has been inserted or updated.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public List<Subscriber> GetAllSubscribers()
         {
             if (_subscriberCache == null)
