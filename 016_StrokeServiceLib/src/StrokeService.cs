@@ -113,14 +113,14 @@ namespace StrokeServiceLib
             if (listener != null)
             {
                 host = new ServiceHost(
-                    typeof(StrokeService),
+                    new StrokeService(),
                     new Uri(@"net.pipe://localhost/jalnezo.strokeservice"),
                     listener);
             }
             else
             {
                 host = new ServiceHost(
-                    typeof(StrokeService),
+                    new StrokeService(),
                     new Uri(@"net.pipe://localhost/jalnezo.strokeservice"));
             }
 
@@ -176,6 +176,7 @@ namespace StrokeServiceLib
             try
             {
                 host.Close();
+                (host.SingletonInstance as IDisposable)?.Dispose();
             }
             catch (Exception e)
             {

@@ -25,7 +25,14 @@ namespace Tests.StrokeService
 
         private readonly Process process;
 
-        public StrokeServiceHost()
+        private readonly BlockingCollection<string> output = new BlockingCollection<string>();
+
+        public StrokeServiceHost() : this(true)
+        {
+        }
+
+        // Without apps the host starts with none connected; the app "app" is then only known to the store.
+        internal StrokeServiceHost(bool apps)
         {
             Clean();
             // An event older than the maximum age and a recent one, stored before the service starts.
@@ -38,6 +45,10 @@ namespace Tests.StrokeService
                 this.RecentEvent = new PenEvent { SubscriberId = subscriber.Id, PenSerial = "T-purge", Time = now };
                 store.Insert(this.OldEvent);
                 store.Insert(this.RecentEvent);
+                if (!apps)
+                {
+                    store.Insert(new Subscriber { Name = Prefix + "app" });
+                }
             }
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -57,7 +68,17 @@ namespace Tests.StrokeService
             {
                 throw new InvalidOperationException("the host did not open: " + line);
             }
-            new Thread(() => this.process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            new Thread(() =>
+            {
+                while ((line = this.process.StandardOutput.ReadLine()) != null)
+                {
+                    this.output.Add(line);
+                }
+            }) { IsBackground = true }.Start();
+            if (!apps)
+            {
+                return;
+            }
 
             this.App = this.Subscribe(new Client(Prefix + "app", this.Address));
             this.Producer = this.Subscribe(new Client(Prefix + "producer", this.Address));
@@ -101,6 +122,15 @@ namespace Tests.StrokeService
         {
             this.process.StandardInput.WriteLine(line);
             this.process.StandardInput.Flush();
+        }
+
+        // Returns once the host has read all lines played so far (it answers an unknown line).
+        public void WaitUntilPlayed()
+        {
+            this.Play("played?");
+            while (this.output.TryTake(out string line, 10000) && line != "unknown: played?")
+            {
+            }
         }
 
         // Subscribes the client (again), returns once everything the service sent it so far has arrived.
@@ -152,9 +182,9 @@ namespace Tests.StrokeService
 
         public void Dispose()
         {
-            this.App.Dispose();
-            this.Producer.Dispose();
-            this.Away.Dispose();
+            this.App?.Dispose();
+            this.Producer?.Dispose();
+            this.Away?.Dispose();
             this.Play("quit");
             if (!this.process.WaitForExit(10000))
             {

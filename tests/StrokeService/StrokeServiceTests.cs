@@ -215,4 +215,28 @@ namespace Tests.StrokeService
             }
         }
     }
+
+    // The host has the service, with its driver handlers, from its start: nothing waits for an app's first call.
+    public class StrokeServiceStartTests
+    {
+        [Fact]
+        public void EventsPlayedRightAfterTheStartAreKeptForAKnownAppAndReplayedWhenItSubscribes()
+        {
+            using (var host = new StrokeServiceHost(apps: false))
+            {
+                host.Play("connect T-early ADP_601 7");
+                host.Play("down T-early");
+                host.Play("coord T-early 1.2.3.4 10 20 120");
+                host.Play("up T-early");
+                host.WaitUntilPlayed();
+
+                using (var app = new Client(StrokeServiceHost.Prefix + "app", host.Address))
+                {
+                    app.Proxy.Subscribe();
+                    var expected = new[] { "connected T-early DP_PEN_TYPE_NEO1 ADP_601 7", "down T-early", "coord T-early 1.2.3.4 10 20 100", "up T-early" };
+                    Assert.Equal(expected, Enumerable.Range(0, 4).Select(i => app.Next("T-early")).ToArray());
+                }
+            }
+        }
+    }
 }
