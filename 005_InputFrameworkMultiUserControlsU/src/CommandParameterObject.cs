@@ -25,7 +25,20 @@ namespace InputFramework.MultiUserControls.Utilities
             ParameterObject = parameterObject;
         }
 
+        /// <summary>
+        /// Parameter of a command a control invoked: deviceOrEventArgs is the invoking device or
+        /// the input event (e.g. TouchEventArgs) whose device it takes; target is the command
+        /// target, if the control has one.
+        /// </summary>
+        public CommandParameterObject(object deviceOrEventArgs, object target, object parameterObject)
+            : this(GetDevice(deviceOrEventArgs), parameterObject)
+        {
+            Target = target;
+        }
+
         public object Device { get; }
+
+        public object Target { get; }
 
         public object ParameterObject { get; }
 
@@ -33,5 +46,10 @@ namespace InputFramework.MultiUserControls.Utilities
         /// The parameter as text, e.g. a bound pen id 5 gives "5"; null without a parameter.
         /// </summary>
         public string Parameter => ParameterObject?.ToString();
+
+        private static object GetDevice(object deviceOrEventArgs)
+        {
+            return deviceOrEventArgs is System.Windows.Input.InputEventArgs args ? args.Device : deviceOrEventArgs;
+        }
     }
 }

@@ -21,6 +21,11 @@ namespace InputFramework.MultiUserControls.Utilities
             CanExecuteTargets += canExecute;
         }
 
+        public DelegateCommand(DelegateCommandChangedNotifyer notifyer)
+        {
+            notifyer.Notify += RaiseCanExecuteChanged;
+        }
+
         public event Action<CommandParameterObject> ExecuteTargets;
 
         public event Func<CommandParameterObject, bool> CanExecuteTargets;

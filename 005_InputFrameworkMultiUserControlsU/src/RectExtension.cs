@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Media;
 
 namespace InputFramework.MultiUserControls.Utilities
 {
@@ -18,6 +20,51 @@ namespace InputFramework.MultiUserControls.Utilities
                 rectangle.BottomRight,
                 rectangle.BottomLeft
             };
+        }
+
+        /// <summary>
+        /// The rectangle grown by the amount on every side (shrunk for a negative amount, down to
+        /// zero size); an empty rectangle stays empty.
+        /// </summary>
+        public static Rect Expand(this Rect rectangle, double amount)
+        {
+            if (rectangle.IsEmpty)
+            {
+                return rectangle;
+            }
+
+            return new Rect(
+                rectangle.X - amount,
+                rectangle.Y - amount,
+                Math.Max(0, rectangle.Width + 2 * amount),
+                Math.Max(0, rectangle.Height + 2 * amount));
+        }
+
+        /// <summary>
+        /// Whether position and size of both rectangles differ by at most the tolerance.
+        /// </summary>
+        public static bool IsApproximatelyTheSame(this Rect rectangle, Rect other, double tolerance)
+        {
+            if (rectangle.IsEmpty || other.IsEmpty)
+            {
+                return rectangle.IsEmpty && other.IsEmpty;
+            }
+
+            return DoubleUtil.IsApproximatelyTheSame(rectangle.X, other.X, tolerance)
+                && DoubleUtil.IsApproximatelyTheSame(rectangle.Y, other.Y, tolerance)
+                && DoubleUtil.IsApproximatelyTheSame(rectangle.Width, other.Width, tolerance)
+                && DoubleUtil.IsApproximatelyTheSame(rectangle.Height, other.Height, tolerance);
+        }
+
+        /// <summary>
+        /// The matrix that scales and moves the rectangle onto the target rectangle. A side of
+        /// zero length keeps its scale 1.
+        /// </summary>
+        public static Matrix GetTransformationToFit(this Rect rectangle, Rect target)
+        {
+            double scaleX = DoubleUtil.IsValidNumberAndNotZero(rectangle.Width) ? target.Width / rectangle.Width : 1;
+            double scaleY = DoubleUtil.IsValidNumberAndNotZero(rectangle.Height) ? target.Height / rectangle.Height : 1;
+            return new Matrix(scaleX, 0, 0, scaleY, target.X - rectangle.X * scaleX, target.Y - rectangle.Y * scaleY);
         }
     }
 }

@@ -62,6 +62,15 @@ namespace InputFramework.MultiUserControls.Utilities
         }
 
         /// <summary>
+        /// Awaits the task on a pool thread, so its completion is not queued on the caller's
+        /// (UI) thread first; exceptions from the task surface to the caller.
+        /// </summary>
+        public static Task AwaitInSeparateThreadAsync(this Task task)
+        {
+            return Task.Run(async () => await task.ConfigureAwait(false));
+        }
+
+        /// <summary>
         /// Lets the task run on without blocking the caller; its outcome is not observed.
         /// </summary>
         public static void BeginAwaitInSeparateThread(this Task task)

@@ -216,7 +216,7 @@ namespace Qualadex
             // A null Session compares as not false, so no menu opens.
             if (!_pageManager.OverviewModeEnabled && Session?.IsReadOnly == false)
 			{
-				ToolMenu.ToolMenu toolMenu = uxToolMenuCanvas.CreateToolMenu(e.PointScreen, e.Device, isLongTap: true);
+				ToolMenu.ToolMenu toolMenu = uxToolMenuCanvas.CreateToolMenu(e.PointScreen, e.Device, showMenu: true);
 
                 // Capturing the subtree sends the rest of this contact to the new menu.
                 if (toolMenu != null)
@@ -358,7 +358,7 @@ namespace Qualadex
 				 !_pageManagerInitializing)
 			{
 				this.HistoryManager.HistoryRegionManager.UpdateRegions(false);
-				this.HistoryManager.HistoryRegionManager.ShowAll(refreshUndoRedoToolbarStates: true);
+				this.HistoryManager.HistoryRegionManager.ShowAll(onlyVisibleOnes: true);
 			}
 			
 			// The flag is cleared after every completed animation, so only the first completion
@@ -388,7 +388,7 @@ namespace Qualadex
 					else
 					{
 						this.HistoryManager.HistoryRegionManager.UpdateRegions(false);
-						this.HistoryManager.HistoryRegionManager.ShowAll(refreshUndoRedoToolbarStates: true);
+						this.HistoryManager.HistoryRegionManager.ShowAll(onlyVisibleOnes: true);
                         this.uxToolMenuCanvas.ShowOpenToolMenuButton = this.MayShowOpenToolMenuButton;
                     }
 

@@ -1,6 +1,7 @@
-// Stand-in for the framework's device layer: the real facade loads the Evmetix digital-pen driver
-// and the pointer/mouse device drivers for a window. There are no such devices here, so loading
-// only writes a trace line naming the driver.
+// The framework's device layer entry: loads the device drivers for a window. The Evmetix
+// digital-pen driver is hardware that is not here, so loading it only writes a trace line. The
+// pointer and mouse drivers work over WPF's own mouse, pen and touch input (WindowPointerDriver):
+// their devices are announced by WPFTouchPointDevice.DeviceAdded and listed in WPFTouchPointDevice.Devices.
 using System.Diagnostics;
 using System.Windows;
 
@@ -15,7 +16,8 @@ namespace InputFramework
 
         public void LoadPointerDeviceAndMouseDeviceDrivers(Window window)
         {
-            Trace.WriteLine("InputFramework stand-in: no pointer or mouse device driver to load for " + window.Title);
+            new WindowPointerDriver(window);
+            Trace.WriteLine("InputFramework: pointer and mouse device drivers loaded for " + window.Title);
         }
     }
 }

@@ -2,6 +2,7 @@ using InputFramework.MultiUserControls.Collaboration;
 using InputFramework.MultiUserControls.Utilities;
 using InputFramework.MultiUserControls.Controls;
 using InputFramework;
+using InputFramework.WPFDevices;
 using System.Windows;
 
 namespace Qualadex.UndoRedo.Regioning

@@ -1,0 +1,33 @@
+using System;
+
+namespace InputFramework.MultiUserControls.Utilities
+{
+    public static class DoubleUtil
+    {
+        /// <summary>
+        /// Values closer than this count as the same.
+        /// </summary>
+        public const double DefaultTolerance = 1e-9;
+
+        /// <summary>
+        /// Neither NaN nor infinite.
+        /// </summary>
+        public static bool IsValidNumber(double value)
+        {
+            return !double.IsNaN(value) && !double.IsInfinity(value);
+        }
+
+        /// <summary>
+        /// Neither NaN nor infinite nor (approximately) zero, so it can be divided by.
+        /// </summary>
+        public static bool IsValidNumberAndNotZero(double value)
+        {
+            return IsValidNumber(value) && !IsApproximatelyTheSame(value, 0);
+        }
+
+        public static bool IsApproximatelyTheSame(double value1, double value2, double tolerance = DefaultTolerance)
+        {
+            return Math.Abs(value1 - value2) <= tolerance;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Authentication
+{
+    /// <summary>
+    /// The states and sign-in APIs of a user's login.
+    /// </summary>
+    public static class Login
+    {
+        public enum LoginStates
+        {
+            LoggedOut,
+            LoggedIn
+        }
+
+        /// <summary>
+        /// The API a user signed in with; None while logged out. The sign-in APIs come with the
+        /// sign-in service, which cannot be had.
+        /// </summary>
+        public enum LoginApis
+        {
+            None
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using InputFramework.MultiUserControls.Utilities;
+
+namespace Authentication
+{
+    /// <summary>
+    /// The user's sign-in state, shared by the app (Singleton&lt;UserAuthentication&gt;.Instance, or
+    /// UserAuthentication.Instance through the base class).
+    /// The sign-in service cannot be had: the client starts logged out and nothing here logs it
+    /// in, so the state below stays that of a logged-out user; the licence state is the app's own
+    /// licence check.
+    /// </summary>
+    public class UserAuthentication : Singleton<UserAuthentication>
+    {
+        public UserAuthentication()
+        {
+            this.Status = Login.LoginStates.LoggedOut;
+            this.LoginApi = Login.LoginApis.None;
+            this.OrganizationPolicies = OrganizationPolicies.None;
+        }
+
+        public Login.LoginStates Status { get; private set; }
+
+        /// <summary>
+        /// The API the user signed in with.
+        /// </summary>
+        public Login.LoginApis LoginApi { get; private set; }
+
+        /// <summary>
+        /// Whether the app may be used with full rights: set from the app's licence check at start
+        /// (a sign-in whose account holds a valid licence would set it too).
+        /// </summary>
+        public bool IsLicenseValid { get; set; }
+
+        /// <summary>
+        /// A guest has not signed in with an account.
+        /// </summary>
+        public bool IsGuest
+        {
+            get
+            {
+                return this.Status != Login.LoginStates.LoggedIn;
+            }
+        }
+
+        /// <summary>
+        /// The policies of the signed-in user's organisation.
+        /// </summary>
+        public OrganizationPolicies OrganizationPolicies { get; private set; }
+    }
+}

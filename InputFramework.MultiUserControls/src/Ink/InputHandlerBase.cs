@@ -1,0 +1,32 @@
+using System.Windows.Input;
+using InputFramework.MultiUserControls.Controls;
+using InputFramework.WPFDevices;
+
+namespace InputFramework.MultiUserControls.Ink
+{
+    /// <summary>
+    /// Handles the down/move/up of one input device on the ink canvases of an InkInputManager.
+    /// </summary>
+    public abstract class InputHandlerBase
+    {
+        protected InputHandlerBase(WPFTouchPointDevice device)
+        {
+            this.Device = device;
+        }
+
+        public WPFTouchPointDevice Device { get; }
+
+        /// <summary>
+        /// True between the device's down on a canvas and its up (or a cancel).
+        /// </summary>
+        public bool IsDown { get; protected set; }
+
+        internal abstract void HandleDown(InkCanvas canvas, TouchEventArgs e);
+
+        internal abstract void HandleMove(InkCanvas canvas, TouchEventArgs e);
+
+        internal abstract void HandleUp(InkCanvas canvas, TouchEventArgs e);
+
+        internal abstract void HandleCancel();
+    }
+}

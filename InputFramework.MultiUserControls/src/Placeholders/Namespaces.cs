@@ -1,0 +1,30 @@
+// Namespaces of the framework that Qualadex imports but takes no type from. A namespace exists in
+// an assembly only through a type, so each holds one internal placeholder type, used by nothing.
+
+namespace InputFramework.MultiUserControls.Behaviors.PreProcessing
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.Collaboration
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.Interfaces
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.Touch
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}

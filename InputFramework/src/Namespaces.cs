@@ -1,0 +1,23 @@
+// Namespaces of the framework's device layer that Paper imports (011 FilterPanel.xaml.cs) but
+// takes no type from. A namespace exists in an assembly only with a type in it, so each holds
+// one empty internal marker.
+namespace InputFramework.Input
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace InputFramework.Pen
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace InputFramework.Touch
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -1,0 +1,94 @@
+// Stand-in for the collaboration server's image store (the server is not rebuilt): an HTTP server
+// on a free 127.0.0.1 port that keeps each image put to /documents/<id>/images/<name> in memory
+// (201 Created) and serves it back on GET (404 when unknown).
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+
+namespace CollaborationServer
+{
+    public class ImageStoreServer : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly ConcurrentDictionary<string, byte[]> _images = new ConcurrentDictionary<string, byte[]>();
+
+        public ImageStoreServer()
+        {
+            var freePort = new TcpListener(IPAddress.Loopback, 0);
+            freePort.Start();
+            int port = ((IPEndPoint)freePort.LocalEndpoint).Port;
+            freePort.Stop();
+
+            this.Address = "http://127.0.0.1:" + port + "/";
+            _listener.Prefixes.Add(this.Address);
+            _listener.Start();
+            Task.Run(ServeAsync);
+        }
+
+        /// <summary>
+        /// The server's base address, e.g. for the CollaborationServer setting.
+        /// </summary>
+        public string Address { get; }
+
+        /// <summary>
+        /// The images stored, by path (e.g. "/documents/d1/images/x.png").
+        /// </summary>
+        public ConcurrentDictionary<string, byte[]> Images
+        {
+            get
+            {
+                return _images;
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+
+        private async Task ServeAsync()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await _listener.GetContextAsync();
+                }
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
+                {
+                    return;
+                }
+
+                var request = context.Request;
+                var response = context.Response;
+                string path = request.Url.AbsolutePath;
+                if (!path.StartsWith("/documents/") || !path.Contains("/images/"))
+                {
+                    response.StatusCode = 404;
+                }
+                else if (request.HttpMethod == "PUT")
+                {
+                    using (var body = new MemoryStream())
+                    {
+                        await request.InputStream.CopyToAsync(body);
+                        _images[path] = body.ToArray();
+                    }
+                    response.StatusCode = 201;
+                }
+                else if (request.HttpMethod == "GET" && _images.TryGetValue(path, out byte[] image))
+                {
+                    await response.OutputStream.WriteAsync(image, 0, image.Length);
+                }
+                else
+                {
+                    response.StatusCode = request.HttpMethod == "GET" ? 404 : 405;
+                }
+                response.Close();
+            }
+        }
+    }
+}
