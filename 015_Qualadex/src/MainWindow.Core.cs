@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
@@ -13,16 +12,17 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using System.Xml.Linq;
 using Authentication;
 using InputFramework;
 using InputFramework.MultiUserControls;
+using InputFramework.MultiUserControls.Dialogs;
 using InputFramework.MultiUserControls.Ink;
 using InputFramework.MultiUserControls.Ink.Tools.Select;
 using InputFramework.MultiUserControls.SystemInfo;
 using InputFramework.MultiUserControls.Utilities;
 using InputFramework.WPFDevices;
 using InputFramework.WPFDevices.PreProcessing;
+using InterchangeFormat.Sketch;
 using Licensing;
 using LicProtector;
 using Qualadex.AppMenu;
@@ -110,12 +110,6 @@ namespace Qualadex
         private Point _lastSingleTapPosition;
         private string _currentFilePath;
 
-        /// <summary>
-        /// Name of the document entry of a .sketch package; the package also holds "thumbnail.png".
-        /// </summary>
-        private const string SessionEntryName = "session.xml";
-        private const string ThumbnailEntryName = "thumbnail.png";
-
         #endregion Fields
 
         #region Constructor
@@ -177,6 +171,7 @@ namespace Qualadex
             openToolMenuButton.ToolTip = Qualadex.Resources.i18n.Tx.ToolMenuCanvas_ToolTip_Open_tool_menu;
             this.uxPageQuickAccess.SizeChanged += (s, e) => this.UpdateQuickAccessBarPosition();
             this.SizeChanged += (s, e) => this.UpdateQuickAccessBarPosition();
+            this.AddDocumentButtons();
         }
 
         #endregion Constructor
@@ -270,6 +265,8 @@ namespace Qualadex
             this.ViewModel.PropertyChanged += this.OnDocumentPropertyChanged;
             this.ViewModel.Connect(this.uxInkCanvas, _pageManager);
             this.Session.SessionModel.WhiteboardModel.Strokes.CollectionChanged += (s, e) => _documentModified = true;
+            this.Session.SessionModel.WhiteboardModel.Content.CollectionChanged += (s, e) => _documentModified = true;
+            this.Session.SessionModel.WhiteboardModel.BackgroundContent.CollectionChanged += (s, e) => _documentModified = true;
 
             _overviewMode = new OverviewMode();
             this.uxApplicationGrid.Children.Insert(this.uxApplicationGrid.Children.IndexOf(this.uxInkCanvas) + 1, _overviewMode);
@@ -280,6 +277,7 @@ namespace Qualadex
             this.ApplyViewTransform();
             this.uxInkCanvas.InnerRenderTransformChanged += (s, e) => this.ApplyViewTransform();
             this.uxBackgroundLayer.ItemsSource = this.ViewModel.BackgroundContent;
+            this.uxContentLayer.ItemsSource = this.ViewModel.Content;
             this.uxStrokeDebugView.Strokes = () => this.Session.SessionModel.WhiteboardModel.Strokes;
             this.UpdatePageBackground();
 
@@ -293,6 +291,17 @@ namespace Qualadex
                 GetVisibleRect = this.GetVisibleRect,
                 CurrentDocument = this.ViewModel
             };
+            // A drag of a selection asks the adapter for its strategy; the adapter reads the adorner's selection as a
+            // SketchSelection (the framework's select tool selects strokes, no content elements).
+            SelectAdorner.GetSnappingController = adorner =>
+            {
+                if (adorner.Selection is System.Windows.Ink.StrokeCollection strokes)
+                {
+                    adorner.Selection = new SketchSelection(strokes, Enumerable.Empty<ContentVM>());
+                }
+                return _snappingAdapter.GetSnappingController(adorner);
+            };
+            SelectAdorner.GetDropFittingStrategy = _snappingAdapter.GetDropFittingStrategy;
 
             // Options
             this.OptionsViewModel = new OptionsViewModel(this.IsWallWindow);
@@ -405,6 +414,7 @@ namespace Qualadex
             this.uxPageBackgroundBrush.Transform = view;
             this.uxPageFrameBrush.Transform = view;
             this.uxBackgroundLayer.ViewTransform = view;
+            this.uxContentLayer.RenderTransform = view;
             this.uxTextInputIndicator.ViewTransform = view;
             this.uxQuadTreeDebugView.ViewTransform = view;
             this.uxStrokeDebugView.ViewTransform = view;
@@ -715,6 +725,39 @@ namespace Qualadex
         #region Save and load
 
         /// <summary>
+        /// The file type of Sketch documents in the file dialogs.
+        /// </summary>
+        private static readonly FileDialogFilter SketchFileFilter = new FileDialogFilter(SketchFile.Extension, "Sketch document", "*." + SketchFile.Extension);
+
+        /// <summary>
+        /// The app menu's document entries, at the start of the quick access bar: New, Open, Save (quick save)
+        /// and Save as.
+        /// </summary>
+        private void AddDocumentButtons()
+        {
+            var entries = new[]
+            {
+                Tuple.Create(InputFramework.MultiUserControls.Resources.i18n.CommonTx.Menu_New, InputFramework.MultiUserControls.Resources.i18n.CommonTx.Menu_ToolTip_Create_a_new_document,
+                    new DelegateCommand(p => this.StartNewSession())),
+                Tuple.Create(InputFramework.MultiUserControls.Resources.i18n.CommonTx.Menu_Open, InputFramework.MultiUserControls.Resources.i18n.CommonTx.Menu_ToolTip_Open_an_existing_document,
+                    new DelegateCommand(p => this.StartOpenSession())),
+                Tuple.Create("Save", InputFramework.MultiUserControls.Resources.i18n.CommonTx.QuickAccessBar_Save_Quick_save_of_the_current_document,
+                    new DelegateCommand(p => this.StartQuickSave())),
+                Tuple.Create(InputFramework.MultiUserControls.Resources.i18n.CommonTx.Menu_Save_as, InputFramework.MultiUserControls.Resources.i18n.CommonTx.Menu_ToolTip_Save_document_as,
+                    new DelegateCommand(p => this.StartSaveSession().Forget()))
+            };
+            for (int i = 0; i < entries.Length; i++)
+            {
+                this.uxPageQuickAccess.Children.Insert(i, new System.Windows.Controls.Button
+                {
+                    Content = entries[i].Item1,
+                    ToolTip = entries[i].Item2,
+                    Command = entries[i].Item3
+                });
+            }
+        }
+
+        /// <summary>
         /// Asks to save unsaved changes before the command replaces or closes the document; false when the user cancels.
         /// </summary>
         private async Task<bool> CheckToContinueBeforeClosingSession(AppMenuCommands command)
@@ -738,6 +781,55 @@ namespace Qualadex
         }
 
         /// <summary>
+        /// Replaces the document by an empty one, once unsaved changes are saved or given up.
+        /// </summary>
+        private async void StartNewSession()
+        {
+            if (!await this.CheckToContinueBeforeClosingSession(AppMenuCommands.New))
+            {
+                return;
+            }
+
+            this.ReplaceDocument(new SessionModel());
+            _currentFilePath = null;
+            this.Session.IsRemote = false;
+            this.Session.SessionDisplayName = "Sketch";
+            this.UpdateTitleBarInfoText();
+        }
+
+        /// <summary>
+        /// Asks for a .sketch file and opens it, once unsaved changes are saved or given up.
+        /// </summary>
+        private async void StartOpenSession()
+        {
+            if (!await this.CheckToContinueBeforeClosingSession(AppMenuCommands.Open))
+            {
+                return;
+            }
+
+            var dialog = new FileDialog(FileDialogMode.Open, InputFramework.MultiUserControls.Resources.i18n.CommonTx.Menu_Open, this.GetFileDialogPosition())
+            {
+                DefaultExtension = SketchFile.Extension,
+                InitialDirectory = this.Folders.CurrentFolder,
+                Filters = new List<FileDialogFilter> { SketchFileFilter }
+            };
+            string path = dialog.ShowDialog();
+            if (path == null)
+            {
+                return;
+            }
+
+            try
+            {
+                await this.DoLoadSession(path, null, null, null);
+            }
+            catch (Exception ex)
+            {
+                await this.DisplayLoadSessionExceptionAsync(ex, Path.GetFileName(path));
+            }
+        }
+
+        /// <summary>
         /// Saves to the file the document came from or was last saved to; asks for a file the first time.
         /// </summary>
         private async void StartQuickSave()
@@ -756,20 +848,21 @@ namespace Qualadex
         /// </summary>
         private async Task StartSaveSession()
         {
-            var dialog = new Microsoft.Win32.SaveFileDialog
+            var dialog = new FileDialog(FileDialogMode.Save, InputFramework.MultiUserControls.Resources.i18n.CommonTx.Menu_Save_as, this.GetFileDialogPosition(), false)
             {
-                DefaultExt = ".sketch",
-                Filter = "Sketch document (*.sketch)|*.sketch",
+                DefaultExtension = SketchFile.Extension,
                 InitialDirectory = this.Folders.CurrentFolder ?? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
-                FileName = Path.GetFileName(_currentFilePath ?? this.Session.SessionDisplayName + ".sketch")
+                DefaultFileName = Path.GetFileName(_currentFilePath ?? this.Session.SessionDisplayName + "." + SketchFile.Extension),
+                Filters = new List<FileDialogFilter> { SketchFileFilter }
             };
-            if (dialog.ShowDialog(this) != true)
+            string path = dialog.ShowDialog();
+            if (path == null)
             {
                 return;
             }
 
-            this.Folders.TrySetCurrentFolderFromPathToFile(dialog.FileName);
-            await this.SaveSessionWithFeedbackAsync(dialog.FileName);
+            this.Folders.TrySetCurrentFolderFromPathToFile(path);
+            await this.SaveSessionWithFeedbackAsync(path);
         }
 
         private async Task SaveSessionWithFeedbackAsync(string path)
@@ -779,8 +872,8 @@ namespace Qualadex
                 using (this.ShowProcessingFeedback())
                 {
                     byte[] thumbnail = this.RenderThumbnail();
-                    XDocument document = this.WriteSession();
-                    await Task.Run(() => WriteSketchPackage(path, document, thumbnail));
+                    SketchDocument document = SketchFile.ToDocument(this.Session.SessionModel);
+                    await Task.Run(() => SketchFile.Save(path, document, thumbnail));
                 }
                 _currentFilePath = path;
                 _documentModified = false;
@@ -795,51 +888,8 @@ namespace Qualadex
         }
 
         /// <summary>
-        /// A .sketch package is a zip with the document (session.xml) and a picture of the canvas (thumbnail.png).
+        /// The picture of the board stored as thumbnail.png in a .sketch package.
         /// </summary>
-        private static void WriteSketchPackage(string path, XDocument document, byte[] thumbnail)
-        {
-            string temporaryPath = path + ".saving";
-            using (var archive = ZipFile.Open(temporaryPath, ZipArchiveMode.Create))
-            {
-                using (Stream stream = archive.CreateEntry(SessionEntryName).Open())
-                {
-                    document.Save(stream);
-                }
-                using (Stream stream = archive.CreateEntry(ThumbnailEntryName).Open())
-                {
-                    stream.Write(thumbnail, 0, thumbnail.Length);
-                }
-            }
-            if (File.Exists(path))
-            {
-                File.Delete(path);
-            }
-            File.Move(temporaryPath, path);
-        }
-
-        /// <summary>
-        /// The document as XML: page layout, background and the strokes with their points.
-        /// </summary>
-        private XDocument WriteSession()
-        {
-            SessionModel model = this.Session.SessionModel;
-            var root = new XElement("Sketch",
-                new XAttribute("PageWidth", model.PageWidth),
-                new XAttribute("PageHeight", model.PageHeight),
-                new XAttribute("HorizontalPages", model.HorizontalPages),
-                new XAttribute("VerticalPages", model.VerticalPages),
-                new XElement("PageBackground", model.PageBackgroundUrl ?? string.Empty),
-                new XElement("Pages", model.Pages.Select(p => new XElement("Page", new XAttribute("Row", p.Row), new XAttribute("Column", p.Column)))),
-                new XElement("Strokes", model.WhiteboardModel.Strokes.Select(s => new XElement("Stroke",
-                    new XAttribute("Id", s.Id),
-                    new XAttribute("Color", s.Color ?? string.Empty),
-                    new XAttribute("Width", s.StrokeWidth),
-                    new XAttribute("Transformation", s.Transformation.ToString(System.Globalization.CultureInfo.InvariantCulture)),
-                    string.Join(" ", s.Points.Select(p => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", p.X, p.Y, p.PressureFactor)))))));
-            return new XDocument(root);
-        }
-
         private byte[] RenderThumbnail()
         {
             int width = Math.Max(1, (int)this.uxApplicationGrid.ActualWidth);
@@ -856,24 +906,20 @@ namespace Qualadex
         }
 
         /// <summary>
-        /// Opens a document: a .sketch file replaces the strokes, pages and background of the session; a remote
-        /// document (sketch URL) joins the session to it, keeping the images and messages not yet sent.
+        /// Opens a document: a .sketch file replaces the pages, strokes, elements and background of the session; a
+        /// remote document (sketch URL) joins the session to it, keeping the images and messages not yet sent.
         /// </summary>
         private async Task DoLoadSession(string url, SecureString password, List<Uri> inFlightImages, List<object> unsentMessages)
         {
             if (File.Exists(url))
             {
-                XDocument document;
+                SessionModel loaded;
                 using (this.ShowProcessingFeedback())
                 {
-                    document = await Task.Run(() => ReadSketchPackage(url));
+                    loaded = await Task.Run(() => SketchFile.Load(url));
                 }
-                // The loaded strokes are known to the history but not undoable.
-                _historyManager.Unregister();
-                this.ReadSession(document);
-                _historyManager.Register(this.Session.SessionModel.WhiteboardModel);
+                this.ReplaceDocument(loaded);
                 _currentFilePath = url;
-                _documentModified = false;
                 this.Folders.TrySetCurrentFolderFromPathToFile(url);
                 this.Session.IsRemote = false;
                 this.Session.SessionDisplayName = Path.GetFileNameWithoutExtension(url);
@@ -886,66 +932,64 @@ namespace Qualadex
                 this.Session.IsRemote = true;
                 this.Session.Password = password;
                 this.Session.SessionDisplayName = documentUrl.DocumentId;
+                // A change the adapter cannot merge reloads the document (UpdateRemoteSession).
+                this.RemoteSketchAdapter.ReloadRequired += (s, e) => this.UpdateRemoteSession().Forget();
+                await this.RemoteSketchAdapter.OpenAsync(this.Session.SessionModel.WhiteboardModel);
             }
             this.UpdateTitleBarInfoText();
         }
 
-        private static XDocument ReadSketchPackage(string path)
+        /// <summary>
+        /// Puts the source's page grid, pages, strokes, elements and background into the open session. The
+        /// history starts anew: what the document holds is known to it but not undoable.
+        /// </summary>
+        private void ReplaceDocument(SessionModel source)
         {
-            using (var archive = ZipFile.OpenRead(path))
+            SessionModel model = this.Session.SessionModel;
+            _historyManager.Unregister();
+
+            model.PageWidth = source.PageWidth;
+            model.PageHeight = source.PageHeight;
+            model.HorizontalPages = source.HorizontalPages;
+            model.VerticalPages = source.VerticalPages;
+
+            // The view model keeps the model's pages; like a new document, a document has at least one page.
+            this.ViewModel.Pages.Clear();
+            foreach (PageModel page in source.Pages)
             {
-                ZipArchiveEntry entry = archive.GetEntry(SessionEntryName) ?? throw new InvalidDataException("The file is no Sketch document: " + path);
-                using (Stream stream = entry.Open())
-                {
-                    return XDocument.Load(stream);
-                }
+                this.ViewModel.Pages.Add(new PageVM(page));
             }
+            if (this.ViewModel.Pages.Count == 0)
+            {
+                this.ViewModel.Pages.Add(new PageVM(0, 0));
+            }
+
+            ReplaceItems(model.WhiteboardModel.Strokes, source.WhiteboardModel.Strokes);
+            ReplaceItems(model.WhiteboardModel.Content, source.WhiteboardModel.Content);
+            ReplaceItems(model.WhiteboardModel.BackgroundContent, source.WhiteboardModel.BackgroundContent);
+            _historyManager.Register(model.WhiteboardModel);
+
+            model.PageBackgroundUrl = source.PageBackgroundUrl;
+            if (source.PageBackgroundUrl != null)
+            {
+                this.ViewModel.SetPageBackgroundAsync(new Uri(source.PageBackgroundUrl, UriKind.RelativeOrAbsolute)).Forget();
+            }
+
+            this.ViewModel.CurrentPage = this.ViewModel.OrderedPages.First();
+            _documentModified = false;
         }
 
-        private void ReadSession(XDocument document)
+        private static void ReplaceItems<T>(ICollection<T> target, IEnumerable<T> items)
         {
-            var culture = System.Globalization.CultureInfo.InvariantCulture;
-            SessionModel model = this.Session.SessionModel;
-            XElement root = document.Root;
-
-            model.WhiteboardModel.Strokes.Clear();
-            foreach (XElement element in root.Element("Strokes").Elements("Stroke"))
+            target.Clear();
+            foreach (T item in items.ToList())
             {
-                var stroke = new SimpleStrokeModel
-                {
-                    Id = (string)element.Attribute("Id"),
-                    Color = (string)element.Attribute("Color"),
-                    StrokeWidth = (double)element.Attribute("Width"),
-                    Transformation = Matrix.Parse((string)element.Attribute("Transformation")),
-                    Points = new System.Collections.ObjectModel.ObservableCollection<SerializableStylusPoint>(
-                        element.Value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(p =>
-                        {
-                            string[] values = p.Split(',');
-                            return new SerializableStylusPoint(new System.Windows.Input.StylusPoint(
-                                double.Parse(values[0], culture), double.Parse(values[1], culture), float.Parse(values[2], culture)));
-                        }))
-                };
-                model.WhiteboardModel.Strokes.Add(stroke);
-            }
-
-            foreach (XElement page in root.Element("Pages").Elements("Page"))
-            {
-                var pageVM = new PageVM((int)page.Attribute("Row"), (int)page.Attribute("Column"));
-                if (!this.ViewModel.Pages.Contains(pageVM))
-                {
-                    this.ViewModel.Pages.Add(pageVM);
-                }
-            }
-
-            string background = (string)root.Element("PageBackground");
-            if (!string.IsNullOrEmpty(background))
-            {
-                this.ViewModel.SetPageBackgroundAsync(new Uri(background)).Forget();
+                target.Add(item);
             }
         }
 
         /// <summary>
-        /// Marks the model dirty for the autosave, which writes it to the autosave folder once a minute.
+        /// Writes the document to the autosave folder once a minute, when pens or touches were used since the last time.
         /// </summary>
         private async void OnAutosaveTimerTick(object sender, EventArgs e)
         {
@@ -962,8 +1006,8 @@ namespace Qualadex
             {
                 Directory.CreateDirectory(folder);
                 byte[] thumbnail = this.RenderThumbnail();
-                XDocument document = this.WriteSession();
-                await Task.Run(() => WriteSketchPackage(Path.Combine(folder, "autosave.sketch"), document, thumbnail));
+                SketchDocument document = SketchFile.ToDocument(this.Session.SessionModel);
+                await Task.Run(() => SketchFile.Save(Path.Combine(folder, "autosave." + SketchFile.Extension), document, thumbnail));
             }
             catch (Exception ex)
             {

@@ -1,11 +1,16 @@
-// Stand-in for the collaboration server's image store (the server is not rebuilt): an HTTP server
-// on a free 127.0.0.1 port that keeps each image put to /documents/<id>/images/<name> in memory
-// (201 Created) and serves it back on GET (404 when unknown).
+// Stand-in for the collaboration server (the server is not rebuilt): an HTTP server on a free
+// 127.0.0.1 port that keeps each image put to /documents/<id>/images/<name> in memory
+// (201 Created) and serves it back on GET (404 when unknown), and relays the change messages of a
+// document among its clients: POST /documents/<id>/messages appends the body (one JSON message)
+// to the document's list, GET /documents/<id>/messages?from=<index> answers the messages from
+// that index on as a JSON array.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace CollaborationServer
@@ -14,6 +19,7 @@ namespace CollaborationServer
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, byte[]> _images = new ConcurrentDictionary<string, byte[]>();
+        private readonly ConcurrentDictionary<string, List<string>> _messages = new ConcurrentDictionary<string, List<string>>();
 
         public ImageStoreServer()
         {
@@ -66,7 +72,11 @@ namespace CollaborationServer
                 var request = context.Request;
                 var response = context.Response;
                 string path = request.Url.AbsolutePath;
-                if (!path.StartsWith("/documents/") || !path.Contains("/images/"))
+                if (path.StartsWith("/documents/") && path.EndsWith("/messages"))
+                {
+                    await RelayAsync(path, request, response);
+                }
+                else if (!path.StartsWith("/documents/") || !path.Contains("/images/"))
                 {
                     response.StatusCode = 404;
                 }
@@ -88,6 +98,43 @@ namespace CollaborationServer
                     response.StatusCode = request.HttpMethod == "GET" ? 404 : 405;
                 }
                 response.Close();
+            }
+        }
+
+        /// <summary>
+        /// Appends a posted message to the document's list, or answers the list from ?from= on.
+        /// </summary>
+        private async Task RelayAsync(string path, HttpListenerRequest request, HttpListenerResponse response)
+        {
+            List<string> messages = _messages.GetOrAdd(path, p => new List<string>());
+            if (request.HttpMethod == "POST")
+            {
+                string message;
+                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                {
+                    message = await reader.ReadToEndAsync();
+                }
+                lock (messages)
+                {
+                    messages.Add(message);
+                }
+                response.StatusCode = 200;
+            }
+            else if (request.HttpMethod == "GET")
+            {
+                int.TryParse(request.QueryString["from"], out int from);
+                string json;
+                lock (messages)
+                {
+                    json = "[" + string.Join(",", messages.GetRange(Math.Min(Math.Max(0, from), messages.Count), Math.Max(0, messages.Count - Math.Max(0, from)))) + "]";
+                }
+                byte[] body = Encoding.UTF8.GetBytes(json);
+                response.ContentType = "application/json";
+                await response.OutputStream.WriteAsync(body, 0, body.Length);
+            }
+            else
+            {
+                response.StatusCode = 405;
             }
         }
     }

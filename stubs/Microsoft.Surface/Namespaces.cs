@@ -1,20 +1,10 @@
-// Stand-in for the Surface SDK 2.0 (Microsoft.Surface.Presentation, not served). Its callers import
-// these namespaces but use no type from them; a namespace exists in an assembly only through a type,
-// so each holds one internal placeholder type, used by nothing.
+// Stand-in for the Surface SDK 2.0 (Microsoft.Surface.Presentation, not served). XAML names its types through the
+// SDK's XML namespace. Microsoft.Surface.Presentation.Input is imported by callers that use no type from it; a
+// namespace exists in an assembly only through a type, so it holds one internal placeholder type, used by nothing.
+using System.Windows.Markup;
 
-namespace Microsoft.Surface.Presentation
-{
-    internal static class NamespacePlaceholder
-    {
-    }
-}
-
-namespace Microsoft.Surface.Presentation.Controls
-{
-    internal static class NamespacePlaceholder
-    {
-    }
-}
+[assembly: XmlnsDefinition("http://schemas.microsoft.com/surface/2008", "Microsoft.Surface.Presentation")]
+[assembly: XmlnsDefinition("http://schemas.microsoft.com/surface/2008", "Microsoft.Surface.Presentation.Controls")]
 
 namespace Microsoft.Surface.Presentation.Input
 {

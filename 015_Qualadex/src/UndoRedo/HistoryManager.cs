@@ -31,6 +31,11 @@ namespace Qualadex.UndoRedo
         /// </summary>
         public const double CanUndoRedoChangedDelayInMs = 200.0;
 
+        /// <summary>
+        /// After a user's undo or redo, the step the next one would take stays shown this long.
+        /// </summary>
+        public const double NextStepShowTimeInSeconds = 3.0;
+
         private readonly SketchHistory _history;
         private readonly DispatcherTimer _notificationDelayTimer;
         private SimpleWhiteboardModel _model;
@@ -138,6 +143,10 @@ namespace Qualadex.UndoRedo
         public void ClearHistory()
         {
             _history.ClearHistory();
+            if (HistoryRegionManager?.Clustering != null)
+            {
+                HistoryRegionManager.Clustering.RecalcRegions = true;
+            }
             NotifyCanUndoRedoChanged();
         }
 
@@ -179,7 +188,8 @@ namespace Qualadex.UndoRedo
             {
                 _history.Undo(batch);
                 RefreshTrackedStates();
-                HistoryStepVisualizer?.HideStep(user);
+                RegionsChanged();
+                ShowNextStep(user, false);
             }
             NotifyCanUndoRedoChanged();
         }
@@ -191,7 +201,8 @@ namespace Qualadex.UndoRedo
             {
                 _history.Redo(batch);
                 RefreshTrackedStates();
-                HistoryStepVisualizer?.HideStep(user);
+                RegionsChanged();
+                ShowNextStep(user, true);
             }
             NotifyCanUndoRedoChanged();
         }
@@ -203,6 +214,42 @@ namespace Qualadex.UndoRedo
         {
             _notificationDelayTimer.Stop();
             _notificationDelayTimer.Start();
+        }
+
+        /// <summary>
+        /// Shows the region the user's undo or redo acted in and, for a while, the step the user's
+        /// next undo (or redo) would take; the step shown before is removed.
+        /// </summary>
+        private void ShowNextStep(InteractingUser user, bool redo)
+        {
+            HistoryRegionManager?.Show(user);
+            if (HistoryStepVisualizer == null)
+            {
+                return;
+            }
+
+            HistoryStepVisualizer.HideStep(user);
+            if (redo && CanRedo(user))
+            {
+                HistoryStepVisualizer.ShowRedoStep(user, NextStepShowTimeInSeconds);
+            }
+            else if (!redo && CanUndo(user))
+            {
+                HistoryStepVisualizer.ShowUndoStep(user, NextStepShowTimeInSeconds);
+            }
+        }
+
+        /// <summary>
+        /// The clusters of the clustering technique are built again from the history on the next
+        /// region update, and the users' regions are updated.
+        /// </summary>
+        private void RegionsChanged()
+        {
+            if (HistoryRegionManager?.Clustering != null)
+            {
+                HistoryRegionManager.Clustering.RecalcRegions = true;
+            }
+            HistoryRegionManager?.UpdateRegions();
         }
 
         private PolygonRegion GetRegion(InteractingUser user)
@@ -274,11 +321,32 @@ namespace Qualadex.UndoRedo
                 BeginBatch(user);
             }
             op.History = _history;
+            op.DependentOn = GetAncestorOperation(op);
             _history.AddOperation(op);
             if (ownBatch)
             {
                 EndBatch(user);
             }
+        }
+
+        /// <summary>
+        /// The oldest recorded operation on the same stroke (by Stroke.Id) or the same element: a
+        /// change builds on it, so undoing that operation first undoes the change and redoing the
+        /// change first redoes it (SketchAdvancedBatchOperation).
+        /// </summary>
+        private Operation GetAncestorOperation(Operation op)
+        {
+            var strokeOp = op as IStrokeOperation;
+            var elementOp = op as IElementOperation;
+            foreach (Operation recorded in _history.OperationHistory)
+            {
+                if ((strokeOp != null && (recorded as IStrokeOperation)?.Stroke.Id == strokeOp.Stroke.Id)
+                    || (elementOp != null && (recorded as IElementOperation)?.Element == elementOp.Element))
+                {
+                    return recorded;
+                }
+            }
+            return null;
         }
 
         /// <summary>
@@ -299,7 +367,7 @@ namespace Qualadex.UndoRedo
                 }
             }
 
-            HistoryRegionManager?.UpdateRegions();
+            RegionsChanged();
             NotifyCanUndoRedoChanged();
         }
 

@@ -1,4 +1,4 @@
-// Namespaces of the framework that Qualadex imports but takes no type from. A namespace exists in
+// Namespaces of the framework that Qualadex and Paper import but take no type from. A namespace exists in
 // an assembly only through a type, so each holds one internal placeholder type, used by nothing.
 
 namespace InputFramework.MultiUserControls.Behaviors.PreProcessing
@@ -23,6 +23,13 @@ namespace InputFramework.MultiUserControls.Interfaces
 }
 
 namespace InputFramework.MultiUserControls.Touch
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.Utilities.VisualTree
 {
     internal static class NamespacePlaceholder
     {

@@ -6,5 +6,14 @@ namespace RemoteCollaboration.CollaborationSchema
     public class ImageDefinition : ModelDefinition
     {
         public string Url { get; set; }
+
+        public double Width { get; set; }
+
+        public double Height { get; set; }
+
+        /// <summary>
+        /// The placement: the six values M11, M12, M21, M22, OffsetX, OffsetY of the transformation.
+        /// </summary>
+        public double[] Transformation { get; set; }
     }
 }

@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
 namespace RemoteCollaboration.CollaborationSchema
 {
     /// <summary>
@@ -6,5 +10,12 @@ namespace RemoteCollaboration.CollaborationSchema
     public class ModelDefinition
     {
         public string Id { get; set; }
+
+        /// <summary>
+        /// Fields of a received definition that this client has no property for; they are written
+        /// back unchanged, so a newer client's data survives a round trip through this one.
+        /// </summary>
+        [JsonExtensionData]
+        public IDictionary<string, JToken> _extraData;
     }
 }

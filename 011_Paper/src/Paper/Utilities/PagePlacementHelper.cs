@@ -246,7 +246,7 @@ namespace Paper.Utilities
                 var pageSet = GetPagesWithinRange(topPage, pages);
                 if(pageSet.Count == 0 && pages.Count > 0)
                 {
-                    pageSet = pages;
+                    pageSet = pages.ToList();
                 }
                 result.Add(pageSet);
                 foreach (var page in pageSet)
@@ -369,7 +369,7 @@ namespace Paper.Utilities
             var pageList = new List<PageViewModel>();
             foreach (var page in pages)
             {
-                if (pages != null)
+                if (page != null)
                 {
                     if (page.Center.Y > comparer.Center.Y - (comparer.Height * 0.75))
                     {

@@ -6,8 +6,8 @@ namespace Paper.View
     using Paper;
     using InputFramework.Input;
     using InputFramework.MultiUserControls.Controls;
-    using InputFramework.MultiUserControls.Dialogs.FeedbackWindow;
-    using InputFramework.MultiUserControls.FrameworkNotificationsExtensions;
+    using static InputFramework.MultiUserControls.Dialogs.FeedbackWindow;
+    using static InputFramework.MultiUserControls.FrameworkNotificationsExtensions;
     using InputFramework.MultiUserControls.Utilities;
     using InputFramework.MultiUserControls.Utilities.VisualTree;
     using InputFramework.Pen;
@@ -169,7 +169,7 @@ namespace Paper.View
 
         // Using a DependencyProperty as the backing store for Icon.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty IconProperty =
-            DependencyProperty.Register("Icon", typeof(IconSet), typeof(FilterPanel), new UIPropertyMetadata(null));
+            DependencyProperty.Register("Icon", typeof(IconSet), typeof(FilterPanel), new UIPropertyMetadata(IconSet.Person));
         
         #endregion
 

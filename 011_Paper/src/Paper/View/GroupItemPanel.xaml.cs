@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using InputFramework.MultiUserControls.Utilities;
 using Paper.StreamingPages;
 using Paper.Utilities;
 using Paper.ViewModel;
@@ -37,14 +38,14 @@ namespace Paper.View
             "IsNoFilterGroup",
             typeof(bool),
             typeof(GroupItemPanel),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(false));
 
         public static readonly DependencyProperty IsCursorGroupProperty =
             DependencyProperty.Register(
             "IsCursorGroup",
             typeof(bool),
             typeof(GroupItemPanel),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(false));
 
         public GroupItemPanel()
         {

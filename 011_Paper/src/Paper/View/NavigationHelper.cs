@@ -108,7 +108,7 @@ namespace Paper.View
             this.mainWindow.uxGroupOverviewPanel.uxItemGrid.Children.Clear();
 
             this.mainWindow.uxGroupOverviewPanel.ViewModel = groupViewModel;
-            this.mainWindow.uxGroupOverviewPanel.ReOrderGroup(overviewChange: false, visualChange: true);
+            this.mainWindow.uxGroupOverviewPanel.ReOrderGroup(false, true);
 
             System.Windows.VisualStateManager.GoToElementState(mainWindow.uxGroupOverviewPanel, "Visible", useTransition);
             this.mainWindow.uxGroupOverviewPanel.IsActive = true;
@@ -143,7 +143,7 @@ namespace Paper.View
             // shown and when it is already visible.
             this.mainWindow.uxTempGroupOverviewPanel.uxItemGrid.Children.Clear();
             this.mainWindow.uxTempGroupOverviewPanel.ViewModel = groupViewModel;
-            this.mainWindow.uxTempGroupOverviewPanel.ReOrderGroup(overviewChange: true, visualChange: true);
+            this.mainWindow.uxTempGroupOverviewPanel.ReOrderGroup(true, true);
 
             // If the user clicked the elements on the toolbar,a TempSinglePagePanel is to be closed or TempGroupOverviewPanel is to be Toggled
             if (this.mainWindow.uxTempGroupOverviewPanel.VisibilityState.CurrentState.Name == "Visible")
@@ -413,7 +413,7 @@ namespace Paper.View
                 this.mainWindow.uxTempGroupOverviewPanel.IsActive = true;
                 SetVisibilityOfQuickAccessMenuItems(overviewVisibility: true, groupedByVisibility: false, groupVisibility: false, tempGroupVisibility: true, pageVisibility: false, exitPresentationVisibility: false);
                 SetExpandedOfQuickAccessMenuItems(overviewExpanded: false, groupedByExpanded: false, groupExpanded: false, tempGroupExpanded: true, pageExpanded: false);
-                if (this.mainWindow.uxGroupOverviewPanel.ViewModel != null)
+                if (this.mainWindow.uxTempGroupOverviewPanel.ViewModel != null)
                 {
                     mainWindow.UpdateContextMenuEntries(new List<PageViewModel>(this.mainWindow.uxTempGroupOverviewPanel.ViewModel.Pages));
                 }

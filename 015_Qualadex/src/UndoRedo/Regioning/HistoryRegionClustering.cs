@@ -133,9 +133,9 @@ namespace Qualadex.UndoRedo.Regioning
                 foreach (var operation in _history.OperationHistory)
                 {
                     Rect cRect = operation.GetBounds();
-                    cRect.Inflate(INFLATE_FACTOR, INFLATE_FACTOR);
                     if (cRect != Rect.Empty)
                     {
+                        cRect.Inflate(INFLATE_FACTOR, INFLATE_FACTOR);
                         // Equal rectangles collapse into one key; Rect equality compares the exact
                         // coordinates.
                         if (!theMap.ContainsKey(cRect))

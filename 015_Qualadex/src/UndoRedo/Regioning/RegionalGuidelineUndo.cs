@@ -34,7 +34,7 @@ namespace Qualadex.UndoRedo.Regioning
             // Recomputed on every call because the mapping from screen to inner canvas coordinates
             // can change between calls.
             top = _mainWindow.uxInkCanvas.GetInnerCanvasPositionFromScreen(_mainWindow.uxInkCanvas.PointToScreen(new Point(0, 0)));
-            bottom = _mainWindow.uxInkCanvas.GetInnerCanvasPositionFromScreen(_mainWindow.uxInkCanvas.PointToScreen(new Point(0, _mainWindow.uxInkCanvas.Height)));
+            bottom = _mainWindow.uxInkCanvas.GetInnerCanvasPositionFromScreen(_mainWindow.uxInkCanvas.PointToScreen(new Point(0, _mainWindow.uxInkCanvas.ActualHeight)));
             // The band reaches SLOT_WIDTH_IN_PIXELS to each side of the menu. A menu at X = 500
             // covers X 230 to 770. The 2-unit inset keeps it inside the top and bottom edges.
             var topleft = new Point(position.X - SLOT_WIDTH_IN_PIXELS, top.Y  + 2);

@@ -71,7 +71,7 @@ namespace Qualadex.UndoRedo.Regioning
             MainWindow window = (MainWindow)Application.Current.MainWindow;
             // Touches build the mapping from tracking ID to user; position packets for unmapped
             // IDs are ignored.
-            window.TouchDown += OnPreviewTouchDown;
+            window.PreviewTouchDown += OnPreviewTouchDown;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using InputFramework.MultiUserControls.Controls;
+using InputFramework.MultiUserControls.Input.Snapping;
 using InkCanvas = InputFramework.MultiUserControls.Controls.InkCanvas;
 
 namespace InputFramework.MultiUserControls.Ink.Tools.Select
@@ -14,7 +15,9 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
     /// Shows a selection on its ink canvas (the hull of the selected strokes and a scale handle)
     /// and moves the strokes when dragged. A device other than the selecting one that touches it
     /// grabs the selection: SelectionPreviewGrabbedEvent and SelectionGrabbedEvent are raised and
-    /// that device's select tool takes the selection over.
+    /// that device's select tool takes the selection over. While dragged, the selection's bounds go
+    /// through the application's snapping strategy (GetSnappingController) and, when dropped,
+    /// through its drop fitting strategy (GetDropFittingStrategy).
     /// </summary>
     public class SelectAdorner : Canvas
     {
@@ -29,6 +32,8 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
         private readonly ConvexHull _hull;
         private readonly SelectHandle _scaleHandle;
         private Point? _lastPosition;
+        private ISnappingStrategy _snapping;
+        private Rect _dragBounds;
 
         public SelectAdorner(SelectTool owner, InkCanvas canvas, StrokeCollection strokes)
         {
@@ -64,6 +69,17 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
             add { this.AddHandler(SelectionGrabbedEvent, value); }
             remove { this.RemoveHandler(SelectionGrabbedEvent, value); }
         }
+
+        /// <summary>
+        /// Asked when a drag of the adorner starts: the strategy that places the moved selection's
+        /// bounds, or null (no provider, or snapping off) for a free move.
+        /// </summary>
+        public static Func<SelectAdorner, ISnappingStrategy> GetSnappingController { get; set; }
+
+        /// <summary>
+        /// Asked when a drag ends: the strategy that fits the dropped selection, or null.
+        /// </summary>
+        public static Func<ISnappingStrategy> GetDropFittingStrategy { get; set; }
 
         /// <summary>
         /// The select tool that owns the selection.
@@ -110,6 +126,8 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
             }
 
             this._lastPosition = e.GetTouchPoint(this._canvas.InnerLayer).Position;
+            this._dragBounds = this._strokes.GetBounds();
+            this._snapping = GetSnappingController?.Invoke(this);
             e.TouchDevice.Capture(this);
             e.Handled = true;
         }
@@ -121,8 +139,10 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
                 Point position = e.GetTouchPoint(this._canvas.InnerLayer).Position;
                 Vector delta = position - this._lastPosition.Value;
                 this._lastPosition = position;
-                this._strokes.Transform(new Matrix(1, 0, 0, 1, delta.X, delta.Y), false);
-                this.UpdateLayoutFromStrokes();
+                // The unsnapped bounds follow the finger, so a snapped selection leaves its guide
+                // or cell again once the finger has moved far enough.
+                this._dragBounds.Offset(delta);
+                this.MoveTo(this._snapping != null ? this._snapping.Snap(this._dragBounds) : this._dragBounds);
             }
 
             e.Handled = true;
@@ -130,9 +150,37 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
 
         protected override void OnTouchUp(TouchEventArgs e)
         {
+            if (this._lastPosition != null)
+            {
+                ISnappingStrategy dropFitting = GetDropFittingStrategy?.Invoke();
+                if (dropFitting != null)
+                {
+                    this.MoveTo(dropFitting.Snap(this._strokes.GetBounds()));
+                }
+            }
+
+            this._snapping = null;
             this._lastPosition = null;
             e.TouchDevice.Capture(null);
             e.Handled = true;
+        }
+
+        /// <summary>
+        /// Moves and scales the strokes so that their bounds become target.
+        /// </summary>
+        private void MoveTo(Rect target)
+        {
+            Rect bounds = this._strokes.GetBounds();
+            if (bounds.IsEmpty || target.IsEmpty)
+            {
+                return;
+            }
+
+            var matrix = new Matrix(1, 0, 0, 1, -bounds.X, -bounds.Y);
+            matrix.Scale(bounds.Width > 0 ? target.Width / bounds.Width : 1, bounds.Height > 0 ? target.Height / bounds.Height : 1);
+            matrix.Translate(target.X, target.Y);
+            this._strokes.Transform(matrix, false);
+            this.UpdateLayoutFromStrokes();
         }
 
         private void OnScaleHandleDragged(object sender, Vector delta)

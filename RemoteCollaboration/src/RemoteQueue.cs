@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RemoteCollaboration.CollaborationSchema;
+
+namespace RemoteCollaboration
+{
+    /// <summary>
+    /// The change messages of one shared document, exchanged with the collaboration server
+    /// configured in RemoteConfiguration. Sent changes are queued and posted in order, one at a
+    /// time (POST &lt;server&gt;/documents/&lt;document id&gt;/messages); a failed post stays at the head
+    /// of the queue and is tried again. After StartAsync the document's messages are read
+    /// (GET &lt;server&gt;/documents/&lt;document id&gt;/messages?from=&lt;index&gt;, a JSON array), first all
+    /// earlier ones, then the new ones every PollInterval, and each message another client sent
+    /// raises ItemAdded, ItemUpdated or ItemDeleted (on a worker thread).
+    /// A message is the JSON object { Sender, Action ("Add", "Update", "Delete"), Type (the
+    /// definition's class in RemoteCollaboration.CollaborationSchema), Id, Item (the definition) }.
+    /// </summary>
+    public class RemoteQueue : IDisposable
+    {
+        public static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(500);
+
+        private const string SchemaNamespace = "RemoteCollaboration.CollaborationSchema.";
+
+        private readonly string _sender = Guid.NewGuid().ToString("N");
+        private readonly Uri _messagesAddress;
+        private readonly HttpClient _httpClient = new HttpClient();
+        private readonly Queue<JObject> _unsent = new Queue<JObject>();
+        private readonly SemaphoreSlim _sendSignal = new SemaphoreSlim(0);
+        private readonly CancellationTokenSource _stop = new CancellationTokenSource();
+        private int _received;
+        private int _inNetwork;
+
+        /// <exception cref="InvalidOperationException">No collaboration server is configured.</exception>
+        public RemoteQueue(string documentId)
+        {
+            DocumentId = documentId;
+            using (var configuration = new RemoteConfiguration())
+            {
+                var server = configuration.CollaborationServer
+                    ?? throw new InvalidOperationException("No collaboration server is configured (setting "
+                        + RemoteConfiguration.CollaborationServerKey + " in " + RemoteConfiguration.ConfigFileName + ").");
+                _messagesAddress = new Uri(server, "documents/" + Uri.EscapeDataString(documentId) + "/messages");
+            }
+
+            Task.Run(SendLoopAsync);
+        }
+
+        /// <summary>
+        /// A queue that first sends the messages an earlier queue of the document left unsent
+        /// (UnsentMessages), as this queue's own.
+        /// </summary>
+        public RemoteQueue(string documentId, IEnumerable<object> unsentMessages)
+            : this(documentId)
+        {
+            foreach (JObject message in unsentMessages ?? Enumerable.Empty<object>())
+            {
+                message["Sender"] = _sender;
+                lock (_unsent)
+                {
+                    _unsent.Enqueue(message);
+                }
+                _sendSignal.Release();
+            }
+        }
+
+        public event EventHandler<ItemChangedEventArgs> ItemAdded;
+
+        public event EventHandler<ItemChangedEventArgs> ItemUpdated;
+
+        public event EventHandler<ItemDeletedEventArgs> ItemDeleted;
+
+        public string DocumentId { get; }
+
+        /// <summary>
+        /// Messages queued and not yet accepted by the server.
+        /// </summary>
+        public int UnsentCount
+        {
+            get
+            {
+                lock (_unsent)
+                {
+                    return _unsent.Count;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Of the unsent messages, those posted and not yet answered by the server.
+        /// </summary>
+        public int NetworkQueueCount
+        {
+            get
+            {
+                lock (_unsent)
+                {
+                    return _inNetwork;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A copy of the messages not yet accepted by the server, oldest first.
+        /// </summary>
+        public List<object> UnsentMessages
+        {
+            get
+            {
+                lock (_unsent)
+                {
+                    return _unsent.Cast<object>().ToList();
+                }
+            }
+        }
+
+        public void SendAdd(ModelDefinition item)
+        {
+            Enqueue("Add", item.Id, item);
+        }
+
+        public void SendUpdate(ModelDefinition item)
+        {
+            Enqueue("Update", item.Id, item);
+        }
+
+        public void SendDelete(Guid id)
+        {
+            Enqueue("Delete", id.ToSchemaIdString(), null);
+        }
+
+        /// <summary>
+        /// Reads the messages the document already has (raising their events), then keeps reading
+        /// new ones until the queue is disposed.
+        /// </summary>
+        public async Task StartAsync()
+        {
+            await ReceiveAsync().ConfigureAwait(false);
+            Task.Run(ReceiveLoopAsync);
+        }
+
+        public void Dispose()
+        {
+            _stop.Cancel();
+            _httpClient.Dispose();
+        }
+
+        private void Enqueue(string action, string id, ModelDefinition item)
+        {
+            var message = new JObject
+            {
+                ["Sender"] = _sender,
+                ["Action"] = action,
+                ["Type"] = item?.GetType().Name,
+                ["Id"] = id,
+                ["Item"] = item == null ? null : JObject.FromObject(item)
+            };
+            lock (_unsent)
+            {
+                _unsent.Enqueue(message);
+            }
+            _sendSignal.Release();
+        }
+
+        private async Task SendLoopAsync()
+        {
+            while (!_stop.IsCancellationRequested)
+            {
+                try
+                {
+                    await _sendSignal.WaitAsync(_stop.Token).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
+
+                JObject message;
+                lock (_unsent)
+                {
+                    message = _unsent.Peek();
+                    _inNetwork = 1;
+                }
+
+                try
+                {
+                    var stopwatch = Stopwatch.StartNew();
+                    using (var content = new StringContent(message.ToString(Formatting.None), Encoding.UTF8, "application/json"))
+                    using (var response = await _httpClient.PostAsync(_messagesAddress, content, _stop.Token).ConfigureAwait(false))
+                    {
+                        response.EnsureSuccessStatusCode();
+                    }
+                    RemoteQueueStatistics.Instance.AddMessage(stopwatch.Elapsed);
+                    lock (_unsent)
+                    {
+                        _unsent.Dequeue();
+                        _inNetwork = 0;
+                    }
+                }
+                catch (Exception e) when (!(e is OperationCanceledException) || !_stop.IsCancellationRequested)
+                {
+                    // The message stays at the head; the signal is given back so it is tried again.
+                    Trace.TraceWarning($"RemoteQueue: sending to {_messagesAddress} failed: {e.Message}");
+                    lock (_unsent)
+                    {
+                        _inNetwork = 0;
+                    }
+                    _sendSignal.Release();
+                    await Task.Delay(PollInterval).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
+            }
+        }
+
+        private async Task ReceiveLoopAsync()
+        {
+            while (!_stop.IsCancellationRequested)
+            {
+                try
+                {
+                    await Task.Delay(PollInterval, _stop.Token).ConfigureAwait(false);
+                    await ReceiveAsync().ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
+                catch (Exception e)
+                {
+                    Trace.TraceWarning($"RemoteQueue: reading from {_messagesAddress} failed: {e.Message}");
+                }
+            }
+        }
+
+        private async Task ReceiveAsync()
+        {
+            string json;
+            using (var response = await _httpClient.GetAsync(_messagesAddress + "?from=" + _received, _stop.Token).ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+                json = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            }
+
+            foreach (JObject message in JArray.Parse(json))
+            {
+                _received++;
+                if ((string)message["Sender"] == _sender)
+                {
+                    continue;
+                }
+
+                string action = (string)message["Action"];
+                if (action == "Delete")
+                {
+                    ItemDeleted?.Invoke(this, new ItemDeletedEventArgs(((string)message["Id"]).ToGuidFromSchemaIdString()));
+                    continue;
+                }
+
+                var type = typeof(ModelDefinition).Assembly.GetType(SchemaNamespace + (string)message["Type"]) ?? typeof(ModelDefinition);
+                var item = (ModelDefinition)message["Item"].ToObject(type);
+                var args = new ItemChangedEventArgs(item);
+                if (action == "Add")
+                {
+                    ItemAdded?.Invoke(this, args);
+                }
+                else if (action == "Update")
+                {
+                    ItemUpdated?.Invoke(this, args);
+                }
+            }
+        }
+
+        public class ItemChangedEventArgs : EventArgs
+        {
+            public ItemChangedEventArgs(ModelDefinition item)
+            {
+                Item = item;
+            }
+
+            public ModelDefinition Item { get; }
+        }
+
+        public class ItemDeletedEventArgs : EventArgs
+        {
+            public ItemDeletedEventArgs(Guid id)
+            {
+                Id = id;
+            }
+
+            public Guid Id { get; }
+        }
+    }
+}
