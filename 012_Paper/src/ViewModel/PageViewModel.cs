@@ -188,6 +188,11 @@ namespace Paper.ViewModel
             {
                 OnPropertyChanged(nameof(PaperType));
             }
+            else if (e.PropertyName == nameof(PageDataModel.PenColor))
+            {
+                // The filter panel regroups the pages by pen on "Pens".
+                OnPropertyChanged("Pens");
+            }
 
             OnPropertyChanged(e.PropertyName);
         }
