@@ -16,6 +16,15 @@ namespace InputFramework.MultiUserControls.Utilities
         }
 
         /// <summary>
+        /// A command invoked by the device, without parameter (a text alone is the parameter,
+        /// see above).
+        /// </summary>
+        public CommandParameterObject(object device)
+            : this(device, null)
+        {
+        }
+
+        /// <summary>
         /// The device is kept as object, so this class loads where PresentationCore is missing;
         /// callers test it with "is TouchDevice" and the like.
         /// </summary>

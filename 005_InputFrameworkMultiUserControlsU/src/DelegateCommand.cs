@@ -26,6 +26,15 @@ namespace InputFramework.MultiUserControls.Utilities
             notifyer.Notify += RaiseCanExecuteChanged;
         }
 
+        /// <summary>
+        /// A command with its work and guard that asks again whenever the notifyer says so.
+        /// </summary>
+        public DelegateCommand(Action<CommandParameterObject> execute, Func<CommandParameterObject, bool> canExecute, DelegateCommandChangedNotifyer notifyer)
+            : this(execute, canExecute)
+        {
+            notifyer.Notify += RaiseCanExecuteChanged;
+        }
+
         public event Action<CommandParameterObject> ExecuteTargets;
 
         public event Func<CommandParameterObject, bool> CanExecuteTargets;

@@ -29,6 +29,14 @@ namespace InputFramework.MultiUserControls.Utilities
         }
 
         /// <summary>
+        /// The factor by which the transform scales lengths.
+        /// </summary>
+        public static double GetScaleFactor(this Transform transform)
+        {
+            return transform.Value.GetScaleFactor();
+        }
+
+        /// <summary>
         /// How far the matrix moves the origin.
         /// </summary>
         public static Vector GetTranslationOffset(this Matrix matrix)

@@ -23,6 +23,32 @@ namespace InputFramework.MultiUserControls.Utilities
         }
 
         /// <summary>
+        /// The point in the middle of the rectangle.
+        /// </summary>
+        public static Point GetCenter(this Rect rectangle)
+        {
+            return new Point(rectangle.X + rectangle.Width / 2, rectangle.Y + rectangle.Height / 2);
+        }
+
+        /// <summary>
+        /// The factor by which the rectangle, scaled the same along both axes, just contains the
+        /// size (both sides at least as long as the size's).
+        /// </summary>
+        public static double GetUniformScaleToContainFactor(this Rect rectangle, Size content)
+        {
+            return Math.Max(content.Width / rectangle.Width, content.Height / rectangle.Height);
+        }
+
+        /// <summary>
+        /// The factor by which the rectangle, scaled the same along both axes, just fits into the
+        /// size (no side longer than the size's).
+        /// </summary>
+        public static double GetUniformScaleToFitFactor(this Rect rectangle, Size container)
+        {
+            return Math.Min(container.Width / rectangle.Width, container.Height / rectangle.Height);
+        }
+
+        /// <summary>
         /// The rectangle grown by the amount on every side (shrunk for a negative amount, down to
         /// zero size); an empty rectangle stays empty.
         /// </summary>

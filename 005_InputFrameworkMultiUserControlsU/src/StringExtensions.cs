@@ -7,6 +7,14 @@ namespace InputFramework.MultiUserControls.Utilities
     public static class StringExtensions
     {
         /// <summary>
+        /// Whether the text is null, empty or only white space (string.IsNullOrWhiteSpace).
+        /// </summary>
+        public static bool IsNullOrWhiteSpace(this string text)
+        {
+            return string.IsNullOrWhiteSpace(text);
+        }
+
+        /// <summary>
         /// http://en.wikipedia.org/wiki/Longest_common_substring_problem
         /// </summary>
         public static string LongestCommonSubstring(this string @this, string str2)

@@ -1,3 +1,6 @@
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Threading.Tasks;
 using InputFramework.MultiUserControls.Utilities;
 
 namespace Authentication
@@ -9,7 +12,7 @@ namespace Authentication
     /// in, so the state below stays that of a logged-out user; the licence state is the app's own
     /// licence check.
     /// </summary>
-    public class UserAuthentication : Singleton<UserAuthentication>
+    public class UserAuthentication : Singleton<UserAuthentication>, INotifyPropertyChanged
     {
         public UserAuthentication()
         {
@@ -29,7 +32,46 @@ namespace Authentication
         /// Whether the app may be used with full rights: set from the app's licence check at start
         /// (a sign-in whose account holds a valid licence would set it too).
         /// </summary>
-        public bool IsLicenseValid { get; set; }
+        public bool IsLicenseValid
+        {
+            get
+            {
+                return _isLicenseValid;
+            }
+            set
+            {
+                _isLicenseValid = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsLicenseValid)));
+            }
+        }
+
+        private bool _isLicenseValid;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// A device (a shared wall) signed in with its own account rather than a person's.
+        /// </summary>
+        public bool DeviceMode
+        {
+            get
+            {
+                return this.Status == Login.LoginStates.LoggedIn && this.LoginApi == Login.LoginApis.Device;
+            }
+        }
+
+        /// <summary>
+        /// Renews the signed-in user's access token before it is handed to a service; a logged-out user holds
+        /// no token, so there is nothing to renew.
+        /// </summary>
+        public Task RefreshAuthTokenAsync()
+        {
+            if (this.Status != Login.LoginStates.LoggedIn)
+            {
+                Trace.TraceInformation("UserAuthentication: logged out, no access token to refresh");
+            }
+            return Task.CompletedTask;
+        }
 
         /// <summary>
         /// A guest has not signed in with an account.

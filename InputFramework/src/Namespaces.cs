@@ -1,6 +1,6 @@
-// Namespaces of the framework's device layer that Paper imports (011 FilterPanel.xaml.cs) but
-// takes no type from. A namespace exists in an assembly only with a type in it, so each holds
-// one empty internal marker.
+// Namespaces of the framework's device layer that Paper (011 FilterPanel.xaml.cs) and Pinboard
+// (Settings/GlobalSettings.cs) import but take no type from. A namespace exists in an
+// assembly only with a type in it, so each holds one empty internal marker.
 namespace InputFramework.Input
 {
     internal static class NamespaceMarker
@@ -16,6 +16,20 @@ namespace InputFramework.Pen
 }
 
 namespace InputFramework.Touch
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace InputFramework.AppDevices
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace InputFramework.Logging
 {
     internal static class NamespaceMarker
     {

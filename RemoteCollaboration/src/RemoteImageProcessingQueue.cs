@@ -33,12 +33,31 @@ namespace RemoteCollaboration
         }
 
         /// <summary>
+        /// A queue for the storage's document that has the document authorized before each upload.
+        /// </summary>
+        public RemoteImageProcessingQueue(RemoteStorage storage)
+            : this(storage.DocumentId)
+        {
+            _authorize = storage.AuthorizeAsync;
+        }
+
+        private readonly Func<Task> _authorize;
+
+        /// <summary>
         /// Uploads the image file at url (a local path or file: URL) as a new image.
         /// </summary>
         /// <exception cref="UploadFailedException">The upload failed (InnerException: IOException).</exception>
         public Task<Uri> RemoteImageUploadAsync(string url)
         {
             return this.RemoteImageUploadAsync(Guid.NewGuid().ToString("N"), url);
+        }
+
+        /// <summary>
+        /// Uploads the image file at url as the image of the item with this id.
+        /// </summary>
+        public Task<Uri> RemoteImageUploadAsync(Guid id, string url)
+        {
+            return this.RemoteImageUploadAsync(id.ToSchemaIdString(), url);
         }
 
         /// <summary>
@@ -54,6 +73,10 @@ namespace RemoteCollaboration
             await _uploadTurn.WaitAsync().ConfigureAwait(false);
             try
             {
+                if (_authorize != null)
+                {
+                    await _authorize().ConfigureAwait(false);
+                }
                 var stopwatch = Stopwatch.StartNew();
                 using (var file = File.OpenRead(path))
                 using (var content = new StreamContent(file))

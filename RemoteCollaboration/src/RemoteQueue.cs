@@ -23,7 +23,7 @@ namespace RemoteCollaboration
     /// A message is the JSON object { Sender, Action ("Add", "Update", "Delete"), Type (the
     /// definition's class in RemoteCollaboration.CollaborationSchema), Id, Item (the definition) }.
     /// </summary>
-    public class RemoteQueue : IDisposable
+    public partial class RemoteQueue : IDisposable
     {
         public static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(500);
 
@@ -121,9 +121,12 @@ namespace RemoteCollaboration
             }
         }
 
-        public void SendAdd(ModelDefinition item)
+        /// <summary>
+        /// Sends a new item; index and layer (when given) tell where the receivers insert it.
+        /// </summary>
+        public void SendAdd(ModelDefinition item, int? index = null, int? layer = null)
         {
-            Enqueue("Add", item.Id, item);
+            Enqueue("Add", item.Id, item, index, layer);
         }
 
         public void SendUpdate(ModelDefinition item)
@@ -140,10 +143,34 @@ namespace RemoteCollaboration
         /// Reads the messages the document already has (raising their events), then keeps reading
         /// new ones until the queue is disposed.
         /// </summary>
-        public async Task StartAsync()
+        /// <remarks>With startAsync the earlier messages are read in the background: the call returns at once
+        /// and ReplayComplete (or ErrorOccured) tells when they are read.</remarks>
+        public async Task StartAsync(bool startAsync = false)
         {
+            if (startAsync)
+            {
+                Task.Run(ReplayAndReceiveAsync);
+                return;
+            }
+
+            ReplayStarted?.Invoke(this, null);
             await ReceiveAsync().ConfigureAwait(false);
+            SetConnectionStatus(RemoteSessionConnectionStatus.Connected);
+            ReplayComplete?.Invoke(this, EventArgs.Empty);
             Task.Run(ReceiveLoopAsync);
+        }
+
+        private async Task ReplayAndReceiveAsync()
+        {
+            try
+            {
+                await StartAsync().ConfigureAwait(false);
+            }
+            catch (Exception e)
+            {
+                Trace.TraceWarning($"RemoteQueue: reading from {_messagesAddress} failed: {e.Message}");
+                OnConnectionFailed(e);
+            }
         }
 
         public void Dispose()
@@ -152,7 +179,7 @@ namespace RemoteCollaboration
             _httpClient.Dispose();
         }
 
-        private void Enqueue(string action, string id, ModelDefinition item)
+        private void Enqueue(string action, string id, ModelDefinition item, int? index = null, int? layer = null)
         {
             var message = new JObject
             {
@@ -160,13 +187,16 @@ namespace RemoteCollaboration
                 ["Action"] = action,
                 ["Type"] = item?.GetType().Name,
                 ["Id"] = id,
-                ["Item"] = item == null ? null : JObject.FromObject(item)
+                ["Item"] = item == null ? null : JObject.FromObject(item),
+                ["Index"] = index,
+                ["Layer"] = layer
             };
             lock (_unsent)
             {
                 _unsent.Enqueue(message);
             }
             _sendSignal.Release();
+            OnUnsentCountChanged();
         }
 
         private async Task SendLoopAsync()
@@ -191,6 +221,7 @@ namespace RemoteCollaboration
 
                 try
                 {
+                    OnUploadStarted(message);
                     var stopwatch = Stopwatch.StartNew();
                     using (var content = new StringContent(message.ToString(Formatting.None), Encoding.UTF8, "application/json"))
                     using (var response = await _httpClient.PostAsync(_messagesAddress, content, _stop.Token).ConfigureAwait(false))
@@ -203,11 +234,13 @@ namespace RemoteCollaboration
                         _unsent.Dequeue();
                         _inNetwork = 0;
                     }
+                    OnUploadCompleted(message);
                 }
                 catch (Exception e) when (!(e is OperationCanceledException) || !_stop.IsCancellationRequested)
                 {
                     // The message stays at the head; the signal is given back so it is tried again.
                     Trace.TraceWarning($"RemoteQueue: sending to {_messagesAddress} failed: {e.Message}");
+                    OnConnectionFailed(e);
                     lock (_unsent)
                     {
                         _inNetwork = 0;
@@ -230,6 +263,7 @@ namespace RemoteCollaboration
                 {
                     await Task.Delay(PollInterval, _stop.Token).ConfigureAwait(false);
                     await ReceiveAsync().ConfigureAwait(false);
+                    SetConnectionStatus(RemoteSessionConnectionStatus.Connected);
                 }
                 catch (OperationCanceledException)
                 {
@@ -238,6 +272,7 @@ namespace RemoteCollaboration
                 catch (Exception e)
                 {
                     Trace.TraceWarning($"RemoteQueue: reading from {_messagesAddress} failed: {e.Message}");
+                    OnConnectionFailed(e);
                 }
             }
         }
@@ -250,6 +285,7 @@ namespace RemoteCollaboration
                 response.EnsureSuccessStatusCode();
                 json = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             }
+            Interlocked.Add(ref _receivedBytes, Encoding.UTF8.GetByteCount(json));
 
             foreach (JObject message in JArray.Parse(json))
             {
@@ -267,8 +303,17 @@ namespace RemoteCollaboration
                 }
 
                 var type = typeof(ModelDefinition).Assembly.GetType(SchemaNamespace + (string)message["Type"]) ?? typeof(ModelDefinition);
-                var item = (ModelDefinition)message["Item"].ToObject(type);
-                var args = new ItemChangedEventArgs(item);
+                ModelDefinition item;
+                try
+                {
+                    item = (ModelDefinition)message["Item"].ToObject(type);
+                }
+                catch (JsonException e)
+                {
+                    ParsingErrorOccured?.Invoke(this, e);
+                    continue;
+                }
+                var args = new ItemChangedEventArgs(item, (int?)message["Index"], (int?)message["Layer"]);
                 if (action == "Add")
                 {
                     ItemAdded?.Invoke(this, args);
@@ -282,12 +327,24 @@ namespace RemoteCollaboration
 
         public class ItemChangedEventArgs : EventArgs
         {
-            public ItemChangedEventArgs(ModelDefinition item)
+            public ItemChangedEventArgs(ModelDefinition item, int? index = null, int? layer = null)
             {
                 Item = item;
+                Index = index;
+                Layer = layer;
             }
 
             public ModelDefinition Item { get; }
+
+            /// <summary>
+            /// Where the sender inserted the item, when it said so.
+            /// </summary>
+            public int? Index { get; }
+
+            /// <summary>
+            /// The sender's layer of the item (e.g. background or foreground), when it said so.
+            /// </summary>
+            public int? Layer { get; }
         }
 
         public class ItemDeletedEventArgs : EventArgs

@@ -16,11 +16,14 @@ namespace Telemetry
     /// "Telemetry: Name key=value ...", and a tracked exception is also handed to the HockeySDK
     /// stand-in as crash data, kept in a file of the local crash data folder.
     /// </summary>
-    public class TelemetryHelper
+    public partial class TelemetryHelper
     {
         public enum ImportEventSources
         {
-            ImportPanelButton
+            ImportPanelButton,
+            Clipboard,
+            WindowsDragAndDrop,
+            ImportPanel
         }
 
         private static readonly string CrashDataFolder = Path.Combine(
@@ -146,6 +149,11 @@ namespace Telemetry
         /// </summary>
         private void Write(string name, params object[] properties)
         {
+            if (!_enabled)
+            {
+                return;
+            }
+
             var line = "Telemetry: " + name + string.Concat(Enumerable.Range(0, properties.Length / 2)
                 .Select(i => string.Format(CultureInfo.InvariantCulture, " {0}={1}", properties[2 * i], properties[2 * i + 1])));
             Trace.TraceInformation(line);

@@ -3,7 +3,7 @@
 // (201 Created) and serves it back on GET (404 when unknown), and relays the change messages of a
 // document among its clients: POST /documents/<id>/messages appends the body (one JSON message)
 // to the document's list, GET /documents/<id>/messages?from=<index> answers the messages from
-// that index on as a JSON array.
+// that index on as a JSON array. Files put into Files (e.g. the samples repository) are served on GET.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -20,6 +20,7 @@ namespace CollaborationServer
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, byte[]> _images = new ConcurrentDictionary<string, byte[]>();
         private readonly ConcurrentDictionary<string, List<string>> _messages = new ConcurrentDictionary<string, List<string>>();
+        private readonly ConcurrentDictionary<string, byte[]> _files = new ConcurrentDictionary<string, byte[]>();
 
         public ImageStoreServer()
         {
@@ -50,6 +51,18 @@ namespace CollaborationServer
             }
         }
 
+        /// <summary>
+        /// Published files served on GET by path, e.g. the samples repository "/samples/index.txt" and the
+        /// sample documents it lists.
+        /// </summary>
+        public ConcurrentDictionary<string, byte[]> Files
+        {
+            get
+            {
+                return _files;
+            }
+        }
+
         public void Dispose()
         {
             _listener.Close();
@@ -75,6 +88,10 @@ namespace CollaborationServer
                 if (path.StartsWith("/documents/") && path.EndsWith("/messages"))
                 {
                     await RelayAsync(path, request, response);
+                }
+                else if (request.HttpMethod == "GET" && _files.TryGetValue(path, out byte[] file))
+                {
+                    await response.OutputStream.WriteAsync(file, 0, file.Length);
                 }
                 else if (!path.StartsWith("/documents/") || !path.Contains("/images/"))
                 {

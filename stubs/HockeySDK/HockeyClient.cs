@@ -13,7 +13,7 @@ namespace Microsoft.HockeyApp
         string AppIdentifier { get; set; }
     }
 
-    public class HockeyClient : IHockeyClient
+    public partial class HockeyClient : IHockeyClient
     {
         private string _contactInfo;
         private Func<Exception, string> _descriptionLoader;

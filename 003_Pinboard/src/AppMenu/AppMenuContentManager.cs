@@ -17,7 +17,7 @@ using CatalogPlugins;
 using InputFramework.MultiUserControls.Controls;
 using InputFramework.MultiUserControls.Controls.AppMenu;
 using InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages;
-using InputFramework.MultiUserControls.Controls.AppMenu.AppMenuViewModel;
+using static InputFramework.MultiUserControls.Controls.AppMenu.AppMenuViewModel;
 using InputFramework.MultiUserControls.Controls.Common;
 using InputFramework.MultiUserControls.Controls.SlidingPanel;
 using InputFramework.MultiUserControls.Converter;

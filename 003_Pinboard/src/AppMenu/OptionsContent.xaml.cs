@@ -16,7 +16,6 @@ using Pinboard.C;
 using Pinboard.C.Models;
 using Pinboard.Controls;
 using Telemetry;
-using Page = Pinboard.C.Models.Page;
 using Localization;
 
 namespace Pinboard.AppMenu

@@ -18,7 +18,7 @@ using InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages;
 using Pinboard.DataModel;
 using Pinboard.Undo;
 using Microsoft.Surface.Presentation;
-using Pinboard.Utilities.ClipboardExporter;
+using static Pinboard.Utilities.ClipboardExporter;
 using Pinboard.View.Viewer;
 using PixelLab.Common;
 using CheckBox = InputFramework.MultiUserControls.Controls.CheckBox;

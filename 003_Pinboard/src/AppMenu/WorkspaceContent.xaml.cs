@@ -29,7 +29,7 @@ using AppMenuImportPage.Controls;
 using InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages;
 using InputFramework.MultiUserControls.Files;
 using InputFramework.MultiUserControls.Utilities;
-using Pinboard.Utilities.ClipboardExporter;
+using static Pinboard.Utilities.ClipboardExporter;
 using InputFramework.WPFDevices;
 using InputFramework.MultiUserControls.Ink.InkRecognition;
 using Button = InputFramework.MultiUserControls.Controls.Button;

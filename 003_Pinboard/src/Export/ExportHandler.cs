@@ -8,7 +8,7 @@ using System.Windows.Media;
 using InputFramework.MultiUserControls.Controls;
 using InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages;
 using InputFramework.MultiUserControls.Dialogs;
-using InputFramework.MultiUserControls.Dialogs.FeedbackWindow;
+using static InputFramework.MultiUserControls.Dialogs.FeedbackWindow;
 using InputFramework.MultiUserControls.Files;
 using InputFramework.MultiUserControls.Resources.i18n;
 using InputFramework.MultiUserControls.Utilities;

@@ -21,7 +21,7 @@ namespace Pinboard.Export
   /// rectangle on an off-screen Canvas. Items, groups and connections without a viewer there are
   /// skipped.
   /// </summary>
-  public class ImageExporter : IExporter, ISelectionExporter, IDocumentExporter
+  public class ImageExporter : ISelectionExporter, IDocumentExporter
   {
     public double DpiX { get; set; }
     public double DpiY { get; set; }

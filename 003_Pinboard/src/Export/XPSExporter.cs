@@ -7,7 +7,7 @@ using Pinboard.DataModel;
 
 namespace Pinboard.Export
 {
-  public class XPSExporter : IExporter
+  public class XPSExporter
   {
     public void Export(string filename, IViewModel viewModel)
     {

@@ -24,6 +24,7 @@ using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using Stroke = System.Windows.Ink.Stroke;
 
 namespace Pinboard.Import
 {
@@ -239,7 +240,7 @@ namespace Pinboard.Import
                     // The last row may be only partly filled.
                     if (currentItemIndex >= count) break;
                     _contentItems[currentItemIndex].Position = new Point(column * maxWidth, row * maxHeight) +
-                                                               rootOffset;
+                                                               (Vector)rootOffset;
                 }
             }
         }

@@ -8,7 +8,7 @@ using System.Diagnostics;
 using InputFramework.AppDevices;
 using InputFramework.Logging;
 
-namespace Pinboard.Settings
+namespace Pinboard
 {
     /// <summary>
     /// Board-wide settings, stored as XML through DataContractSerializer.

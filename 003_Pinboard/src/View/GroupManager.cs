@@ -144,10 +144,10 @@ namespace Pinboard.View
                 if (group.ItemStack.Equals(stack))
                 {
                     // Only viewers held in a ViewerContainer are removed; others are ignored.
-                    // Removal happens without animation.
+                    // The stack itself is not disintegrated.
                     group.Remove(list.Where(viewer => viewer.MetaContainer is ViewerContainer)
                         .Select(viewer => viewer.MetaContainer as ViewerContainer)
-                        .ToList(), animate: false);
+                        .ToList(), disintegrateStack: false);
                 }
             }
         }

@@ -10,7 +10,7 @@ using System.Windows.Media;
 using InputFramework.MultiUserControls;
 using InputFramework.MultiUserControls.Controls;
 using InputFramework.MultiUserControls.Controls.CustomFonts;
-using InputFramework.MultiUserControls.Dialogs.FeedbackWindow;
+using static InputFramework.MultiUserControls.Dialogs.FeedbackWindow;
 using InputFramework.MultiUserControls.Ink.InkRecognition;
 using InputFramework.MultiUserControls.Resources;
 using InputFramework.MultiUserControls.Resources.i18n;

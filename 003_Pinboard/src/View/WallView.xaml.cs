@@ -836,9 +836,9 @@ namespace Pinboard.View
                 foreach (ItemConnection connection in e.NewItems)
                 {
                     var originContentItem =
-                        ViewModel.GetContentItemByGUID(connection.OriginGUID, isInGroup: true);
+                        ViewModel.GetContentItemByGUID(connection.OriginGUID, includeStackedItems: true);
                     var targetContentItem =
-                        ViewModel.GetContentItemByGUID(connection.TargetGUID, isInGroup: true);
+                        ViewModel.GetContentItemByGUID(connection.TargetGUID, includeStackedItems: true);
                     try
                     {
                         IConnectable originConnectable = (originContentItem as ItemStack) is { } originStack
@@ -895,9 +895,9 @@ namespace Pinboard.View
                 {
                     // this is about activating a preloaded connection
                     var originContentItem = ViewModel.GetContentItemByGUID(
-                        connection.OriginGUID, isInGroup: true);
+                        connection.OriginGUID, includeStackedItems: true);
                     var targetContentItem = ViewModel.GetContentItemByGUID(
-                        connection.TargetGUID, isInGroup: true);
+                        connection.TargetGUID, includeStackedItems: true);
                     IConnectable originConnectable = (originContentItem as ItemStack) is { } originStack
                                                          ? GroupManager.GetGroup(originStack)
                                                          : null;
@@ -980,7 +980,7 @@ namespace Pinboard.View
                 return null;
             }
 
-            var contentItem = ViewModel.GetContentItemByGUID(item.GUID, isInGroup: false);
+            var contentItem = ViewModel.GetContentItemByGUID(item.GUID, includeStackedItems: false);
             if (contentItem is ItemStack stack)
             {
                 return MainView.Instance.uxWallView.GroupManager.GetGroup(stack);
@@ -1126,8 +1126,8 @@ namespace Pinboard.View
             {
                 if (connection.Active)
                 {
-                    var originContentItem = ViewModel.GetContentItemByGUID(connection.OriginGUID, isInGroup: true);
-                    var targetContentItem = ViewModel.GetContentItemByGUID(connection.TargetGUID, isInGroup: true);
+                    var originContentItem = ViewModel.GetContentItemByGUID(connection.OriginGUID, includeStackedItems: true);
+                    var targetContentItem = ViewModel.GetContentItemByGUID(connection.TargetGUID, includeStackedItems: true);
                     if (originContentItem != null && targetContentItem != null)
                     {
                         IConnectable originConnectable = (originContentItem as ItemStack) is { } originStack

@@ -4,11 +4,13 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Threading;
 using Common.ErrorFeedback;
+using InputFramework.WPFDevices.PreProcessing;
 using InputFramework.MultiUserControls.Dialogs;
 using InputFramework.MultiUserControls.Utilities;
 using Licensing;
 using Paper.Properties;
 using Paper.Resources.i18n;
+using Paper.ViewModel;
 using CommonTx = InputFramework.MultiUserControls.Resources.i18n.CommonTx;
 
 namespace Paper
@@ -199,6 +201,13 @@ namespace Paper
                 Trace.TraceError("Licensing: license check failed: " + ex);
                 return false;
             }
+        }
+
+        private void OnGroupHeaderTap(object sender, SingleTapRoutedEventArgs e)
+        {
+            var header = (FrameworkElement)sender;
+            ((MainWindow)MainWindow).NavigationHelper.NavigateToGroupOverviewPanel((GroupViewModel)header.DataContext, header, true);
+            e.Handled = true;
         }
 
         private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)

@@ -5,11 +5,13 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using InputFramework;
 using InputFramework.MultiUserControls;
 using InputFramework.MultiUserControls.Controls.AppMenu;
 using InputFramework.MultiUserControls.Ink;
 using InputFramework.MultiUserControls.Utilities;
+using Microsoft.Surface.Presentation;
 using Paper.AppMenu;
 using Paper.DataAccess.DataAcessSerialization;
 using Paper.Properties;
@@ -51,6 +53,7 @@ namespace Paper
 
             uxPageOverviewPanel.DocumentViewModel = document;
             uxFilterPanel.DataContext = document;
+            uxWasteBin.ItemsSource = document.WasteBin;
             uxTempGroupOverviewPanel.ViewModel = document.TempGroupViewModel;
 
             foreach (UserControl panel in new UserControl[] { uxPageOverviewPanel, uxGroupOverviewPanel, uxTempGroupOverviewPanel, uxSinglePagePanel, uxTempSinglePagePanel, uxFilterPanel })
@@ -173,6 +176,23 @@ namespace Paper
             {
                 Trace.TraceError("MainWindow: subscribing to the stroke service failed: " + ex);
             }
+        }
+
+        /// <summary>
+        /// A page pressed in the waste bin is dragged; dropped on the filter panel it is restored
+        /// (FilterPanel.OnDropTargetDrop).
+        /// </summary>
+        private void OnWasteBinPageMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            var item = e.OriginalSource as FrameworkElement;
+            var page = item?.DataContext as PageViewModel;
+            if (page == null)
+            {
+                return;
+            }
+
+            SurfaceDragDrop.BeginDragDrop(uxWasteBin, item, item, page, new List<InputDevice> { e.MouseDevice }, DragDropEffects.Move);
+            e.Handled = true;
         }
 
         private void OnPenNotification(PenNotificationViewModel notification)

@@ -33,6 +33,15 @@ namespace InputFramework.MultiUserControls.Ink
             this.InnerStrokeCollection.Add(new StrokeCollection(strokes));
         }
 
+        /// <summary>
+        /// A collection of WPF strokes (e.g. read from the clipboard); a stroke that is no framework
+        /// stroke is taken in as a framework stroke with the same points and attributes.
+        /// </summary>
+        public ObservableStrokeCollection(IEnumerable<System.Windows.Ink.Stroke> strokes)
+            : this(strokes.Select(stroke => stroke as Stroke ?? new Stroke(stroke.StylusPoints, stroke.DrawingAttributes)))
+        {
+        }
+
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
         public StrokeCollection InnerStrokeCollection { get; }
@@ -59,6 +68,15 @@ namespace InputFramework.MultiUserControls.Ink
         public void Add(ObservableStrokeCollection strokes)
         {
             this.InnerStrokeCollection.Add(new StrokeCollection(strokes.ToList()));
+        }
+
+        /// <summary>
+        /// Adds the WPF strokes: framework strokes themselves, any other stroke as a framework
+        /// stroke with its points and attributes.
+        /// </summary>
+        public void Add(IEnumerable<System.Windows.Ink.Stroke> strokes)
+        {
+            this.InnerStrokeCollection.Add(new StrokeCollection(strokes.Select(s => s as Stroke ?? new Stroke(s.StylusPoints, s.DrawingAttributes))));
         }
 
         public bool Remove(Stroke stroke)

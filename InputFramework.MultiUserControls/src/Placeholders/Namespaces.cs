@@ -1,4 +1,4 @@
-// Namespaces of the framework that Qualadex and Paper import but take no type from. A namespace exists in
+// Namespaces of the framework that Qualadex, Paper and Pinboard import but take no type from. A namespace exists in
 // an assembly only through a type, so each holds one internal placeholder type, used by nothing.
 
 namespace InputFramework.MultiUserControls.Behaviors.PreProcessing
@@ -30,6 +30,41 @@ namespace InputFramework.MultiUserControls.Touch
 }
 
 namespace InputFramework.MultiUserControls.Utilities.VisualTree
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.NUITouchControls
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.Resources
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.StyleSelector
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.Themes
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace InputFramework.MultiUserControls.UXControls
 {
     internal static class NamespacePlaceholder
     {

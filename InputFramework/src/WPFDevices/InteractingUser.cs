@@ -29,7 +29,7 @@ namespace InputFramework.WPFDevices
         /// <summary>
         /// The devices this user works with, in the order they were assigned.
         /// </summary>
-        public IEnumerable<WPFTouchPointDevice> Devices
+        public IReadOnlyList<WPFTouchPointDevice> Devices
         {
             get { return _devices; }
         }

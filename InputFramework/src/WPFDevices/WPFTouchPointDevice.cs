@@ -78,6 +78,14 @@ namespace InputFramework.WPFDevices
             return new IFTouchPoint(new PointerPointProperties(_isEraser, this.GetTouchPoint(relativeTo).Bounds));
         }
 
+        /// <summary>
+        /// The device's current position relative to the element.
+        /// </summary>
+        public Point GetPosition(IInputElement relativeTo)
+        {
+            return GetTouchPoint(relativeTo).Position;
+        }
+
         public override TouchPoint GetTouchPoint(IInputElement relativeTo)
         {
             Point position = relativeTo == null ? _position : this.FromScreen(this.ToScreen(_position), relativeTo);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using InterchangeFormat.Common;
 using InterchangeFormat.Common.Utilities;
@@ -7,6 +8,7 @@ namespace InterchangeFormat.Sketch
     /// <summary>
     /// Content of a Sketch board: its ink strokes and its elements (images, text).
     /// </summary>
+    [Serializable]
     public class SketchContentObject
     {
         public SerializableStrokeCollection Strokes { get; set; } = new SerializableStrokeCollection();

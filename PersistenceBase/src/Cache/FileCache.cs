@@ -50,6 +50,41 @@ namespace PersistenceBase.Cache
             }
         }
 
+        /// <summary>
+        /// Stores the local file localPath as the cached copy of url (for a file just uploaded to url),
+        /// then deletes the least recently written cache files until the cache holds at most
+        /// maxCacheSize bytes.
+        /// </summary>
+        public static async Task AddToCacheAsync(string url, string localPath, long maxCacheSize)
+        {
+            string cachePath = GetCachePath(url);
+            Directory.CreateDirectory(CacheFolder);
+            string partPath = cachePath + ".part";
+            using (var source = File.OpenRead(localPath))
+            using (var target = new FileStream(partPath, FileMode.Create))
+            {
+                await source.CopyToAsync(target).ConfigureAwait(false);
+            }
+
+            lock (Fetches)
+            {
+                File.Delete(cachePath);
+                File.Move(partPath, cachePath);
+
+                long size = 0;
+                var files = new DirectoryInfo(CacheFolder).GetFiles().Where(f => f.Extension != ".part")
+                    .OrderByDescending(f => f.LastWriteTimeUtc);
+                foreach (FileInfo file in files)
+                {
+                    size += file.Length;
+                    if (size > maxCacheSize && file.FullName != cachePath)
+                    {
+                        file.Delete();
+                    }
+                }
+            }
+        }
+
         private static async Task<string> StoreAsync(string url, string cachePath)
         {
             try

@@ -30,7 +30,7 @@ namespace Pinboard.Export.PDF
 {
     public abstract class PdfAbstractPartExporter
     {
-        private static readonly XPrivateFontCollection GlobalFontCollection = XPrivateFontCollection.Global;
+        private static readonly PdfFontResolver GlobalFontCollection = PdfFontResolver.Global;
         private readonly double _scaleDownImagesDpi = Settings.Default.CompressedPDFExportDPI;
 
         //Pin and Groups have specific offsets and loook. Defined here for easy locating and adjustments.
@@ -361,7 +361,7 @@ namespace Pinboard.Export.PDF
             {
                 return;
             }
-            var bounds = (XRect)GetItemBounds(sourceItem, offset);
+            var bounds = GetItemBounds(sourceItem, offset).ToXRect();
             // PDF link rectangles use a bottom-left origin, while drawing uses top-left, so Y is
             // flipped. For example, on an 800-high page, bounds at Y 100 with height 50 become Y
             // 650.
@@ -574,7 +574,7 @@ namespace Pinboard.Export.PDF
                 RenderContentItem(pdf, gfx, pdf.PageCount - 1, stack, renderOffset, true);
                 // The back link covers the whole page, so it needs no Y flip. Clicking anywhere on
                 // the expanded group returns to linkToRoot.
-                var backLink = new Rect(0, 0, page.Width, page.Height);
+                var backLink = new XRect(0, 0, page.Width, page.Height);
 
                 gfx.PdfPage.AddDocumentLink(new PdfRectangle(backLink), linkToRoot);
             }
@@ -722,11 +722,11 @@ namespace Pinboard.Export.PDF
 
                     //Hardcoded offset, Pdfsharp things
                     var textPositioning = new Rect(hull.Center.X - formattedText.Width / 2 + 1, hull.Center.Y - formattedText.Height / 2 + 10, formattedText.Width, formattedText.Height);
-                    tf.DrawString(stack.Stack.Count.ToString(), xFont, new XSolidBrush(XColor.FromKnownColor(XKnownColor.White)), new XRect(textPositioning), XStringFormats.TopLeft);
+                    tf.DrawString(stack.Stack.Count.ToString(), xFont, new XSolidBrush(XColor.FromKnownColor(XKnownColor.White)), textPositioning.ToXRect(), XStringFormats.TopLeft);
                 }
 
                 gfx.DrawPolygon(outline, hullPoints.ToArray());
-                var backLink = new XRect(hull.Bounds);
+                var backLink = hull.Bounds.ToXRect();
                 // Same Y flip as for web links: the link rectangle is measured from the page
                 // bottom.
                 backLink.Y = gfx.PdfPage.Height - backLink.Y - backLink.Height;
@@ -985,7 +985,7 @@ namespace Pinboard.Export.PDF
             if (item.OverrideGroupStyle) visualNoteStyle = GetNoteVisualStyle(item, item.OverrideGroupStyle);
             var fillColor = (SolidColorBrush)visualNoteStyle.ViewerFill;
             var pinColor = (SolidColorBrush)visualNoteStyle.PinFill;
-            var itemRect = (XRect) GetContainerVisibleNoteRectFromItem(item, offset);
+            var itemRect = GetContainerVisibleNoteRectFromItem(item, offset).ToXRect();
 
             // The rectangle already holds the top margin. With the 12 margin the pin starts at its
             // top; with the 6 margin it starts 6 higher, so the pin rises past the rectangle.
@@ -993,7 +993,7 @@ namespace Pinboard.Export.PDF
             var pinSize = new XSize(IconAreaBorder, IconAreaBorder);
             var pinRect = new XRect(new XPoint(itemRect.Left + (itemRect.Width - pinSize.Width) / 2 , topOffset), pinSize);
             var outline = new XRect(new XPoint(itemRect.X, topOffset), pinRect.BottomLeft);
-            var fill = new XRect(new XPoint(pinRect.Right, topOffset),  new Point(itemRect.Right, pinRect.Bottom));
+            var fill = new XRect(new XPoint(pinRect.Right, topOffset),  new XPoint(itemRect.Right, pinRect.Bottom));
             if (item.IsLandmarkItem() && IsIconAreaVisible(item))
             {
                 outline = new XRect(new XPoint(itemRect.X, itemRect.Top), new XPoint(pinRect.Left, itemRect.Y + IconAreaBorder/PageTransform.GetScaleFactor()));
@@ -1241,7 +1241,7 @@ namespace Pinboard.Export.PDF
                             var poly = segment as PolyBezierSegment;
                             // AddBeziers needs the start point followed by three points for each
                             // curve, so the current point is put first.
-                            var bezierTempPoints = new XPoint[poly.Points.Count+1];
+                            var bezierTempPoints = new Point[poly.Points.Count+1];
                             bezierTempPoints[0] = startPoint;
                             for (int i = 0; i < poly.Points.Count; i++)
                             {
@@ -1252,7 +1252,7 @@ namespace Pinboard.Export.PDF
                             break;
                         case PolyLineSegment _:
                             var lines = segment as PolyLineSegment;
-                            var tempPointArray = new XPoint[lines.Points.Count+1];
+                            var tempPointArray = new Point[lines.Points.Count+1];
                             tempPointArray[0] = startPoint;
                             for (int i = 0; i < lines.Points.Count; i++)
                             {

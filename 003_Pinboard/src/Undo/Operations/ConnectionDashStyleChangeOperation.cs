@@ -70,8 +70,8 @@ namespace Pinboard.Undo.Operations
     public override Rect OnGetBounds()
     {
       // Targeted contentitem units (2 total) + Union.
-      ContentItem origin = this.ViewModel.GetContentItemByGUID(Connection.OriginGUID, compensateForParents: true);
-      ContentItem target = this.ViewModel.GetContentItemByGUID(Connection.TargetGUID, compensateForParents: true);
+      ContentItem origin = this.ViewModel.GetContentItemByGUID(Connection.OriginGUID, true);
+      ContentItem target = this.ViewModel.GetContentItemByGUID(Connection.TargetGUID, true);
 
       // When either end item cannot be found, the base bounds are returned instead.
       if (origin == null || target == null)

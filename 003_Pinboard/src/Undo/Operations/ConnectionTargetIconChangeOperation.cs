@@ -68,8 +68,8 @@ namespace Pinboard.Undo.Operations
     public override Rect OnGetBounds()
     {
       // Targeted contentitem units (2 total) + Union.
-      ContentItem origin = this.ViewModel.GetContentItemByGUID(Connection.OriginGUID, compensateForParents: true);
-      ContentItem target = this.ViewModel.GetContentItemByGUID(Connection.TargetGUID, compensateForParents: true);
+      ContentItem origin = this.ViewModel.GetContentItemByGUID(Connection.OriginGUID, true);
+      ContentItem target = this.ViewModel.GetContentItemByGUID(Connection.TargetGUID, true);
 
       // Base bounds are used when either end item is missing from the view model.
       if (origin == null || target == null)

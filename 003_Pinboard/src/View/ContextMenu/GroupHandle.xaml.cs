@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using InputFramework.MultiUserControls.Controls;
 using InputFramework.MultiUserControls.Controls.Common;
 using InputFramework.MultiUserControls.Controls.ContextMenu;
 using InputFramework.MultiUserControls.Resources.i18n;

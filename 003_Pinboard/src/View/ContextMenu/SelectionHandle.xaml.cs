@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using InputFramework.MultiUserControls.Controls;
 using InputFramework.MultiUserControls.Controls.Common;
 using InputFramework.MultiUserControls.Controls.ContextMenu;
 using InputFramework.MultiUserControls.Resources.i18n;
@@ -7,7 +8,7 @@ using InputFramework.MultiUserControls.Utilities;
 using InputFramework.WPFDevices;
 using Pinboard.Properties;
 using Pinboard.Undo;
-using Pinboard.ViewModel;
+using static Pinboard.ViewModel;
 
 namespace Pinboard.View.ContextMenu
 {

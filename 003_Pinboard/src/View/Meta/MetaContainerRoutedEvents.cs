@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using InputFramework.WPFDevices;
 
-namespace Pinboard.View.Meta
+namespace Pinboard.View
 {
     public static class MetaContainerTransformationRoutedEvents
     {

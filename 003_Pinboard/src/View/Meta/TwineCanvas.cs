@@ -12,7 +12,7 @@ using Pinboard.DataModel;
 using Pinboard.Utilities;
 using Pinboard.View.Viewer;
 
-namespace Pinboard.View.Meta
+namespace Pinboard.View
 {
     /// <summary>
     /// Canvas for twine. Handles twine connects

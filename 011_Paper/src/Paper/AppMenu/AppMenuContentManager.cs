@@ -12,7 +12,7 @@ namespace Paper.AppMenu
     /// <summary>
     /// Builds Paper's quick access bar: the named items NavigationHelper shows, hides, expands and
     /// labels (OverviewItem, HomeItem, GroupedByItem, GroupItem, TempGroupItem, PageItem, CloseItem)
-    /// and the page actions (replay, flash ink, temporary group).
+    /// and the page actions (replay, flash ink, temporary group, waste bin).
     /// </summary>
     public class AppMenuContentManager
     {
@@ -42,6 +42,7 @@ namespace Paper.AppMenu
             private DelegateCommand _replay;
             private DelegateCommand _flashInk;
             private DelegateCommand _addToTempGroup;
+            private DelegateCommand _moveToWasteBin;
 
             public PaperAppMenuContent(MainWindow window)
             {
@@ -65,6 +66,7 @@ namespace Paper.AppMenu
                 _replay = new DelegateCommand(p => OnReplay(), p => GetActiveSinglePagePanel()?.CanReplay() == true);
                 _flashInk = new DelegateCommand(p => GetActiveSinglePagePanel()?.uxStreamingPage.FlashInk(), p => GetActiveSinglePagePanel()?.Page != null);
                 _addToTempGroup = new DelegateCommand(p => OnAddToTempGroup(), p => _mainWindow.uxSinglePagePanel.IsActive && _mainWindow.uxSinglePagePanel.Page != null);
+                _moveToWasteBin = new DelegateCommand(p => OnMoveToWasteBin(), p => GetActiveSinglePagePanel()?.Page != null);
 
                 ReplayMenuItem = new QuickAccessBarMenuItem(IconSet.Play, Tx.QuickAccessBar_Replay, null, _replay);
 
@@ -117,6 +119,7 @@ namespace Paper.AppMenu
                             ReplayMenuItem,
                             new QuickAccessBarMenuItem(IconSet.Pen, Tx.QuickAccessBar_Flash_ink, null, _flashInk),
                             new QuickAccessBarMenuItem(IconSet.Group, Tx.QuickAccessBar_Temporary_group, null, _addToTempGroup),
+                            new QuickAccessBarMenuItem(IconSet.Delete, Tx.QuickAccessBar_Move_to_waste_bin, null, _moveToWasteBin),
                         }
                     })
                     .AddScopeOptions(new QuickAccessBarMenuItem(IconSet.Cancel, Tx.QuickAccessBar_Close, null, navigate, "Close")
@@ -134,6 +137,7 @@ namespace Paper.AppMenu
                 _replay.RaiseCanExecuteChanged();
                 _flashInk.RaiseCanExecuteChanged();
                 _addToTempGroup.RaiseCanExecuteChanged();
+                _moveToWasteBin.RaiseCanExecuteChanged();
             }
 
             private SinglePagePanel GetActiveSinglePagePanel()
@@ -166,6 +170,30 @@ namespace Paper.AppMenu
                 {
                     ReplayMenuItem.Icon = IconSet.Cancel;
                 }
+            }
+
+            /// <summary>
+            /// The open page goes to the document's waste bin (shown with the filter panel, from
+            /// which it is dragged back) and the view returns to where the page was opened from.
+            /// </summary>
+            private void OnMoveToWasteBin()
+            {
+                var panel = GetActiveSinglePagePanel();
+                var page = panel.Page;
+                if (panel.IsTemporary)
+                {
+                    _mainWindow.NavigationHelper.NavigateBackFromTempSinglePagePanel(true);
+                }
+                else
+                {
+                    _mainWindow.NavigationHelper.NavigateBackFromSinglePagePanel(true);
+                }
+
+                _mainWindow.SessionViewModel.DocumentViewModel.MoveToWasteBin(page);
+
+                // The document's groups drop the page themselves; the filter panel's groups are its own.
+                _mainWindow.uxGroupOverviewPanel.ViewModel?.Pages.Remove(page);
+                _mainWindow.uxFilterPanel.FilteredItems?.Remove(page);
             }
 
             private void OnAddToTempGroup()

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using InputFramework.WPFDevices.PreProcessing;
+using Paper.Properties;
 using Paper.StreamingPages;
 using Paper.Utilities;
 using Paper.ViewModel;
@@ -28,6 +29,17 @@ namespace Paper.View
         public PageOverviewPanel()
         {
             InitializeComponent();
+
+            // The canvas fills the panel in page units, so PagePlacementHelper places pages within
+            // what the panel shows.
+            double scale = Settings.Default.PageOverviewSize / DocumentViewModel.PageHeight;
+            uxPageScale.ScaleX = scale;
+            uxPageScale.ScaleY = scale;
+            uxItemOutterGrid.SizeChanged += (s, e) =>
+            {
+                uxPageCanvas.Width = e.NewSize.Width / scale;
+                uxPageCanvas.Height = e.NewSize.Height / scale;
+            };
         }
 
         public event EventHandler SwitchedToVisibleState;

@@ -77,6 +77,22 @@ namespace InputFramework.MultiUserControls.Resources.i18n
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to The document could not be exported. Check if you may write to the chosen folder and the file is not open in another program.
+        /// </summary>
+        public static string Export_Error_Message_The_document_could_not_be_exported__Check_if_you
+        {
+            get { return ResourceManager.GetString("Export_Error_Message_The_document_could_not_be_exported__Check_if_you", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The document could not be exported. Insufficient memory (RAM).
+        /// </summary>
+        public static string Export_Error_Message_The_document_could_not_be_exported__Insufficient_Memory_RAM_
+        {
+            get { return ResourceManager.GetString("Export_Error_Message_The_document_could_not_be_exported__Insufficient_Memory_RAM_", resourceCulture); }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Export failed
         /// </summary>
         public static string Export_Error_Title_Export_failed
@@ -114,6 +130,30 @@ namespace InputFramework.MultiUserControls.Resources.i18n
         public static string FileDialogFilter_Jalnezo_Flow_document
         {
             get { return ResourceManager.GetString("FileDialogFilter_Jalnezo_Flow_document", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Jalnezo Paper document
+        /// </summary>
+        public static string FileDialogFilter_Jalnezo_Paper_document
+        {
+            get { return ResourceManager.GetString("FileDialogFilter_Jalnezo_Paper_document", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Jalnezo Sketch document
+        /// </summary>
+        public static string FileDialogFilter_Jalnezo_Sketch_document
+        {
+            get { return ResourceManager.GetString("FileDialogFilter_Jalnezo_Sketch_document", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Jalnezo documents
+        /// </summary>
+        public static string FileDialogFilter_Jalnezo_documents
+        {
+            get { return ResourceManager.GetString("FileDialogFilter_Jalnezo_documents", resourceCulture); }
         }
 
         /// <summary>
@@ -701,6 +741,14 @@ namespace InputFramework.MultiUserControls.Resources.i18n
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to This document is protected. Enter its password:
+        /// </summary>
+        public static string RemoteDocument_Password_Message_Enter_the_document_password
+        {
+            get { return ResourceManager.GetString("RemoteDocument_Password_Message_Enter_the_document_password", resourceCulture); }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to We received {0} changes that could not be read. Details are in the log file {1}.
         /// </summary>
         public static string RemoteDocument_Warning_Message_We_received_
@@ -1202,6 +1250,47 @@ namespace InputFramework.MultiUserControls.Resources.i18n
         public static string FeedbackMessages_Undo
         {
             get { return ResourceManager.GetString("FeedbackMessages_Undo", resourceCulture); }
+        }
+    
+
+        /// <summary>
+        ///   Looks up a localized string similar to Update
+        /// </summary>
+        public static string Update_Button_Update
+        {
+            get { return ResourceManager.GetString("Update_Button_Update", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Install
+        /// </summary>
+        public static string Update_Button_Install
+        {
+            get { return ResourceManager.GetString("Update_Button_Install", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Later
+        /// </summary>
+        public static string Update_Button_Later
+        {
+            get { return ResourceManager.GetString("Update_Button_Later", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The update could not be downloaded.
+        /// </summary>
+        public static string Update_Download_failed
+        {
+            get { return ResourceManager.GetString("Update_Download_failed", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The update could not be installed.
+        /// </summary>
+        public static string Update_Install_failed
+        {
+            get { return ResourceManager.GetString("Update_Install_failed", resourceCulture); }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 
@@ -7,6 +8,7 @@ namespace InterchangeFormat.Common.Utilities
     /// One ink stroke: its points in the stroke's own space, placed by Transformation, with its colour
     /// ("#AARRGGBB") and width.
     /// </summary>
+    [Serializable]
     public class SerializableStroke
     {
         public string Id { get; set; }

@@ -1,3 +1,4 @@
+using System;
 using System.Xml.Serialization;
 
 namespace InterchangeFormat.Common.Utilities
@@ -5,6 +6,7 @@ namespace InterchangeFormat.Common.Utilities
     /// <summary>
     /// A point of a stroke with the pen pressure (0 to 1).
     /// </summary>
+    [Serializable]
     public class SerializableStrokePoint
     {
         [XmlAttribute]

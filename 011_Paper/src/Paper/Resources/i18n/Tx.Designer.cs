@@ -169,6 +169,15 @@ namespace Paper.Resources.i18n {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Move to waste bin.
+        /// </summary>
+        public static string QuickAccessBar_Move_to_waste_bin {
+            get {
+                return ResourceManager.GetString("QuickAccessBar_Move_to_waste_bin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Overview.
         /// </summary>
         public static string QuickAccessBar_Overview {

@@ -1,4 +1,4 @@
-namespace InputFramework.MultiUserControls
+namespace InputFramework.WPFDevices
 {
     /// <summary>
     /// How an app takes its input: Mouse means touch does not draw (finger drawing off).

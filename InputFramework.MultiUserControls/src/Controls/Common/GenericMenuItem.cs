@@ -1,7 +1,9 @@
 using System.Windows;
 using System.Windows.Input;
+using InputFramework.MultiUserControls.Utilities;
+using InputFramework.WPFDevices;
 
-namespace InputFramework.MultiUserControls.Controls.AppMenu
+namespace InputFramework.MultiUserControls.Controls.Common
 {
     /// <summary>
     /// An entry of the app's menus: icon, label and the command it runs with its parameter. Name (and ToolTip)
@@ -10,6 +12,19 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu
     /// </summary>
     public class GenericMenuItem : FrameworkContentElement
     {
+        public GenericMenuItem()
+        {
+        }
+
+        public GenericMenuItem(IconSet icon, string label, string toolTip, ICommand command, object commandParameter = null)
+        {
+            this.Icon = icon;
+            this.Label = label;
+            this.ToolTip = toolTip;
+            this.Command = command;
+            this.CommandParameter = commandParameter;
+        }
+
         public static readonly DependencyProperty IconProperty =
             DependencyProperty.Register("Icon", typeof(IconSet), typeof(GenericMenuItem), new PropertyMetadata(IconSet.None));
 
@@ -62,6 +77,25 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu
         {
             get { return (bool)this.GetValue(IsExpandedProperty); }
             set { this.SetValue(IsExpandedProperty, value); }
+        }
+
+        /// <summary>
+        /// Runs the command with the entry's parameter for the acting device (the current device when
+        /// none is given), if it can run; returns whether it ran.
+        /// </summary>
+        public bool Invoke(object deviceOrEventArgs = null)
+        {
+            if (this.Command == null || !this.IsEnabled)
+            {
+                return false;
+            }
+            var parameter = new CommandParameterObject(deviceOrEventArgs ?? UserContext.CurrentDevice, this, this.CommandParameter);
+            if (!this.Command.CanExecute(parameter))
+            {
+                return false;
+            }
+            this.Command.Execute(parameter);
+            return true;
         }
     }
 }

@@ -1,0 +1,9 @@
+// Undo/HistoryManager.cs imports this namespace but takes no type from it. A namespace exists in an assembly only
+// through a type, so it holds one internal placeholder type, used by nothing.
+
+namespace Pinboard.Commands
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows;
+
+namespace Pinboard.Undo.Operations
+{
+    /// <summary>
+    /// An operation that moves an item from one position to another.
+    /// </summary>
+    public interface ITranslationOperation
+    {
+        Point BeginTranslation { get; set; }
+
+        Point EndTranslation { get; set; }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace RemoteCollaboration.ViewModel
+{
+    /// <summary>
+    /// The "open online document" entry: the user types a document id or flow: address; it is checked with
+    /// the given function and, when it can be opened, handed to the open command as the document's address.
+    /// </summary>
+    public class OpenOnlineDocumentViewModel : INotifyPropertyChanged
+    {
+        public enum CanOpenDocumentResult
+        {
+            CanOpen,
+            PasswordRequired,
+            InvalidDocumentId
+        }
+
+        private readonly ICommand _openCommand;
+        private readonly Func<string, Task<CanOpenDocumentResult>> _canOpen;
+        private string _documentId;
+        private CanOpenDocumentResult? _checkResult;
+
+        public OpenOnlineDocumentViewModel(ICommand openCommand, Func<string, Task<CanOpenDocumentResult>> canOpen)
+        {
+            _openCommand = openCommand;
+            _canOpen = canOpen;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string DocumentId
+        {
+            get { return _documentId; }
+            set { _documentId = value; OnPropertyChanged(nameof(DocumentId)); }
+        }
+
+        /// <summary>
+        /// The result of the last check, null before one.
+        /// </summary>
+        public CanOpenDocumentResult? CheckResult
+        {
+            get { return _checkResult; }
+            private set { _checkResult = value; OnPropertyChanged(nameof(CheckResult)); }
+        }
+
+        /// <summary>
+        /// Checks the id and opens "flow://&lt;id&gt;" through the open command unless the id is invalid; true when opened.
+        /// </summary>
+        public async Task<bool> OpenAsync()
+        {
+            var id = (DocumentId ?? string.Empty).Trim();
+            if (Uri.TryCreate(id, UriKind.Absolute, out var address))
+            {
+                id = address.Host;
+            }
+            CheckResult = await _canOpen(id);
+            if (CheckResult == CanOpenDocumentResult.InvalidDocumentId)
+            {
+                return false;
+            }
+            var parameter = new InputFramework.MultiUserControls.Utilities.CommandParameterObject("flow://" + id);
+            if (!_openCommand.CanExecute(parameter))
+            {
+                return false;
+            }
+            _openCommand.Execute(parameter);
+            return true;
+        }
+
+        private void OnPropertyChanged(string name)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+    }
+}
