@@ -1,53 +1,63 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 
 using InputFramework.MultiUserControls;
+using InputFramework.MultiUserControls.Controls;
+using InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages;
+using InputFramework.MultiUserControls.Dialogs;
+using InputFramework.MultiUserControls.Files;
 using InputFramework.MultiUserControls.Resources.i18n;
 using InputFramework.MultiUserControls.Utilities;
 using InputFramework.WPFDevices;
 
+using Pinboard.DataModel;
 using Pinboard.Export;
+using Pinboard.Resources.i18n;
 
 namespace Pinboard
 {
     /// <summary>
     /// The commands of the ViewModelManager: each one created there (with no body of its own) is carried out
-    /// here. Open, SaveAs, SaveCopyDialog, Import, PinFolder, ShareSession and SetDocumentPassword open dialogs
-    /// and pages that the next Pinboard issues join; until then their dispatch only records the request.
+    /// here. Open, SaveAs, SaveCopyDialog and a template page's browse (NewWithBackground without a file) ask
+    /// for the file with the framework's file dialog, then do what the page's own file choice does.
     /// </summary>
     public partial class MainWindow
     {
         private const string BackgroundPrefix = "bgd://";
 
+        private static readonly FileDialogFilter BackgroundImagesFilter = new FileDialogFilter("images", CommonTx.FileDialogFilter_Images,
+            "*.jpg; *.jpeg; *.png; *.tiff; *.tif; *.bmp; *.gif", IconSet.Image);
+
         private void ConnectCommands()
         {
             ViewModelManager vmm = ViewModelManager.Instance;
             vmm.New.ExecuteTargets += p => this.Run(nameof(vmm.New), p, this.OnNew);
-            vmm.NewWithBackground.ExecuteTargets += p => this.Run(nameof(vmm.NewWithBackground), p, this.OnNew);
-            vmm.Open.ExecuteTargets += p => this.Run(nameof(vmm.Open), p, this.NotJoinedYet);
+            vmm.NewWithBackground.ExecuteTargets += p => this.Run(nameof(vmm.NewWithBackground), p, this.OnNewWithBackground);
+            vmm.Open.ExecuteTargets += p => this.Run(nameof(vmm.Open), p, this.OnOpen);
             vmm.QuickOpen.ExecuteTargets += p => this.Run(nameof(vmm.QuickOpen), p, this.OnQuickOpen);
             vmm.QuickSave.ExecuteTargets += p => this.Run(nameof(vmm.QuickSave), p, this.OnQuickSave);
-            vmm.SaveAs.ExecuteTargets += p => this.Run(nameof(vmm.SaveAs), p, this.NotJoinedYet);
+            vmm.SaveAs.ExecuteTargets += p => this.Run(nameof(vmm.SaveAs), p, this.OnSaveAs);
             vmm.SaveCopy.ExecuteTargets += p => this.Run(nameof(vmm.SaveCopy), p, this.OnSaveCopy);
-            vmm.SaveCopyDialog.ExecuteTargets += p => this.Run(nameof(vmm.SaveCopyDialog), p, this.NotJoinedYet);
+            vmm.SaveCopyDialog.ExecuteTargets += p => this.Run(nameof(vmm.SaveCopyDialog), p, this.OnSaveCopyDialog);
             vmm.Export.ExecuteTargets += p => this.Run(nameof(vmm.Export), p, this.OnExport);
             vmm.QuickExport.ExecuteTargets += p => this.Run(nameof(vmm.QuickExport), p, this.OnQuickExport);
-            vmm.Import.ExecuteTargets += p => this.Run(nameof(vmm.Import), p, this.NotJoinedYet);
+            vmm.Import.ExecuteTargets += p => this.Run(nameof(vmm.Import), p, this.OnImport);
             vmm.Print.ExecuteTargets += p => this.Run(nameof(vmm.Print), p, this.OnPrint);
             vmm.Navigate.ExecuteTargets += p => this.Run(nameof(vmm.Navigate), p, this.OnNavigate);
             vmm.ChangeCanvasBackground.ExecuteTargets += p => this.Run(nameof(vmm.ChangeCanvasBackground), p, this.OnChangeCanvasBackground);
             vmm.AppMenuUndo.ExecuteTargets += p => this.Run(nameof(vmm.AppMenuUndo), p, this.OnAppMenuUndo);
             vmm.CloseApplication.ExecuteTargets += p => this.Run(nameof(vmm.CloseApplication), p, this.OnCloseApplication);
-            vmm.PinFolder.ExecuteTargets += p => this.Run(nameof(vmm.PinFolder), p, this.NotJoinedYet);
+            vmm.PinFolder.ExecuteTargets += p => this.Run(nameof(vmm.PinFolder), p, this.OnPinFolder);
             vmm.SwitchInteractionMode.ExecuteTargets += p => this.Run(nameof(vmm.SwitchInteractionMode), p, this.OnSwitchInteractionMode);
             vmm.SwitchFollowMeMode.ExecuteTargets += p => this.Run(nameof(vmm.SwitchFollowMeMode), p, this.OnSwitchFollowMeMode);
-            vmm.ShareSession.ExecuteTargets += p => this.Run(nameof(vmm.ShareSession), p, this.NotJoinedYet);
+            vmm.ShareSession.ExecuteTargets += p => this.Run(nameof(vmm.ShareSession), p, this.OnShareSession);
             vmm.StartProcess.ExecuteTargets += p => this.Run(nameof(vmm.StartProcess), p, this.OnStartProcess);
             vmm.UpdateSoftware.ExecuteTargets += p => this.Run(nameof(vmm.UpdateSoftware), p, this.OnUpdateSoftware);
-            vmm.SetDocumentPassword.ExecuteTargets += p => this.Run(nameof(vmm.SetDocumentPassword), p, this.NotJoinedYet);
+            vmm.SetDocumentPassword.ExecuteTargets += p => this.Run(nameof(vmm.SetDocumentPassword), p, this.OnSetDocumentPassword);
         }
 
         /// <summary>
@@ -66,10 +76,151 @@ namespace Pinboard
             }
         }
 
-        private Task NotJoinedYet(string command, CommandParameterObject parameter)
+        /// <summary>
+        /// "bgd://file" (a template chosen on the page) makes a new document with that background; without a
+        /// file (the page's browse button) the picture is asked for first.
+        /// </summary>
+        private async Task OnNewWithBackground(string command, CommandParameterObject parameter)
         {
-            Trace.TraceWarning($"MainWindow: the command {command} is not carried out in this build");
+            string text = parameter?.Parameter;
+            if (text == null || !text.StartsWith(BackgroundPrefix, StringComparison.OrdinalIgnoreCase))
+            {
+                var dialog = new FileDialog(FileDialogMode.Open, CommonTx.Menu_New, this.GetFileDialogPosition())
+                {
+                    InitialDirectory = FavoriteFolders.Instance.CurrentFolder.GetValidPathOrDefault(),
+                    Filters = new List<FileDialogFilter> { BackgroundImagesFilter }
+                };
+                string file = dialog.ShowDialog();
+                if (file == null)
+                {
+                    return;
+                }
+
+                await this.HideMenu(true);
+                parameter = new CommandParameterObject(parameter?.Device, BackgroundPrefix + file);
+            }
+
+            await this.OnNew(command, parameter);
+        }
+
+        /// <summary>
+        /// Asks for a board file (with the filters of the page that asked, else those of the open page) and
+        /// opens it as QuickOpen does.
+        /// </summary>
+        private async Task OnOpen(string command, CommandParameterObject parameter)
+        {
+            var dialog = new FileDialog(FileDialogMode.Open, CommonTx.Menu_Open, this.GetFileDialogPosition())
+            {
+                InitialDirectory = FavoriteFolders.Instance.CurrentFolder.GetValidPathOrDefault(),
+                Filters = (IList<FileDialogFilter>)(parameter?.Target as AppMenuFileDialogPage)?.Filters ?? new List<FileDialogFilter>
+                {
+                    JalnezoFileType.GetJalnezoFilesDialogFilter(),
+                    JalnezoFileType.GetCurrentAppFilesDialogFilter(),
+                    new FileDialogFilter("pinboard", CommonTx.FileDialogFilter_Jalnezo_Flow_document, "*.pinboard"),
+                    new FileDialogFilter("brainstorm", CommonTx.FileDialogFilter_Jalnezo_Flow_document, "*.brainstorm")
+                }
+            };
+            string file = dialog.ShowDialog();
+            if (file == null)
+            {
+                return;
+            }
+
+            await this.HideMenu(true);
+            await this.OnQuickOpen(command, new CommandParameterObject(parameter?.Device, file));
+        }
+
+        /// <summary>
+        /// Asks for the file to save the board to and saves it there as QuickSave does.
+        /// </summary>
+        private async Task OnSaveAs(string command, CommandParameterObject parameter)
+        {
+            string file = this.AskForBoardFileToSave(CommonTx.Menu_Save_as);
+            if (file == null)
+            {
+                return;
+            }
+
+            await this.HideMenu(true);
+            await this.OnQuickSave(command, new CommandParameterObject(parameter?.Device, file));
+        }
+
+        /// <summary>
+        /// Asks where to put a copy of the board and writes it there as SaveCopy does; the board keeps its file.
+        /// </summary>
+        private async Task OnSaveCopyDialog(string command, CommandParameterObject parameter)
+        {
+            string file = this.AskForBoardFileToSave(CommonTx.FileDialog_Title_Select_download_folder);
+            if (file == null)
+            {
+                return;
+            }
+
+            await this.HideMenu(true);
+            await this.OnSaveCopy(command, new CommandParameterObject(parameter?.Device, file));
+            FavoriteFolders.Instance.TrySetCurrentFolderFromPathToFile(file);
+        }
+
+        private string AskForBoardFileToSave(string title)
+        {
+            ViewModelManager vmm = ViewModelManager.Instance;
+            var dialog = new FileDialog(FileDialogMode.Save, title, this.GetFileDialogPosition(), false)
+            {
+                DefaultExtension = vmm.DefaultExtension.TrimStart('.'),
+                InitialDirectory = FavoriteFolders.Instance.CurrentFolder.GetValidPathOrDefault(),
+                DefaultFileName = vmm.HasName && !vmm.IsRemote ? Path.GetFileName(vmm.FileName) : vmm.SessionDisplayName,
+                Filters = new List<FileDialogFilter> { JalnezoFileType.GetCurrentAppFilesDialogFilter() }
+            };
+            return dialog.ShowDialog();
+        }
+
+        /// <summary>
+        /// Pins the folder the page shows; without one (the import page) the folder is asked for.
+        /// </summary>
+        private Task OnPinFolder(string command, CommandParameterObject parameter)
+        {
+            string folder = parameter?.Parameter;
+            if (string.IsNullOrEmpty(folder))
+            {
+                using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = FavoriteFolders.Instance.CurrentFolder.GetValidPathOrDefault() })
+                {
+                    if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                    {
+                        return Task.CompletedTask;
+                    }
+                    folder = dialog.SelectedPath;
+                }
+            }
+
+            if (FavoriteFolders.Instance.PinFolder(folder))
+            {
+                (parameter?.Target as AppMenuFileDialogPage)?.UpdateFileInformations();
+            }
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Sets the password of the online document (the parameter, else asked for; empty removes it) through
+        /// the document's SetPassword, which the live session provides; a local board keeps it for sharing.
+        /// </summary>
+        private async Task OnSetDocumentPassword(string command, CommandParameterObject parameter)
+        {
+            string password = parameter?.Parameter ?? await this.UserNotifications.AskForTextInput(
+                CommonTx.RemoteDocument_Password_Message_Enter_the_document_password, string.Empty);
+            if (password == null)
+            {
+                return;
+            }
+
+            Session session = ViewModelManager.Instance.Session;
+            if (session.SetPassword != null)
+            {
+                CommandHelper.ExecuteCommand(session.SetPassword, new CommandParameterObject(parameter?.Device, password));
+            }
+            else
+            {
+                session.Password = password.Length == 0 ? null : password;
+            }
         }
 
         /// <summary>
@@ -114,6 +265,13 @@ namespace Pinboard
             }
 
             ViewModelManager.Instance.Load(location);
+
+            // What the board refers to but this computer lacks (e.g. image files) is told after opening.
+            Queue<string> warnings = ViewModelManager.Instance.WarningMessages;
+            if (warnings != null && warnings.Count > 0)
+            {
+                await this.UserNotifications.ShowWarningAsync(string.Join(Environment.NewLine, warnings), CommonTx.Menu_Open);
+            }
         }
 
         /// <summary>
@@ -226,16 +384,54 @@ namespace Pinboard
             return Task.CompletedTask;
         }
 
-        private Task OnCloseApplication(string command, CommandParameterObject parameter)
+        /// <summary>
+        /// "Force" (the exit page after its own question) closes at once. Otherwise unsaved changes are offered
+        /// to be saved: Yes saves (asking for the file when the board has none) and closes, No closes, Cancel stays.
+        /// </summary>
+        private async Task OnCloseApplication(string command, CommandParameterObject parameter)
         {
+            ViewModelManager vmm = ViewModelManager.Instance;
+            if (parameter?.Parameter != "Force" && vmm.HasBeenModified)
+            {
+                bool? save = await this.UserNotifications.AskYesOrNoOrCancel(Tx.ExitContent_Title_Save_before_closing_, this.Title, true);
+                if (save == null)
+                {
+                    return;
+                }
+
+                if (save == true)
+                {
+                    string file = vmm.HasName ? vmm.FileName : this.AskForBoardFileToSave(CommonTx.Menu_Save_as);
+                    if (file == null)
+                    {
+                        return;
+                    }
+                    await this.OnQuickSave(command, new CommandParameterObject(parameter?.Device, file));
+                }
+            }
+
             this.Close();
-            return Task.CompletedTask;
         }
 
         private Task OnSwitchInteractionMode(string command, CommandParameterObject parameter)
         {
             this.InteractionMode = this.InteractionMode == AppInteractionMode.Mouse ? AppInteractionMode.Touch : AppInteractionMode.Mouse;
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Shares the board online: the share page gives the password as the target and the title as the parameter.
+        /// </summary>
+        private async Task OnShareSession(string command, CommandParameterObject parameter)
+        {
+            if (_remoteFlowAdapter == null)
+            {
+                await this.UserNotifications.ShowErrorAsync(CommonTx.Share_Error_Message_The_application_cannot_connect_to_the_server,
+                    CommonTx.Share_Error_Title_Failed_to_share_document);
+                return;
+            }
+
+            await _remoteFlowAdapter.StartShareSession(parameter?.Target as string, parameter?.Parameter);
         }
 
         private Task OnSwitchFollowMeMode(string command, CommandParameterObject parameter)

@@ -46,6 +46,7 @@ namespace Pinboard
 
         private AppInteractionMode _interactionMode = AppInteractionMode.Mouse;
         private bool _isAppMenuPageOpen;
+        private VerticalAlignment _menuItemsVerticalAlignment;
         private RemoteFlowAdapter _remoteFlowAdapter;
         private readonly InkingToolsManager _inkingToolsManager;
 
@@ -89,12 +90,14 @@ namespace Pinboard
                     e => this.ShowExceptionAsync(e.Message, CommonTx.Error_Title_Application_error, e),
                     this.UserNotifications,
                     this.AskForDocumentPassword);
+                _remoteFlowAdapter.RemoteStatusPropertyChanged += (s, e) => ViewModelManager.Instance.RemoteStatus = _remoteFlowAdapter.RemoteStatus;
             }
 
             this.ConnectCommands();
 
-            // The menu alignment of a display edition (App.LaunchMainWindow) applies to the entries.
+            // The menu alignment of a display edition (App.LaunchMainWindow) applies to the entries, which it may switch.
             this.MenuItemsVerticalAlignment = AppMenuPropertyDefaults.DefaultMenuItemsVerticalAlignment;
+            this.uxSwitchMenuAlignment.Visibility = AppMenuPropertyDefaults.IsSwitchingMenuAlignmentAllowed ? Visibility.Visible : Visibility.Collapsed;
             this.AppMenuContent.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == nameof(AppMenuViewModel.CurrentSelectedItem))
@@ -133,7 +136,15 @@ namespace Pinboard
 
         public HistoryManager HistoryManager { get; }
 
-        public VerticalAlignment MenuItemsVerticalAlignment { get; }
+        public VerticalAlignment MenuItemsVerticalAlignment
+        {
+            get { return _menuItemsVerticalAlignment; }
+            private set
+            {
+                _menuItemsVerticalAlignment = value;
+                this.OnPropertyChanged(nameof(MenuItemsVerticalAlignment));
+            }
+        }
 
         /// <summary>
         /// Whether remote collaboration is on: by the application's setting or by the remote configuration.
@@ -287,6 +298,16 @@ namespace Pinboard
             {
                 this.AppMenuContent.CurrentSelectedItem = null;
             }
+        }
+
+        /// <summary>
+        /// Moves the entries of the app menu down a step: top, centre, bottom, then top again.
+        /// </summary>
+        private void OnSwitchMenuAlignmentClick(object sender, RoutedEventArgs e)
+        {
+            this.MenuItemsVerticalAlignment = this.MenuItemsVerticalAlignment == VerticalAlignment.Top ? VerticalAlignment.Center
+                : this.MenuItemsVerticalAlignment == VerticalAlignment.Center ? VerticalAlignment.Bottom
+                : VerticalAlignment.Top;
         }
 
         private void OnAppMenuItemClick(object sender, RoutedEventArgs e)

@@ -171,7 +171,7 @@ public class OneNoteExportUtility
         var descendants = XDocument.Parse(tree).Descendants().Where(n => n.Name.LocalName == "Section");
         foreach (var n in descendants)
         {
-            if ((n.Attribute("name").Value == sectionName) && (n.Attribute("path").Value == notebookPath + sectionName))
+            if ((n.Attribute("name").Value == sectionName) && (n.Attribute("path").Value == notebookPath + @"\" + sectionName + @".one"))
                 return (n.Attribute("ID").Value);
         }
         return CreateNewSection(sectionName, notebookPath);

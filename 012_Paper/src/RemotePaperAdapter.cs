@@ -181,7 +181,7 @@ namespace Paper
                     // rather than creating a second page with that id.
                     if (_documentDataModel.Pages.All(page => !page.Id.Equals(newPageDataModel.Id)))
                     {
-                        _documentDataModel.Pages.Add(e.Item.ToModel());
+                        _documentDataModel.Pages.Add(newPageDataModel);
                     }
                     else
                     {

@@ -12,12 +12,13 @@ namespace Authentication
         }
 
         /// <summary>
-        /// The API a user signed in with; None while logged out. The sign-in APIs come with the
-        /// sign-in service, which cannot be had. Device: a shared device signed in with its own account.
+        /// The API a user signed in with; None while logged out. Account: a person's account name and
+        /// password. Device: a shared device signed in with its own account.
         /// </summary>
         public enum LoginApis
         {
             None,
+            Account,
             Device
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -21,13 +22,16 @@ namespace RemoteCollaboration
     /// earlier ones, then the new ones every PollInterval, and each message another client sent
     /// raises ItemAdded, ItemUpdated or ItemDeleted (on a worker thread).
     /// A message is the JSON object { Sender, Action ("Add", "Update", "Delete"), Type (the
-    /// definition's class in RemoteCollaboration.CollaborationSchema), Id, Item (the definition) }.
+    /// definition's class: its name in RemoteCollaboration.CollaborationSchema, else its full name),
+    /// Id, Item (the definition) }.
     /// </summary>
     public partial class RemoteQueue : IDisposable
     {
         public static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(500);
 
         private const string SchemaNamespace = "RemoteCollaboration.CollaborationSchema.";
+
+        private static readonly ConcurrentDictionary<string, Type> DefinitionTypes = new ConcurrentDictionary<string, Type>();
 
         private readonly string _sender = Guid.NewGuid().ToString("N");
         private readonly Uri _messagesAddress;
@@ -185,7 +189,7 @@ namespace RemoteCollaboration
             {
                 ["Sender"] = _sender,
                 ["Action"] = action,
-                ["Type"] = item?.GetType().Name,
+                ["Type"] = item == null ? null : item.GetType().Namespace + "." == SchemaNamespace ? item.GetType().Name : item.GetType().FullName,
                 ["Id"] = id,
                 ["Item"] = item == null ? null : JObject.FromObject(item),
                 ["Index"] = index,
@@ -302,7 +306,7 @@ namespace RemoteCollaboration
                     continue;
                 }
 
-                var type = typeof(ModelDefinition).Assembly.GetType(SchemaNamespace + (string)message["Type"]) ?? typeof(ModelDefinition);
+                var type = GetDefinitionType((string)message["Type"]);
                 ModelDefinition item;
                 try
                 {
@@ -323,6 +327,33 @@ namespace RemoteCollaboration
                     ItemUpdated?.Invoke(this, args);
                 }
             }
+        }
+
+        /// <summary>
+        /// The definition class a message names: a class of the schema namespace by its name, an app's own
+        /// definition (e.g. Pinboard's FlowInterop) by its full name in any loaded assembly; else the base class.
+        /// </summary>
+        private static Type GetDefinitionType(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return typeof(ModelDefinition);
+            }
+            if (DefinitionTypes.TryGetValue(name, out Type known))
+            {
+                return known;
+            }
+
+            Type type = typeof(ModelDefinition).Assembly.GetType(SchemaNamespace + name)
+                ?? AppDomain.CurrentDomain.GetAssemblies()
+                    .Select(assembly => assembly.GetType(name))
+                    .FirstOrDefault(t => t != null && typeof(ModelDefinition).IsAssignableFrom(t));
+            if (type == null)
+            {
+                return typeof(ModelDefinition);
+            }
+            DefinitionTypes[name] = type;
+            return type;
         }
 
         public class ItemChangedEventArgs : EventArgs

@@ -1,33 +1,43 @@
 using System;
-using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using RemoteCollaboration.ViewModel;
 
 namespace RemoteCollaboration
 {
     /// <summary>
-    /// Makes the RemoteQueue of a shared document: a new document (CreateAsync) or an existing one (OpenAsync),
-    /// and keeps what this client knows of each document's title and password. The collaboration server
-    /// (see RemoteQueue) relays a document's messages; the document's id is made here.
+    /// Makes the RemoteQueue of a shared document: a new document (CreateAsync) or an existing one (OpenAsync).
+    /// The collaboration server configured in RemoteConfiguration keeps each document's title and password
+    /// (&lt;server&gt;/documents/&lt;document id&gt;) and checks the password before a document is opened; the
+    /// document's id is made here.
     /// </summary>
     public class RemoteQueueFactory
     {
-        private readonly ConcurrentDictionary<string, DocumentMetadata> _metadata = new ConcurrentDictionary<string, DocumentMetadata>();
-        private readonly ConcurrentDictionary<string, string> _passwords = new ConcurrentDictionary<string, string>();
+        private static readonly HttpClient HttpClient = new HttpClient();
 
         /// <summary>
         /// A new shared document with the title and password (null: none), and its queue.
         /// </summary>
-        /// <exception cref="ConnectionException">No collaboration server is configured.</exception>
-        public Task<RemoteQueue> CreateAsync(string password, string title)
+        /// <exception cref="ConnectionException">No collaboration server is configured or it cannot be reached.</exception>
+        /// <exception cref="PasswordRequiredException">The configuration requires a password and none was given.</exception>
+        public async Task<RemoteQueue> CreateAsync(string password, string title)
         {
-            var documentId = Guid.NewGuid().ToSchemaIdString();
-            _metadata[documentId] = new DocumentMetadata { DocumentName = title };
-            if (!string.IsNullOrEmpty(password))
+            using (var configuration = new RemoteConfiguration())
             {
-                _passwords[documentId] = password;
+                if (configuration.DocumentPasswordRequired && string.IsNullOrEmpty(password))
+                {
+                    throw new PasswordRequiredException();
+                }
             }
-            return Task.FromResult(CreateQueue(documentId));
+
+            var documentId = Guid.NewGuid().ToSchemaIdString();
+            using (await SendAsync(HttpMethod.Post, documentId, string.Empty, new JObject { ["Title"] = title, ["Password"] = password }).ConfigureAwait(false))
+            {
+            }
+            return CreateQueue(documentId, new DocumentMetadata { DocumentName = title });
         }
 
         /// <summary>
@@ -37,18 +47,26 @@ namespace RemoteCollaboration
         /// <exception cref="InvalidPasswordException">The password is wrong.</exception>
         public async Task<RemoteQueue> OpenAsync(string documentId, string password)
         {
-            await AuthorizeDocumentAsync(documentId, password).ConfigureAwait(false);
-            return CreateQueue(documentId);
+            return CreateQueue(documentId, await AuthorizeAsync(documentId, password).ConfigureAwait(false));
         }
 
         /// <summary>
         /// Whether opening the document needs a password: it has one, or the configuration requires passwords.
+        /// A document the server does not know has none.
         /// </summary>
-        public Task<bool> IsPasswordRequired(string documentId)
+        public async Task<bool> IsPasswordRequired(string documentId)
         {
             using (var configuration = new RemoteConfiguration())
             {
-                return Task.FromResult(_passwords.ContainsKey(documentId) || configuration.DocumentPasswordRequired);
+                if (configuration.DocumentPasswordRequired)
+                {
+                    return true;
+                }
+            }
+            using (var response = await SendAsync(HttpMethod.Get, documentId, string.Empty, null, HttpStatusCode.NotFound).ConfigureAwait(false))
+            {
+                return response.StatusCode != HttpStatusCode.NotFound
+                    && (bool)JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false))["PasswordRequired"];
             }
         }
 
@@ -56,18 +74,7 @@ namespace RemoteCollaboration
         /// <exception cref="InvalidPasswordException">The password is wrong.</exception>
         public Task AuthorizeDocumentAsync(string documentId, string password)
         {
-            if (_passwords.TryGetValue(documentId, out var expected))
-            {
-                if (string.IsNullOrEmpty(password))
-                {
-                    throw new PasswordRequiredException();
-                }
-                if (password != expected)
-                {
-                    throw new InvalidPasswordException();
-                }
-            }
-            return Task.CompletedTask;
+            return AuthorizeAsync(documentId, password);
         }
 
         /// <summary>
@@ -75,16 +82,11 @@ namespace RemoteCollaboration
         /// </summary>
         public async Task<bool> ChangePasswordAsync(string documentId, string newPassword, string currentPassword)
         {
-            await AuthorizeDocumentAsync(documentId, currentPassword).ConfigureAwait(false);
-            if (string.IsNullOrEmpty(newPassword))
+            using (await SendAsync(HttpMethod.Put, documentId, "/password",
+                new JObject { ["Password"] = string.IsNullOrEmpty(newPassword) ? null : newPassword, ["CurrentPassword"] = currentPassword }).ConfigureAwait(false))
             {
-                _passwords.TryRemove(documentId, out _);
+                return true;
             }
-            else
-            {
-                _passwords[documentId] = newPassword;
-            }
-            return true;
         }
 
         /// <summary>
@@ -92,9 +94,10 @@ namespace RemoteCollaboration
         /// </summary>
         public async Task<string> ChangeTitleAsync(string documentId, string title, string password)
         {
-            await AuthorizeDocumentAsync(documentId, password).ConfigureAwait(false);
-            _metadata.GetOrAdd(documentId, _ => new DocumentMetadata()).DocumentName = title;
-            return title;
+            using (var response = await SendAsync(HttpMethod.Put, documentId, "/title", new JObject { ["Title"] = title, ["Password"] = password }).ConfigureAwait(false))
+            {
+                return (string)JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false))["DocumentName"];
+            }
         }
 
         /// <summary>
@@ -103,13 +106,7 @@ namespace RemoteCollaboration
         /// <exception cref="ConnectionException">No collaboration server is configured.</exception>
         public Task CheckClientVersionAsync()
         {
-            using (var configuration = new RemoteConfiguration())
-            {
-                if (configuration.CollaborationServer == null)
-                {
-                    throw new ConnectionException("No collaboration server is configured.");
-                }
-            }
+            GetDocumentsAddress();
             return Task.CompletedTask;
         }
 
@@ -127,11 +124,71 @@ namespace RemoteCollaboration
                 : OpenOnlineDocumentViewModel.CanOpenDocumentResult.CanOpen;
         }
 
-        private RemoteQueue CreateQueue(string documentId)
+        /// <summary>
+        /// Has the server check the password and answers the document's metadata.
+        /// </summary>
+        private static async Task<DocumentMetadata> AuthorizeAsync(string documentId, string password)
+        {
+            using (var response = await SendAsync(HttpMethod.Post, documentId, "/authorize", new JObject { ["Password"] = password }).ConfigureAwait(false))
+            {
+                return JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false)).ToObject<DocumentMetadata>();
+            }
+        }
+
+        /// <summary>
+        /// Sends a request about the document; the server's refusals become this library's exceptions.
+        /// </summary>
+        /// <exception cref="ConnectionException">No collaboration server is configured, it cannot be reached or it fails.</exception>
+        /// <exception cref="PasswordRequiredException">The server answered 401: the document has a password and none was given.</exception>
+        /// <exception cref="InvalidPasswordException">The server answered 403: the password is wrong.</exception>
+        private static async Task<HttpResponseMessage> SendAsync(HttpMethod method, string documentId, string path, JObject body, HttpStatusCode? accepted = null)
+        {
+            var request = new HttpRequestMessage(method, new Uri(GetDocumentsAddress(), Uri.EscapeDataString(documentId) + path));
+            if (body != null)
+            {
+                request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+            }
+
+            HttpResponseMessage response;
+            try
+            {
+                response = await HttpClient.SendAsync(request).ConfigureAwait(false);
+            }
+            catch (HttpRequestException e)
+            {
+                throw new ConnectionException(e.Message);
+            }
+
+            if (response.IsSuccessStatusCode || response.StatusCode == accepted)
+            {
+                return response;
+            }
+            response.Dispose();
+            switch (response.StatusCode)
+            {
+                case HttpStatusCode.Unauthorized:
+                    throw new PasswordRequiredException();
+                case HttpStatusCode.Forbidden:
+                    throw new InvalidPasswordException();
+                default:
+                    throw new ConnectionException($"The collaboration server answered {(int)response.StatusCode} {response.ReasonPhrase}.");
+            }
+        }
+
+        /// <exception cref="ConnectionException">No collaboration server is configured.</exception>
+        private static Uri GetDocumentsAddress()
+        {
+            using (var configuration = new RemoteConfiguration())
+            {
+                return new Uri(configuration.CollaborationServer ?? throw new ConnectionException("No collaboration server is configured."), "documents/");
+            }
+        }
+
+        private static RemoteQueue CreateQueue(string documentId, DocumentMetadata metadata)
         {
             try
             {
-                return new RemoteQueue(documentId) { DocumentMetadata = _metadata.GetOrAdd(documentId, _ => new DocumentMetadata()) };
+                return new RemoteQueue(documentId) { DocumentMetadata = metadata };
             }
             catch (InvalidOperationException e)
             {

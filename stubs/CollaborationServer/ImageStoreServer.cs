@@ -1,9 +1,18 @@
-// Stand-in for the collaboration server (the server is not rebuilt): an HTTP server on a free
-// 127.0.0.1 port that keeps each image put to /documents/<id>/images/<name> in memory
-// (201 Created) and serves it back on GET (404 when unknown), and relays the change messages of a
-// document among its clients: POST /documents/<id>/messages appends the body (one JSON message)
-// to the document's list, GET /documents/<id>/messages?from=<index> answers the messages from
-// that index on as a JSON array. Files put into Files (e.g. the samples repository) are served on GET.
+// Stand-in for the collaboration server and the sign-in service (neither is rebuilt): an HTTP
+// server on a free 127.0.0.1 port. It keeps each image put to /documents/<id>/images/<name> in
+// memory (201 Created) and serves it back on GET (404 when unknown), and relays the change
+// messages of a document among its clients: POST /documents/<id>/messages appends the body (one
+// JSON message) to the document's list and applies it to the document's items (Add and Update
+// keep the item, Delete drops it), GET /documents/<id>/messages?from=<index> answers the messages
+// from that index on as a JSON array. Shared documents: POST /documents/<id> {Title, Password}
+// creates one (409 when it exists), GET /documents/<id> answers {DocumentName, PasswordRequired}
+// (404 when unknown), POST /documents/<id>/authorize {Password} checks the password (401 none
+// given, 403 wrong; a document never created is open), PUT /documents/<id>/password {Password,
+// CurrentPassword} and PUT /documents/<id>/title {Title, Password} change them. Sign-in: POST
+// /accounts/signin {UserName, Password} answers {Token, IsLicenseValid, OrganizationPolicies} for
+// an account in Accounts (401 otherwise); like a licence server stand-in it holds no licences, so
+// IsLicenseValid is always false, POST /accounts/token {Token} renews a token (401 when
+// unknown). Files put into Files (e.g. the samples repository) are served on GET.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -12,6 +21,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 
 namespace CollaborationServer
 {
@@ -21,13 +31,22 @@ namespace CollaborationServer
         private readonly ConcurrentDictionary<string, byte[]> _images = new ConcurrentDictionary<string, byte[]>();
         private readonly ConcurrentDictionary<string, List<string>> _messages = new ConcurrentDictionary<string, List<string>>();
         private readonly ConcurrentDictionary<string, byte[]> _files = new ConcurrentDictionary<string, byte[]>();
+        private readonly ConcurrentDictionary<string, Document> _documents = new ConcurrentDictionary<string, Document>();
+        private readonly ConcurrentDictionary<string, Account> _accounts = new ConcurrentDictionary<string, Account>();
+        private readonly ConcurrentDictionary<string, string> _tokens = new ConcurrentDictionary<string, string>();
 
-        public ImageStoreServer()
+        /// <summary>
+        /// A server on the port (0: a free one), e.g. on the port of an earlier one to stand for a server that is back.
+        /// </summary>
+        public ImageStoreServer(int port = 0)
         {
-            var freePort = new TcpListener(IPAddress.Loopback, 0);
-            freePort.Start();
-            int port = ((IPEndPoint)freePort.LocalEndpoint).Port;
-            freePort.Stop();
+            if (port == 0)
+            {
+                var freePort = new TcpListener(IPAddress.Loopback, 0);
+                freePort.Start();
+                port = ((IPEndPoint)freePort.LocalEndpoint).Port;
+                freePort.Stop();
+            }
 
             this.Address = "http://127.0.0.1:" + port + "/";
             _listener.Prefixes.Add(this.Address);
@@ -63,6 +82,28 @@ namespace CollaborationServer
             }
         }
 
+        /// <summary>
+        /// The shared documents, by id: a document is made by POST /documents/&lt;id&gt; or by its first message.
+        /// </summary>
+        public ConcurrentDictionary<string, Document> Documents
+        {
+            get
+            {
+                return _documents;
+            }
+        }
+
+        /// <summary>
+        /// The accounts users can sign in with, by user name.
+        /// </summary>
+        public ConcurrentDictionary<string, Account> Accounts
+        {
+            get
+            {
+                return _accounts;
+            }
+        }
+
         public void Dispose()
         {
             _listener.Close();
@@ -85,9 +126,18 @@ namespace CollaborationServer
                 var request = context.Request;
                 var response = context.Response;
                 string path = request.Url.AbsolutePath;
+                string[] segments = path.Trim('/').Split('/');
                 if (path.StartsWith("/documents/") && path.EndsWith("/messages"))
                 {
-                    await RelayAsync(path, request, response);
+                    await RelayAsync(path, segments[1], request, response);
+                }
+                else if (segments[0] == "documents" && (segments.Length == 2 || (segments.Length == 3 && segments[2] != "images")))
+                {
+                    await ServeDocumentAsync(segments, request, response);
+                }
+                else if (segments[0] == "accounts" && request.HttpMethod == "POST")
+                {
+                    await ServeAccountAsync(segments, request, response);
                 }
                 else if (request.HttpMethod == "GET" && _files.TryGetValue(path, out byte[] file))
                 {
@@ -121,7 +171,7 @@ namespace CollaborationServer
         /// <summary>
         /// Appends a posted message to the document's list, or answers the list from ?from= on.
         /// </summary>
-        private async Task RelayAsync(string path, HttpListenerRequest request, HttpListenerResponse response)
+        private async Task RelayAsync(string path, string documentId, HttpListenerRequest request, HttpListenerResponse response)
         {
             List<string> messages = _messages.GetOrAdd(path, p => new List<string>());
             if (request.HttpMethod == "POST")
@@ -134,6 +184,16 @@ namespace CollaborationServer
                 lock (messages)
                 {
                     messages.Add(message);
+                }
+                var change = JObject.Parse(message);
+                var items = _documents.GetOrAdd(documentId, id => new Document()).Items;
+                if ((string)change["Action"] == "Delete")
+                {
+                    items.TryRemove((string)change["Id"], out _);
+                }
+                else
+                {
+                    items[(string)change["Id"]] = change["Item"].ToString();
                 }
                 response.StatusCode = 200;
             }
@@ -154,5 +214,133 @@ namespace CollaborationServer
                 response.StatusCode = 405;
             }
         }
+
+        /// <summary>
+        /// Creates a document, answers its metadata, checks its password or changes password or title.
+        /// </summary>
+        private async Task ServeDocumentAsync(string[] segments, HttpListenerRequest request, HttpListenerResponse response)
+        {
+            string id = segments[1];
+            JObject body = request.HasEntityBody ? await ReadJsonAsync(request) : new JObject();
+            _documents.TryGetValue(id, out Document document);
+            if (segments.Length == 2 && request.HttpMethod == "POST")
+            {
+                response.StatusCode = _documents.TryAdd(id, new Document { Title = (string)body["Title"], Password = (string)body["Password"] }) ? 201 : 409;
+                return;
+            }
+            if (segments.Length == 2 && request.HttpMethod == "GET")
+            {
+                if (document == null)
+                {
+                    response.StatusCode = 404;
+                    return;
+                }
+                await WriteJsonAsync(response, new JObject { ["DocumentName"] = document.Title, ["PasswordRequired"] = !string.IsNullOrEmpty(document.Password) });
+                return;
+            }
+
+            string password = (string)body[segments[2] == "password" ? "CurrentPassword" : "Password"];
+            if (!string.IsNullOrEmpty(document?.Password))
+            {
+                if (string.IsNullOrEmpty(password) || password != document.Password)
+                {
+                    response.StatusCode = string.IsNullOrEmpty(password) ? 401 : 403;
+                    return;
+                }
+            }
+
+            if (segments[2] == "authorize" && request.HttpMethod == "POST")
+            {
+                await WriteJsonAsync(response, new JObject { ["DocumentName"] = document?.Title, ["IsReadOnly"] = false });
+            }
+            else if (segments[2] == "password" && request.HttpMethod == "PUT")
+            {
+                _documents.GetOrAdd(id, i => new Document()).Password = (string)body["Password"];
+            }
+            else if (segments[2] == "title" && request.HttpMethod == "PUT")
+            {
+                (document = _documents.GetOrAdd(id, i => new Document())).Title = (string)body["Title"];
+                await WriteJsonAsync(response, new JObject { ["DocumentName"] = document.Title });
+            }
+            else
+            {
+                response.StatusCode = 404;
+            }
+        }
+
+        /// <summary>
+        /// Signs a user in with an account's name and password, or renews a token it gave.
+        /// </summary>
+        private async Task ServeAccountAsync(string[] segments, HttpListenerRequest request, HttpListenerResponse response)
+        {
+            JObject body = await ReadJsonAsync(request);
+            string userName;
+            if (segments.Length == 2 && segments[1] == "signin")
+            {
+                userName = (string)body["UserName"];
+                if (userName == null || !_accounts.TryGetValue(userName, out Account signingIn) || signingIn.Password != (string)body["Password"])
+                {
+                    response.StatusCode = 401;
+                    return;
+                }
+            }
+            else if (segments.Length == 2 && segments[1] == "token" && _tokens.TryRemove((string)body["Token"] ?? string.Empty, out userName))
+            {
+            }
+            else
+            {
+                response.StatusCode = 401;
+                return;
+            }
+
+            Account account = _accounts[userName];
+            string token = Guid.NewGuid().ToString("N");
+            _tokens[token] = userName;
+            await WriteJsonAsync(response, new JObject
+            {
+                ["Token"] = token,
+                ["IsLicenseValid"] = false,
+                ["OrganizationPolicies"] = account.OrganizationPolicies
+            });
+        }
+
+        private static async Task<JObject> ReadJsonAsync(HttpListenerRequest request)
+        {
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
+                string text = await reader.ReadToEndAsync();
+                return string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+            }
+        }
+
+        private static async Task WriteJsonAsync(HttpListenerResponse response, JObject json)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(json.ToString());
+            response.ContentType = "application/json";
+            await response.OutputStream.WriteAsync(body, 0, body.Length);
+        }
+    }
+
+    /// <summary>
+    /// A shared document: its title, its password (null: none) and its items as JSON, by item id.
+    /// </summary>
+    public class Document
+    {
+        public string Title { get; set; }
+
+        public string Password { get; set; }
+
+        public ConcurrentDictionary<string, string> Items { get; } = new ConcurrentDictionary<string, string>();
+    }
+
+    /// <summary>
+    /// An account of the sign-in service: its password and its organisation's policies (the flags of
+    /// Authentication.OrganizationPolicies).
+    /// </summary>
+    public class Account
+    {
+        public string Password { get; set; }
+
+        public int OrganizationPolicies { get; set; }
     }
 }

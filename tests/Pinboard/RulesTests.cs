@@ -54,6 +54,19 @@ namespace Tests.Pinboard
         }
 
         [Fact]
+        public void MindMapChildStraightBelowItsParentCountsAsLeft()
+        {
+            // The layout and the collapse buttons split children by side; an equal X is the left side.
+            var root = new Node(new Point(0, 0));
+            var below = new Node(new Point(0, 100)) { ParentNode = root };
+            root.LeftChildNodesCollapsed = true;
+
+            Assert.True(below.IsLeftOf(root));
+            Assert.Equal(new IMindMapNode[] { root }, root.GetDepth());
+            Assert.Same(root, below.GetRoot());
+        }
+
+        [Fact]
         public void ImportGridTakesTheAspectRatioClosestToTheTarget()
         {
             ArrangementUtility.RowsColumns grid = ArrangementUtility.ArrangeByAspectRatio(1, 100, 100, 4);

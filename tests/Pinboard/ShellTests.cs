@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using CollaborationServer;
+using Localization;
 using PersistenceBase;
 using RemoteCollaboration;
 using Xunit;
@@ -96,5 +97,39 @@ namespace Tests.Pinboard
             Assert.Contains("Collaboration server (" + address + ")", failure.Message);
             Assert.Contains("Samples repository", failure.Message);
         }
+
+        /// <summary>
+        /// The options page's wall-window and language choices (LibConfig) are read by MainWindow and
+        /// LocalizationSettings at the next start. (PluginManager, GlobalSettings' XML and the Licensing
+        /// configuration do not load under Mono: their signatures, Pinboard's assembly attributes and the licence
+        /// projects need WPF or an entry assembly.)
+        /// </summary>
+        [Fact]
+        public void StartChoices_AreKeptForTheNextStart()
+        {
+            string file = Path.Combine(_folder, "Config", "LibConfig.xml");
+            var config = new LibConfig(file) { UseWallWindow = true };
+            config.UiCulture = "de";
+
+            var next = new LibConfig(file);
+
+            Assert.True(next.UseWallWindow);
+            Assert.Equal("de", next.UiCulture);
+        }
+
+        [Fact]
+        public void StartChoices_FromADamagedFile_AreTheDefaults_UntilTheNextChangeWritesIt()
+        {
+            string file = Path.Combine(_folder, "LibConfig.xml");
+            File.WriteAllText(file, "<LibConfig><UseWallWindow>");
+
+            var config = new LibConfig(file);
+            Assert.False(config.UseWallWindow);
+            Assert.Null(config.UiCulture);
+
+            config.UseWallWindow = true;
+            Assert.True(new LibConfig(file).UseWallWindow);
+        }
     }
 }
+

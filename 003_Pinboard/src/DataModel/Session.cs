@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using System.Timers;
 using System.Windows.Threading;
 using System.Xml;
-using Ionic.Zip;
 using InputFramework.MultiUserControls.Utilities;
 using Paper.DataAccess.DataAcessSerialization;
 using Paper.DataModel;
@@ -17,7 +16,8 @@ namespace Pinboard.DataModel
     /// <summary>
     /// An open Pinboard document: its content (DataModelCollection), the Paper pages that came with it
     /// (PaperDataModel), its name, title, password (online documents) and read-only state. A document
-    /// file is a zip with document.xml (the content), paper.bin (the Paper pages) and thumbnail.png.
+    /// file is a zip (SessionArchive) with document.xml (the content), paper.bin (the Paper pages) and
+    /// thumbnail.png.
     /// While autosave runs the document is written to the autosave folder every few minutes; cleanup
     /// removes autosaved documents older than a week.
     /// </summary>
@@ -163,77 +163,63 @@ namespace Pinboard.DataModel
 
         public void Save(Stream stream)
         {
-            using (var zip = new ZipFile())
+            var entries = new List<KeyValuePair<string, byte[]>>();
+            var document = new SessionDocument { Name = Name, Title = Title, IsReadOnly = IsReadOnly, Content = DataModelCollection };
+            var content = new MemoryStream();
+            new DataContractSerializer(typeof(SessionDocument), GetKnownTypes()).WriteObject(content, document);
+            entries.Add(new KeyValuePair<string, byte[]>(DocumentEntryName, content.ToArray()));
+
+            var paper = new MemoryStream();
+            new DocumentSerializationDao().SaveDocument(PaperDataModel, paper);
+            entries.Add(new KeyValuePair<string, byte[]>(PaperEntryName, paper.ToArray()));
+
+            if (ThumbnailPNG != null)
             {
-                var document = new SessionDocument { Name = Name, Title = Title, IsReadOnly = IsReadOnly, Content = DataModelCollection };
-                var content = new MemoryStream();
-                new DataContractSerializer(typeof(SessionDocument), GetKnownTypes()).WriteObject(content, document);
-                zip.AddEntry(DocumentEntryName, content.ToArray());
-
-                var paper = new MemoryStream();
-                new DocumentSerializationDao().SaveDocument(PaperDataModel, paper);
-                zip.AddEntry(PaperEntryName, paper.ToArray());
-
-                if (ThumbnailPNG != null)
-                {
-                    zip.AddEntry(ThumbnailEntryName, ThumbnailPNG.ToArray());
-                }
-
-                zip.Save(stream);
+                entries.Add(new KeyValuePair<string, byte[]>(ThumbnailEntryName, ThumbnailPNG.ToArray()));
             }
+
+            SessionArchive.Write(stream, entries);
         }
 
         /// <summary>
-        /// Reads a document written by Save. The warnings name what the document refers to but this
-        /// computer lacks (image files). InvalidDataException when the stream holds no document.
+        /// Reads a document written by Save (see SessionArchive). The warnings name what the document refers
+        /// to but this computer lacks (image files). InvalidDataException when the stream holds no document.
         /// </summary>
         public void Load(Stream stream, out Queue<string> warnings)
         {
             warnings = new Queue<string>();
-            ZipFile zip;
-            try
-            {
-                zip = ZipFile.Read(stream);
-            }
-            catch (ZipException e)
-            {
-                throw new InvalidDataException("The file is no Pinboard document.", e);
-            }
+            Dictionary<string, byte[]> entries = SessionArchive.Read(stream, DocumentEntryName);
 
-            using (zip)
+            SessionDocument document;
+            using (var content = new MemoryStream(entries[DocumentEntryName]))
             {
-                ZipEntry documentEntry = zip[DocumentEntryName] ?? throw new InvalidDataException("The file is no Pinboard document.");
-                SessionDocument document;
-                using (var content = new MemoryStream())
+                var reader = XmlDictionaryReader.CreateTextReader(content, new XmlDictionaryReaderQuotas { MaxStringContentLength = int.MaxValue });
+                try
                 {
-                    documentEntry.Extract(content);
-                    content.Position = 0;
-                    var reader = XmlDictionaryReader.CreateTextReader(content, new XmlDictionaryReaderQuotas { MaxStringContentLength = int.MaxValue });
                     document = (SessionDocument)new DataContractSerializer(typeof(SessionDocument), GetKnownTypes()).ReadObject(reader, true);
                 }
-
-                _name = document.Name;
-                _title = document.Title;
-                _isReadOnly = document.IsReadOnly;
-                DataModelCollection = document.Content;
-
-                ZipEntry paperEntry = zip[PaperEntryName];
-                if (paperEntry != null)
+                catch (Exception e) when (e is SerializationException || e is XmlException)
                 {
-                    using (var paper = new MemoryStream())
-                    {
-                        paperEntry.Extract(paper);
-                        paper.Position = 0;
-                        PaperDataModel = new DocumentSerializationDao().LoadDocumentFromStream(paper);
-                    }
+                    throw new InvalidDataException("The file is no Pinboard document.", e);
                 }
+            }
 
-                ZipEntry thumbnailEntry = zip[ThumbnailEntryName];
-                if (thumbnailEntry != null)
+            _name = document.Name;
+            _title = document.Title;
+            _isReadOnly = document.IsReadOnly;
+            DataModelCollection = document.Content;
+
+            if (entries.TryGetValue(PaperEntryName, out byte[] paper))
+            {
+                using (var paperStream = new MemoryStream(paper))
                 {
-                    ThumbnailPNG = new MemoryStream();
-                    thumbnailEntry.Extract(ThumbnailPNG);
+                    PaperDataModel = new DocumentSerializationDao().LoadDocumentFromStream(paperStream);
                 }
+            }
+
+            if (entries.TryGetValue(ThumbnailEntryName, out byte[] thumbnail))
+            {
+                ThumbnailPNG = new MemoryStream(thumbnail);
             }
 
             foreach (string image in GetImageSources().Distinct())

@@ -354,7 +354,7 @@ namespace Pinboard.Export
             AddDocumentExporter(new FileDialogFilter(
                 "pdf-compressed",
                 CommonTx.FileDialogFilter_PDF__compressed_,
-                " *.pdf",
+                "*.pdf",
                 IconSet.Pdf,
                 new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFDA3434"))),
                 new PDF.PdfPageExporter() { ScaleDownImages = true });

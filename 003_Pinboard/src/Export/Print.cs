@@ -58,8 +58,8 @@ namespace Pinboard.Export
       ImageExporter exporter = new ImageExporter();
       exporter.Dpi = Settings.Default.ImageExportDPI;
 
-      Rect bounds = ViewModelManager.Instance.ActiveViewModel.PageManagerVM.TotalBounds;
-      Visual visual = exporter.CreateVisual(ViewModelManager.Instance.ActiveDataModel.Items, ViewModelManager.Instance.ActiveDataModel.Connections, null, new Thickness(), bounds);
+      // Without a clipping rectangle the visual is cropped to the selection, as in the selection's PNG export.
+      Visual visual = exporter.CreateVisual(contentItems, viewModel.GetConnectionsOfItems(contentItems), null, new Thickness());
 
       return visual;
     }

@@ -44,7 +44,8 @@ namespace Pinboard.Import {
             var startidx = htmlFragmentString.IndexOf("SourceURL:") + "SourceURL:".Length;
             // The SourceURL value runs to the end of its header line, which ends at '\r'.
             var endidx = htmlFragmentString.IndexOf('\r', startidx);
-            var source = htmlFragmentString.Substring(startidx, endidx - startidx);
+            // The SourceURL header is optional: without it (IndexOf gave -1) the source is empty.
+            var source = startidx < "SourceURL:".Length ? "" : htmlFragmentString.Substring(startidx, endidx - startidx);
 
             // Relative, malformed or about:blank sources are stored as an empty source.
             if (Uri.IsWellFormedUriString(source, UriKind.Absolute) == false || source == "about:blank") {

@@ -25,7 +25,7 @@ namespace Pinboard.Import {
             ".tiff",
             ".gif",
             ".png",
-            ".wmp",
+            ".wdp",
             ".svg",
             ".svgz"
         };

@@ -129,7 +129,7 @@ namespace Pinboard.Import
                 foreach (NetOffice.PowerPointApi.Slide slideToConvert in pptPresentation.Slides)
                 {
                     var temporaryFileName =
-                        PersistenceBase.TemporaryFileHelper.GetTempFileName($"pptFileName-{slideIndex}-", ".png");
+                        PersistenceBase.TemporaryFileHelper.GetTempFileName($"{pptFileName}-{slideIndex}-", ".png");
                     slideToConvert.Export(temporaryFileName, ExportFormat, ExportPixelWidth);
                     yield return temporaryFileName;
                     slideIndex++;

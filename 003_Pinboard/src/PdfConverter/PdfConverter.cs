@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using Docnet.Core;
 using Docnet.Core.Models;
 
@@ -39,13 +40,14 @@ namespace PdfConverter
                             byte[] bgra = page.GetImage();
                             OntoWhite(bgra);
 
-                            var image = BitmapSource.Create(width, height, 96, 96, PixelFormats.Bgra32, null, bgra, width * 4);
-                            var encoder = new PngBitmapEncoder();
-                            encoder.Frames.Add(BitmapFrame.Create(image));
                             var fileName = PersistenceBase.TemporaryFileHelper.GetTempFileName($"{name}-{index + 1}-", ".png");
-                            using (var stream = File.Create(fileName))
+                            using (var image = new Bitmap(width, height, PixelFormat.Format32bppArgb))
                             {
-                                encoder.Save(stream);
+                                // 32 bpp ARGB is stored as B, G, R, A bytes, rows without padding: PDFium's layout.
+                                var pixels = image.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                                Marshal.Copy(bgra, 0, pixels.Scan0, bgra.Length);
+                                image.UnlockBits(pixels);
+                                image.Save(fileName, ImageFormat.Png);
                             }
                             result.Add(fileName);
                         }

@@ -195,7 +195,7 @@ namespace Pinboard.Plugins
                 {
                     return;
                 }
-                ImportOptions.Instance.AddOption(importer.GetFileFormat(), importer.GetDataFormat());
+                ImportOptions.Instance.RemoveOption(importer.GetFileFormat(), importer.GetDataFormat());
                 PasteFactory.Instance.Handler.Remove(handler);
             }
             catch (Exception e)

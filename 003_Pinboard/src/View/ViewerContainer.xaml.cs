@@ -800,6 +800,11 @@ namespace Pinboard.View
 
         private void OnIconAreaRootSizeChanged(object sender, SizeChangedEventArgs e)
         {
+            // The note starts at the pin's centre, half down the icon row, so the container moves up by that half.
+            if (!(Item is ItemStack))
+            {
+                uxIconAreaCorrectionTransform.Y = -uxIconAreaRoot.ActualHeight / 2;
+            }
             UpdateClippingGeometry();
         }
 

@@ -521,7 +521,7 @@ namespace Pinboard.View
             var deepStroke = TransformStroke(args.OriginalSource, args.Stroke);
 
             var crossedConnections = uxTightTwineCanvas.GetCrossedConnections(InkUtilities.DeepStrokeTransform(deepStroke, this, uxTightTwineCanvas));
-            var crossedMindMapEdges = uxMindMapTwineCanvas.GetCrossedConnections(InkUtilities.DeepStrokeTransform(deepStroke, this, uxTightTwineCanvas));
+            var crossedMindMapEdges = uxMindMapTwineCanvas.GetCrossedConnections(InkUtilities.DeepStrokeTransform(deepStroke, this, uxMindMapTwineCanvas));
             if (crossedConnections.Any())
             {
                 TelemetryHelper.Instance.TrackGestureEvent(GestureEvents.Gesture_Scratchout_Connection);
@@ -678,6 +678,7 @@ namespace Pinboard.View
                 {
                     RemovePasteMenu();
 
+                    // The batch stays open while the note is edited: the editor's Finish (or the next tap) ends it.
                     HistoryManager.Instance.BeginBatch(UserContext.CurrentUser);
                     
                     var textItem = InkAndTextViewModel.CreateTextItemAndEdit(e.GetPosition((uxContentSpace)));

@@ -63,6 +63,7 @@ namespace Paper
 
             NavigationHelper = new NavigationHelper(this);
             AppMenuContentManager.Instance.CreateAppMenu(this);
+            StartAutoSave();
         }
 
         public NavigationHelper NavigationHelper { get; private set; }
@@ -205,6 +206,7 @@ namespace Paper
 
         private void OnMainWindowClosed(object sender, EventArgs e)
         {
+            StopAutoSave();
             if (_strokeServiceProxy != null)
             {
                 SessionViewModel.DocumentViewModel.DisconnectStrokeService(_strokeServiceProxy);

@@ -59,8 +59,8 @@ namespace Paper
 
             this.uxMenuItemsList.ItemsSource = new MenuEntryCollection()
             {
-                new MenuEntry("Copy " + itemName, new BitmapImage(new Uri(@"..\..\Resources\Icons\Duplicate.png", UriKind.Relative)), null),
-                new MenuEntry("Export " + itemName + "...", new BitmapImage(new Uri(@"..\..\Resources\Icons\Save.png", UriKind.Relative)), null),
+                new MenuEntry("Copy " + itemName, new BitmapImage(new Uri(@"..\..\Resources\Icons\Duplicate.png", UriKind.Relative)), MainWindow.CopyCommand),
+                new MenuEntry("Export " + itemName + "...", new BitmapImage(new Uri(@"..\..\Resources\Icons\Save.png", UriKind.Relative)), MainWindow.ExportCommand),
             };
         }
 

@@ -136,6 +136,28 @@ namespace Paper.ViewModel
             _dao.SaveDocument(_model, stream);
         }
 
+        /// <summary>
+        /// Writes the document to the file, which becomes its file name.
+        /// </summary>
+        public void SaveAs(string fileName)
+        {
+            _model.Filename = fileName;
+            _dao.SaveDocument(_model);
+        }
+
+        /// <summary>
+        /// Opens the Paper document of the file (also one of version 1.4.2) in place of the open
+        /// one; the waste bin and the temporary group start empty. A file that is not a Paper
+        /// document is refused by the DAO's exception and the open document stays.
+        /// </summary>
+        public void Load(string fileName)
+        {
+            var model = _dao.LoadDocumentFromFile(fileName);
+            WasteBin.Clear();
+            TempGroupViewModel.Pages.Clear();
+            ChangeModel(model);
+        }
+
         public List<PageViewModel> GetAllPageViewModels()
         {
             return GetItems<PageViewModel>();

@@ -1,13 +1,15 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using InputFramework.MultiUserControls.Utilities;
+using InputFramework.WPFDevices;
 
 namespace InputFramework.MultiUserControls.Controls
 {
     /// <summary>
     /// A one-line input for touch screens: touching or focusing the box expands it (the system's touch keyboard
     /// comes up with the focus) and raises Expanded; Enter or the confirm button raises Confirmed. CurrentInput
-    /// is the text typed so far. CollapseKeyboard takes the focus away, which puts the touch keyboard away.
+    /// is the text typed so far; confirming also runs Command with it as parameter object. CollapseKeyboard takes the focus away, which puts the touch keyboard away.
     /// </summary>
     public class KeyboardTextBox : UserControl
     {
@@ -17,6 +19,9 @@ namespace InputFramework.MultiUserControls.Controls
 
         public static readonly DependencyProperty IsKeyboardExpandedProperty =
             DependencyProperty.Register("IsKeyboardExpanded", typeof(bool), typeof(KeyboardTextBox), new PropertyMetadata(false));
+
+        public static readonly DependencyProperty CommandProperty =
+            DependencyProperty.Register("Command", typeof(ICommand), typeof(KeyboardTextBox), new PropertyMetadata(null));
 
         public static readonly RoutedEvent ConfirmedEvent =
             EventManager.RegisterRoutedEvent("Confirmed", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(KeyboardTextBox));
@@ -59,6 +64,12 @@ namespace InputFramework.MultiUserControls.Controls
         {
             get { return (string)this.GetValue(CurrentInputProperty); }
             set { this.SetValue(CurrentInputProperty, value); }
+        }
+
+        public ICommand Command
+        {
+            get { return (ICommand)this.GetValue(CommandProperty); }
+            set { this.SetValue(CommandProperty, value); }
         }
 
         public bool IsKeyboardExpanded
@@ -118,6 +129,11 @@ namespace InputFramework.MultiUserControls.Controls
 
         private void Confirm()
         {
+            var parameter = new CommandParameterObject(UserContext.CurrentDevice, this, this.CurrentInput);
+            if (this.Command != null && this.Command.CanExecute(parameter))
+            {
+                this.Command.Execute(parameter);
+            }
             this.RaiseEvent(new RoutedEventArgs(ConfirmedEvent, this));
         }
 

@@ -1,22 +1,39 @@
 using System;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
 
 namespace InputFramework.MultiUserControls.Files
 {
     /// <summary>
     /// The folder the app's file dialogs and file pages start in: the folder of the file last
-    /// opened, saved or exported.
+    /// opened, saved or exported; and the folders the user pinned, which the file pages offer to
+    /// go to (kept in PinnedFolders.xml in the app's folder under the user's application data).
     /// </summary>
     public class FavoriteFolders : INotifyPropertyChanged
     {
         private static readonly Lazy<FavoriteFolders> _instance = new Lazy<FavoriteFolders>(() => new FavoriteFolders());
 
+        private readonly string _storagePath;
         private FavoriteFolder _currentFolder = new FavoriteFolder(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+
+        private FavoriteFolders()
+        {
+            _storagePath = Path.Combine(JalnezoFileType.GetAppDataFolder(), "PinnedFolders.xml");
+            PinnedFolders = new ObservableCollection<string>(Read(_storagePath));
+        }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         public static FavoriteFolders Instance => _instance.Value;
+
+        /// <summary>
+        /// The pinned folders, in the order they were pinned.
+        /// </summary>
+        public ObservableCollection<string> PinnedFolders { get; }
 
         public FavoriteFolder CurrentFolder
         {
@@ -62,6 +79,77 @@ namespace InputFramework.MultiUserControls.Files
 
             CurrentFolder = new FavoriteFolder(folder);
             return true;
+        }
+    
+
+        /// <summary>
+        /// Makes an existing folder the current folder; false (nothing changes) when it does not exist.
+        /// </summary>
+        public bool TrySetCurrentFolder(string folder)
+        {
+            if (string.IsNullOrWhiteSpace(folder) || !Directory.Exists(folder))
+            {
+                return false;
+            }
+
+            CurrentFolder = new FavoriteFolder(folder);
+            return true;
+        }
+
+        /// <summary>
+        /// Pins the folder (once) and saves the list; false for a folder that does not exist.
+        /// </summary>
+        public bool PinFolder(string folder)
+        {
+            if (string.IsNullOrWhiteSpace(folder) || !Directory.Exists(folder))
+            {
+                return false;
+            }
+
+            folder = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            if (!PinnedFolders.Any(f => string.Equals(f, folder, StringComparison.OrdinalIgnoreCase)))
+            {
+                PinnedFolders.Add(folder);
+                Save();
+            }
+            return true;
+        }
+
+        private void Save()
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(_storagePath));
+                using (FileStream stream = File.Create(_storagePath))
+                {
+                    new XmlSerializer(typeof(string[])).Serialize(stream, PinnedFolders.ToArray());
+                }
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                Trace.TraceWarning("FavoriteFolders: cannot write " + _storagePath + ": " + e.Message);
+            }
+        }
+
+        private static string[] Read(string storagePath)
+        {
+            if (!File.Exists(storagePath))
+            {
+                return new string[0];
+            }
+
+            try
+            {
+                using (FileStream stream = File.OpenRead(storagePath))
+                {
+                    return (string[])new XmlSerializer(typeof(string[])).Deserialize(stream);
+                }
+            }
+            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException)
+            {
+                Trace.TraceWarning("FavoriteFolders: cannot read " + storagePath + ": " + e.Message);
+                return new string[0];
+            }
         }
     }
 }

@@ -41,9 +41,9 @@ namespace Pinboard.MindMap.View
             {
                 return 0;
             }
-            // Counts the node and each ancestor. A null node leaves depth 0, and a node whose
-            // parent has no parent gives 2.
-            var depth = 0;
+            // Counts the ancestors, as GetWidthMultiplyer and the PDF export (GetTreeDepth) do:
+            // the root gives 0, a child of the root 1.
+            var depth = -1;
             while (node != null)
             {
                 depth++;

@@ -6,6 +6,7 @@ using InputFramework.MultiUserControls.Controls.AppMenu;
 using InputFramework.MultiUserControls.Utilities;
 using Paper.Resources.i18n;
 using Paper.View;
+using CommonTx = InputFramework.MultiUserControls.Resources.i18n.CommonTx;
 
 namespace Paper.AppMenu
 {
@@ -69,6 +70,15 @@ namespace Paper.AppMenu
                 _moveToWasteBin = new DelegateCommand(p => OnMoveToWasteBin(), p => GetActiveSinglePagePanel()?.Page != null);
 
                 ReplayMenuItem = new QuickAccessBarMenuItem(IconSet.Play, Tx.QuickAccessBar_Replay, null, _replay);
+
+                // The document: save, open and (EnableOneNoteExport) the pages to OneNote.
+                QuickAccessBarContent
+                    .AddFileOptions(new QuickAccessBarMenuItem(IconSet.Save, CommonTx.Menu_Save_as, null, new DelegateCommand(p => _mainWindow.SaveDocumentAs())))
+                    .AddFileOptions(new QuickAccessBarMenuItem(IconSet.FolderOpen, CommonTx.Menu_Open, null, new DelegateCommand(p => _mainWindow.OpenDocument())));
+                if (Properties.Settings.Default.EnableOneNoteExport)
+                {
+                    QuickAccessBarContent.AddFileOptions(new QuickAccessBarMenuItem(IconSet.Export, "OneNote", null, new DelegateCommand(p => _mainWindow.ExportToOneNote())));
+                }
 
                 QuickAccessBarContent
                     .AddScopeOptions(new QuickAccessBarMenuItem(IconSet.HomeOverview, Tx.QuickAccessBar_Home, null, navigate, "Home")

@@ -104,7 +104,7 @@ namespace Paper.Utilities.Exporter
                 }
 
                 String backgroundFilePath = TemporaryFileHelper.AppAndStartTimeUniqueTempFolder + "tmpBackground" + page.PageAddress + ".png";
-                imageToCopy.Freeze();
+                backgroundToCopy.Freeze();
                 temporaryImages.Add(new Tuple<String, BitmapSource>(backgroundFilePath, backgroundToCopy.GetAsFrozen() as BitmapSource));
 
 
@@ -182,7 +182,7 @@ namespace Paper.Utilities.Exporter
                     });
 
                 var gifEncoder = new AnimatedGifEncoder();
-                gifEncoder.Start(stream as FileStream);
+                gifEncoder.Start(stream);
                 gifEncoder.SetDelay(Settings.Default.GifTimeBetweenFrames);
                 // A repeat count of 0 makes the GIF loop forever.
                 gifEncoder.SetRepeat(0);

@@ -53,7 +53,7 @@ namespace Paper.Utilities.Exporter
                     PathGeometry geometry = PathGeometry.CreateFromGeometry(inputGeometry);
                     path.FillMode = XFillMode.Winding;
                     PathGeometry2XGraphicsPath(path, geometry);
-                    gfx.DrawPath(new XSolidBrush(XColor.FromArgb(stroke.DrawingAttributes.Color)), path);
+                    gfx.DrawPath(new XSolidBrush(ToXColor(stroke.DrawingAttributes.Color)), path);
                 }
             }
             // A failure while disposing is traced and shown to the user instead of thrown, so the
@@ -124,7 +124,7 @@ namespace Paper.Utilities.Exporter
 
             try
             {
-                XImage ximgSource = XImage.FromBitmapSource(imageSource);
+                XImage ximgSource = ToXImage(imageSource);
                 XGraphicsContainer container = gfx.BeginContainer();
                 gfx.DrawImage(ximgSource, 0, 0, page.Width, page.Height);
                 gfx.EndContainer(container);
@@ -179,7 +179,7 @@ namespace Paper.Utilities.Exporter
                     LineSegment lineSeg = segment as LineSegment;
                     if (lineSeg != null)
                     {
-                        path.AddLine(start, lineSeg.Point);
+                        path.AddLine(ToXPoint(start), ToXPoint(lineSeg.Point));
                         start = lineSeg.Point;
                         continue;
                     }
@@ -210,22 +210,22 @@ namespace Paper.Utilities.Exporter
                         if (!AcceptRadius(halfChord2, fudge, ref radiusX) ||
                             !AcceptRadius(halfChord2, fudge, ref radiusY))
                         {
-                            path.AddLine(start, arcSeg.Point);
+                            path.AddLine(ToXPoint(start), ToXPoint(arcSeg.Point));
                             start = arcSeg.Point;
                         }
                         else if (radiusX == 0 || radiusY == 0)
                         {
-                            path.AddLine(start, arcSeg.Point);
+                            path.AddLine(ToXPoint(start), ToXPoint(arcSeg.Point));
                             start = arcSeg.Point;
                         }
                         else
                         {
                             // Reached only with both radii positive, so the segment's original
                             // Size is passed on.
-                            path.AddArc(new XPoint(start), new XPoint(arcSeg.Point),
+                            path.AddArc(ToXPoint(start), ToXPoint(arcSeg.Point),
                                 new XSize(arcSeg.Size.Width, arcSeg.Size.Height),
                                 arcSeg.RotationAngle, arcSeg.IsLargeArc,
-                                arcSeg.SweepDirection);
+                                (XSweepDirection)arcSeg.SweepDirection);
                             start = arcSeg.Point;
                         }
                         continue;
@@ -234,7 +234,7 @@ namespace Paper.Utilities.Exporter
                     BezierSegment bezierSeg = segment as BezierSegment;
                     if (bezierSeg != null)
                     {
-                        path.AddBezier(start, bezierSeg.Point1, bezierSeg.Point2, bezierSeg.Point3);
+                        path.AddBezier(ToXPoint(start), ToXPoint(bezierSeg.Point1), ToXPoint(bezierSeg.Point2), ToXPoint(bezierSeg.Point3));
                         start = bezierSeg.Point3;
                         continue;
                     }
@@ -246,10 +246,10 @@ namespace Paper.Utilities.Exporter
                         // end points.
                         XPoint[] points = new XPoint[polybezierSeg.Points.Count + 1];
 
-                        points[0] = start;
+                        points[0] = ToXPoint(start);
                         for (int i = 0; i < polybezierSeg.Points.Count; i++)
                         {
-                            points[i + 1] = polybezierSeg.Points[i];
+                            points[i + 1] = ToXPoint(polybezierSeg.Points[i]);
                         }
 
                         path.AddBeziers(points);
@@ -262,10 +262,10 @@ namespace Paper.Utilities.Exporter
                     {
                         XPoint[] points = new XPoint[polylineSeg.Points.Count + 1];
 
-                        points[0] = start;
+                        points[0] = ToXPoint(start);
                         for (int i = 0; i < polylineSeg.Points.Count; i++)
                         {
-                            points[i + 1] = polylineSeg.Points[i];
+                            points[i + 1] = ToXPoint(polylineSeg.Points[i]);
                         }
 
                         path.AddLines(points);

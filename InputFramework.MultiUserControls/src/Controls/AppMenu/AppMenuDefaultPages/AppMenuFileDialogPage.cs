@@ -16,8 +16,8 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages
     /// <summary>
     /// An app menu page that works like a file dialog inside the menu: it shows the current folder (the folder of
     /// the file last used) with its files that match Filters, a button that runs BrowseCommand (the system file
-    /// dialog) and one that runs PinFolderCommand with the folder. Choosing a file raises FileSelected with its
-    /// path. UpdateFileInformations reads the folder again; the page does so each time it opens.
+    /// dialog) and one that runs PinFolderCommand with the folder; the pinned folders are offered to go to. Choosing
+    /// a file raises FileSelected with its path. UpdateFileInformations reads the folder again; the page does so each time it opens.
     /// </summary>
     public class AppMenuFileDialogPage : AppMenuContentPage
     {
@@ -33,6 +33,8 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages
 
         public static readonly DependencyProperty SessionViewModelProperty =
             DependencyProperty.Register("SessionViewModel", typeof(SessionViewModelBase), typeof(AppMenuFileDialogPage), new PropertyMetadata(null));
+
+        private readonly WrapPanel _pinnedFolderList = new WrapPanel();
 
         public AppMenuFileDialogPage()
         {
@@ -57,6 +59,8 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages
             this.Body = new DockPanel();
             DockPanel.SetDock(this.Toolbar, Dock.Top);
             this.Body.Children.Add(this.Toolbar);
+            DockPanel.SetDock(_pinnedFolderList, Dock.Top);
+            this.Body.Children.Add(_pinnedFolderList);
             this.Body.Children.Add(this.FileList);
             this.Content = this.Body;
         }
@@ -108,6 +112,7 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages
         {
             string folder = this.CurrentFolder;
             this.FolderLabel.Text = folder;
+            this.UpdatePinnedFolders();
             string[] patterns = this.GetPatterns();
             try
             {
@@ -123,6 +128,26 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages
             {
                 System.Diagnostics.Trace.TraceWarning($"Cannot list {folder}: {ex.Message}");
                 this.FileList.ItemsSource = null;
+            }
+        }
+
+        /// <summary>
+        /// One button per pinned folder (FavoriteFolders.PinnedFolders) that shows that folder.
+        /// </summary>
+        private void UpdatePinnedFolders()
+        {
+            _pinnedFolderList.Children.Clear();
+            foreach (string pinned in FavoriteFolders.Instance.PinnedFolders)
+            {
+                var button = new Button { Content = Path.GetFileName(pinned), ToolTip = pinned, Margin = new Thickness(2) };
+                button.Click += (_, __) =>
+                {
+                    if (FavoriteFolders.Instance.TrySetCurrentFolder(pinned))
+                    {
+                        this.UpdateFileInformations();
+                    }
+                };
+                _pinnedFolderList.Children.Add(button);
             }
         }
 

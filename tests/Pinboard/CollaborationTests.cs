@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Authentication;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Authentication;
+using CollaborationServer;
+using FlowInterop;
+using Pinboard.DataModel;
+using RemoteCollaboration;
+using RemoteCollaboration.CollaborationSchema;
+using RemoteCollaboration.ViewModel;
+using Xunit;
+
+namespace Tests.Pinboard
+{
+    /// <summary>
+    /// Pinboard's live collaboration as far as it loads under Mono: RemoteFlowAdapter and RemotePaperAdapter need
+    /// Pinboard's ViewModel and Paper's page model, which hold PresentationCore types, so the tests take the calls
+    /// the adapters make (the RemoteQueueFactory, RemoteQueue and the board items' definitions) against the
+    /// collaboration server stand-in, reached through the configuration file the tests write.
+    /// </summary>
+    public class CollaborationTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "galrotix-pinboard-collaboration-" + Guid.NewGuid().ToString("N"));
+        private readonly ImageStoreServer _server = new ImageStoreServer();
+        private readonly RemoteQueueFactory _factory = new RemoteQueueFactory();
+
+        public CollaborationTests()
+        {
+            SemanticTypes.Initialize();
+            Directory.CreateDirectory(_folder);
+            RemoteConfiguration.ConfigFileName = Path.Combine(_folder, "Remote.config");
+            File.WriteAllText(RemoteConfiguration.ConfigFileName,
+                "<configuration><appSettings><add key=\"CollaborationServer\" value=\"" + _server.Address + "\" /></appSettings></configuration>");
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            RemoteConfiguration.ConfigFileName = "Remote.config";
+            Directory.Delete(_folder, true);
+        }
+
+        private static async Task WaitUntil(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(15))
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(condition());
+        }
+
+        /// <summary>
+        /// The changes a queue receives, in order, as RemoteFlowAdapter's handlers get them.
+        /// </summary>
+        private static ConcurrentQueue<object> Record(RemoteQueue queue)
+        {
+            var received = new ConcurrentQueue<object>();
+            queue.ItemAdded += (s, e) => received.Enqueue(("Add", e.Item));
+            queue.ItemUpdated += (s, e) => received.Enqueue(("Update", e.Item));
+            queue.ItemDeleted += (s, e) => received.Enqueue(("Delete", e.Id));
+            return received;
+        }
+
+        [Fact]
+        public async Task Share_KeepsTitleAndPasswordOnTheServer_AndAnotherClientOpensTheBoardByItsFlowUrl()
+        {
+            // ShareSession → RemoteFlowAdapter.StartShareSession → DoCreateRemoteSession.
+            using (RemoteQueue shared = await _factory.CreateAsync("secret", "Retro"))
+            {
+                Assert.Equal("Retro", _server.Documents[shared.DocumentId].Title);
+
+                // The open-online page checks the id of the flow:// address and hands it to QuickOpen, whose open
+                // (DoOpenRemoteSession) opens the queue with the password.
+                var quickOpen = new RecordingCommand();
+                var page = new OpenOnlineDocumentViewModel(quickOpen, _factory.CheckCanOpenDocument) { DocumentId = "flow://" + shared.DocumentId };
+                Assert.True(await page.OpenAsync());
+                Assert.Equal(OpenOnlineDocumentViewModel.CanOpenDocumentResult.PasswordRequired, page.CheckResult);
+                Assert.Equal("flow://" + shared.DocumentId, quickOpen.Parameter);
+                Assert.True(await _factory.IsPasswordRequired(shared.DocumentId));
+
+                using (RemoteQueue opened = await _factory.OpenAsync(shared.DocumentId, "secret"))
+                {
+                    Assert.Equal("Retro", opened.DocumentMetadata.DocumentName);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task Open_RefusesAWrongPassword_AndAMissingOne()
+        {
+            using (RemoteQueue shared = await _factory.CreateAsync("secret", "Retro"))
+            {
+                await Assert.ThrowsAsync<InvalidPasswordException>(() => _factory.OpenAsync(shared.DocumentId, "guess"));
+                await Assert.ThrowsAsync<PasswordRequiredException>(() => _factory.OpenAsync(shared.DocumentId, null));
+            }
+        }
+
+        [Fact]
+        public async Task TwoClients_SeeEachOthersAddsUpdatesAndDeletes_WithoutTheirOwnEcho()
+        {
+            using (RemoteQueue a = await _factory.CreateAsync(null, "Board"))
+            using (RemoteQueue b = await _factory.OpenAsync(a.DocumentId, null))
+            {
+                var atA = Record(a);
+                var atB = Record(b);
+                await a.StartAsync();
+                await b.StartAsync();
+
+                // A adds a note, B a note and a connection between the two, as the adapter sends them.
+                var note = new ImageItem { Width = 40 };
+                a.SendAdd(note.ToDefinition(), index: 0, layer: 0);
+                await WaitUntil(() => atB.Count == 1);
+                var other = new ImageItem();
+                var connection = new ItemConnection(note, other);
+                b.SendAdd(other.ToDefinition());
+                b.SendAdd(connection.ToDefinition());
+                await WaitUntil(() => atA.Count == 2);
+
+                note.Width = 80;
+                a.SendUpdate(note.ToDefinition());
+                a.SendDelete(note.GUID);
+                await WaitUntil(() => atB.Count == 3);
+
+                var (added, addedItem) = ((string, ModelDefinition))atB.ElementAt(0);
+                Assert.Equal("Add", added);
+                // FlowContentItemDefinition.ToModel cannot be compiled under Mono (its ink branch makes
+                // PresentationCore strokes), so the note is made here and given the values as ToModel gives them.
+                var addedNote = (FlowContentItemDefinition)addedItem;
+                Assert.Equal(FlowContentItemDefinition.ImageType, addedNote.ItemType);
+                Assert.Equal(note.GUID.ToSchemaIdString(), addedNote.Id);
+                var received = new ImageItem();
+                received.Update(addedNote, id => null);
+                Assert.Equal(40, received.Width);
+                var (_, updatedItem) = ((string, ModelDefinition))atB.ElementAt(1);
+                received.Update((FlowContentItemDefinition)updatedItem, id => null);
+                Assert.Equal(80, received.Width);
+                Assert.Equal(("Delete", note.GUID), atB.ElementAt(2));
+
+                var (_, connectionItem) = ((string, ModelDefinition))atA.ElementAt(1);
+                var receivedConnection = (ItemConnection)((FlowItemConnectionDefinition)connectionItem).ToModel(id => id == note.GUID ? note : other);
+                Assert.Equal(connection.GUID, receivedConnection.GUID);
+
+                // Nobody got their own changes back; the server keeps B's two items, A's note is gone.
+                await Task.Delay(2 * (int)RemoteQueue.PollInterval.TotalMilliseconds);
+                Assert.Equal(2, atA.Count);
+                Assert.Equal(3, atB.Count);
+                Assert.Equal(new[] { connection.GUID.ToSchemaIdString(), other.GUID.ToSchemaIdString() }.OrderBy(i => i),
+                    _server.Documents[a.DocumentId].Items.Keys.OrderBy(i => i));
+            }
+        }
+
+        [Fact]
+        public async Task FollowMe_ThePresentersPageReachesTheOtherClient()
+        {
+            using (RemoteQueue presenter = await _factory.CreateAsync(null, "Board"))
+            using (RemoteQueue follower = await _factory.OpenAsync(presenter.DocumentId, null))
+            {
+                var atFollower = Record(follower);
+                await follower.StartAsync();
+
+                // SwitchFollowMeMode → RemoteFlowAdapter.SendPageUpdate(current page).
+                presenter.SendUpdate(new PageModel(2, 1, "Ideas").ToDefinition());
+
+                await WaitUntil(() => atFollower.Count == 1);
+                var (_, page) = ((string, ModelDefinition))atFollower.Single();
+                Assert.Equal(new PageModel(2, 1, null), ((PageDefinition)page).ToModel(null));
+            }
+        }
+
+        [Fact]
+        public async Task WhileTheServerIsAway_ChangesWaitAndTheIconSaysReconnecting_WhenItIsBackTheyAreSent()
+        {
+            int port = new Uri(_server.Address).Port;
+            using (RemoteQueue a = await _factory.CreateAsync(null, "Board"))
+            using (var status = new RemoteQueueStatusViewModel(a))
+            {
+                await a.StartAsync();
+                Assert.Equal(RemoteQueueStatusViewModel.QueueStatus.Connected, status.Status);
+                _server.Dispose();
+
+                a.SendAdd(new ImageItem().ToDefinition());
+                a.SendAdd(new ImageItem().ToDefinition());
+                await WaitUntil(() => status.Status == RemoteQueueStatusViewModel.QueueStatus.Reconnecting);
+                Assert.Equal(2, a.UnsentCount);
+
+                using (var back = new ImageStoreServer(port))
+                {
+                    await WaitUntil(() => a.UnsentCount == 0 && status.Status == RemoteQueueStatusViewModel.QueueStatus.Connected);
+                    using (RemoteQueue b = await _factory.OpenAsync(a.DocumentId, null))
+                    {
+                        var atB = Record(b);
+                        await b.StartAsync();
+                        Assert.Equal(2, atB.Count);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public async Task SignIn_LogsTheUserInButGrantsNoLicence()
+        {
+            _server.Accounts["ann"] = new Account { Password = "pw", OrganizationPolicies = (int)OrganizationPolicies.RequirePasswords };
+            var user = new UserAuthentication();
+            Assert.True(user.IsGuest);
+
+            using (var configuration = new RemoteConfiguration())
+            {
+                await user.SignInAsync(configuration.SignInService, "ann", "pw");
+            }
+
+            // IsDisabledForGuests binds the menu entries' IsEnabled to IsLicenseValid: the stand-in grants none.
+            Assert.False(user.IsGuest);
+            Assert.True(user.OrganizationPolicies.HasFlag(OrganizationPolicies.RequirePasswords));
+            Assert.False(user.IsLicenseValid);
+            await user.RefreshAuthTokenAsync();
+        }
+
+        [Fact]
+        public async Task SignIn_WithAWrongPassword_IsRefusedAndTheUserStaysAGuest()
+        {
+            _server.Accounts["ann"] = new Account { Password = "pw" };
+            var user = new UserAuthentication();
+
+            using (var configuration = new RemoteConfiguration())
+            {
+                await Assert.ThrowsAsync<AuthenticationException>(() => user.SignInAsync(configuration.SignInService, "ann", "guess"));
+            }
+
+            Assert.True(user.IsGuest);
+            Assert.False(user.IsLicenseValid);
+        }
+
+        private class RecordingCommand : ICommand
+        {
+            public event EventHandler CanExecuteChanged
+            {
+                add { }
+                remove { }
+            }
+
+            public string Parameter { get; private set; }
+
+            public bool CanExecute(object parameter)
+            {
+                return true;
+            }
+
+            public void Execute(object parameter)
+            {
+                Parameter = ((global::InputFramework.MultiUserControls.Utilities.CommandParameterObject)parameter).Parameter;
+            }
+        }
+    }
+}
