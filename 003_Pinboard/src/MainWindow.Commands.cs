@@ -275,7 +275,8 @@ namespace Pinboard
         }
 
         /// <summary>
-        /// Saves to the given file, else to the document's file, else under the default name in the default folder.
+        /// Saves to the given file, else to the document's file, else under the default name in the default folder
+        /// (numbered where that file exists, so no other board is overwritten).
         /// </summary>
         private Task OnQuickSave(string command, CommandParameterObject parameter)
         {
@@ -289,10 +290,23 @@ namespace Pinboard
             string filename = parameter?.Parameter;
             if (string.IsNullOrEmpty(filename))
             {
-                filename = vmm.HasName ? vmm.FileName : Path.Combine(vmm.DefaultDirectory, vmm.DefaultName + vmm.DefaultExtension);
+                filename = vmm.HasName ? vmm.FileName : GetFreeDefaultFileName(vmm);
             }
             vmm.Save(filename);
             return Task.CompletedTask;
+        }
+
+        private static string GetFreeDefaultFileName(ViewModelManager vmm)
+        {
+            // The default folder may not exist yet (as the export makes it); the extension is kept without its dot (JalnezoFileType).
+            Directory.CreateDirectory(vmm.DefaultDirectory);
+            string extension = "." + vmm.DefaultExtension.TrimStart('.');
+            string filename = Path.Combine(vmm.DefaultDirectory, vmm.DefaultName + extension);
+            for (int number = 2; File.Exists(filename); number++)
+            {
+                filename = Path.Combine(vmm.DefaultDirectory, vmm.DefaultName + " (" + number + ")" + extension);
+            }
+            return filename;
         }
 
         private Task OnSaveCopy(string command, CommandParameterObject parameter)
@@ -434,11 +448,14 @@ namespace Pinboard
             await _remoteFlowAdapter.StartShareSession(parameter?.Target as string, parameter?.Parameter);
         }
 
+        /// <summary>
+        /// The quick access toggle gives its new checked state (bound to its IsChecked); without one the mode flips.
+        /// </summary>
         private Task OnSwitchFollowMeMode(string command, CommandParameterObject parameter)
         {
             if (_remoteFlowAdapter != null)
             {
-                _remoteFlowAdapter.IsFollowMeEnabled = !_remoteFlowAdapter.IsFollowMeEnabled;
+                _remoteFlowAdapter.IsFollowMeEnabled = bool.TryParse(parameter?.Parameter, out bool isChecked) ? isChecked : !_remoteFlowAdapter.IsFollowMeEnabled;
                 if (_remoteFlowAdapter.IsFollowMeEnabled)
                 {
                     _remoteFlowAdapter.SendPageUpdate(ViewModelManager.Instance.PageManagerViewModel.CurrentPage);

@@ -50,6 +50,8 @@ namespace Pinboard
         private RemoteFlowAdapter _remoteFlowAdapter;
         private readonly InkingToolsManager _inkingToolsManager;
 
+        private readonly Performance.PerformanceView _performanceView;
+
         public MainWindow()
         {
             // The wall's page manager and the app menu reach this window through Instance while it is built.
@@ -95,6 +97,11 @@ namespace Pinboard
 
             this.ConnectCommands();
 
+            // The performance overlay, shown and hidden with Ctrl+I as in Qualadex.
+            _performanceView = new Performance.PerformanceView(this.InkInputManager, ViewModelManager.Instance);
+            this.uxRootGrid.Children.Add(_performanceView);
+            this.PreviewKeyDown += this.OnMainWindowPreviewKeyDown;
+
             // The menu alignment of a display edition (App.LaunchMainWindow) applies to the entries, which it may switch.
             this.MenuItemsVerticalAlignment = AppMenuPropertyDefaults.DefaultMenuItemsVerticalAlignment;
             this.uxSwitchMenuAlignment.Visibility = AppMenuPropertyDefaults.IsSwitchingMenuAlignmentAllowed ? Visibility.Visible : Visibility.Collapsed;
@@ -133,6 +140,22 @@ namespace Pinboard
         public UserNotifications UserNotifications { get; }
 
         public InkInputManager InkInputManager { get; }
+
+        private void OnMainWindowPreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            if (e.Key == System.Windows.Input.Key.I && System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Control)
+            {
+                if (_performanceView.IsVisible)
+                {
+                    _performanceView.Hide();
+                }
+                else
+                {
+                    _performanceView.Show();
+                }
+                e.Handled = true;
+            }
+        }
 
         public HistoryManager HistoryManager { get; }
 
@@ -179,7 +202,7 @@ namespace Pinboard
                 }
 
                 _interactionMode = value;
-                this.InkInputManager.HandleTouchLikeStylus = value == AppInteractionMode.Touch;
+                this.InkInputManager.HandleTouchLikeStylus = value == AppInteractionMode.Mouse;
                 this.OnPropertyChanged(nameof(InteractionMode));
                 this.InteractionModeChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -213,7 +236,10 @@ namespace Pinboard
         {
             return this.Dispatcher.InvokeAsync(() =>
             {
-                this.AppMenuContent.CurrentSelectedItem = null;
+                // The page that hides the menu still reads the selection when its await returns (e.g. the
+                // export page's settings): the page is hidden now, the selection cleared after that.
+                this.IsAppMenuPageOpen = false;
+                this.Dispatcher.BeginInvoke(new Action(() => this.AppMenuContent.CurrentSelectedItem = null), System.Windows.Threading.DispatcherPriority.Background);
                 if (collapse)
                 {
                     this.uxAppMenuEntries.Visibility = Visibility.Collapsed;

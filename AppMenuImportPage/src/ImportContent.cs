@@ -15,6 +15,7 @@ using InputFramework.MultiUserControls.Controls;
 using InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages;
 using InputFramework.MultiUserControls.Controls.SlidingPanel;
 using InputFramework.MultiUserControls.Dialogs;
+using InputFramework.MultiUserControls.Files;
 using InputFramework.MultiUserControls.Utilities;
 using Microsoft.Surface.Presentation;
 
@@ -234,8 +235,18 @@ namespace AppMenuImportPage
             var images = new WrapPanel();
             panel.Children.Add(images);
 
+            // The step shows the pinned folders, again after the pin button has added one.
+            ShowImages(images);
+            FavoriteFolders.Instance.PinnedFolders.CollectionChanged += (s, e) => ShowImages(images);
+            return panel;
+        }
+
+        private void ShowImages(WrapPanel images)
+        {
+            ImageFolders.Folders = FavoriteFolders.Instance.PinnedFolders.ToList();
             var files = ImageFolders.GetImageFiles();
             ImageCountAtLastImport = files.Count;
+            images.Children.Clear();
             foreach (var file in files)
             {
                 var image = new Image { Width = 96, Height = 96, Margin = new Thickness(4), Tag = file };
@@ -244,7 +255,6 @@ namespace AppMenuImportPage
                 image.PreviewTouchDown += (s, e) => BeginFileDrag(image, file);
                 images.Children.Add(image);
             }
-            return panel;
         }
 
         private void BeginFileDrag(FrameworkElement element, string file)

@@ -78,14 +78,16 @@ namespace RemoteCollaboration
         }
 
         /// <summary>
-        /// Sets the document's password (empty: removes it) when the current one is given; true when changed.
+        /// Sets the document's password (empty: removes it) when the current one is given; true when changed,
+        /// false when the server refused the current password.
         /// </summary>
         public async Task<bool> ChangePasswordAsync(string documentId, string newPassword, string currentPassword)
         {
-            using (await SendAsync(HttpMethod.Put, documentId, "/password",
-                new JObject { ["Password"] = string.IsNullOrEmpty(newPassword) ? null : newPassword, ["CurrentPassword"] = currentPassword }).ConfigureAwait(false))
+            using (var response = await SendAsync(HttpMethod.Put, documentId, "/password",
+                new JObject { ["Password"] = string.IsNullOrEmpty(newPassword) ? null : newPassword, ["CurrentPassword"] = currentPassword },
+                HttpStatusCode.Forbidden).ConfigureAwait(false))
             {
-                return true;
+                return response.IsSuccessStatusCode;
             }
         }
 

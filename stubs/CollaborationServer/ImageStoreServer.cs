@@ -251,7 +251,7 @@ namespace CollaborationServer
 
             if (segments[2] == "authorize" && request.HttpMethod == "POST")
             {
-                await WriteJsonAsync(response, new JObject { ["DocumentName"] = document?.Title, ["IsReadOnly"] = false });
+                await WriteJsonAsync(response, new JObject { ["DocumentName"] = document?.Title, ["IsReadOnly"] = document?.IsReadOnly ?? false });
             }
             else if (segments[2] == "password" && request.HttpMethod == "PUT")
             {
@@ -329,6 +329,11 @@ namespace CollaborationServer
         public string Title { get; set; }
 
         public string Password { get; set; }
+
+        /// <summary>
+        /// Whether the clients may only look at the document (set by whoever runs the server).
+        /// </summary>
+        public bool IsReadOnly { get; set; }
 
         public ConcurrentDictionary<string, string> Items { get; } = new ConcurrentDictionary<string, string>();
     }

@@ -34,7 +34,7 @@ namespace Tests.Paper
         }
 
         // GifExporter: frames read back from its PNGs, a long last frame, looping for ever, into
-        // the export stream (a memory stream as well as a file since the :185 mend).
+        // the export stream, a memory stream as well as a file.
         [Fact]
         public void GifOfThePageFramesIsReadBackFrameByFrame()
         {
@@ -99,13 +99,13 @@ namespace Tests.Paper
             }
         }
 
-        // The section is created at notebook\name.one and searched there (the :174 mend): a second
+        // The section is created at notebook\name.one, and searched there: a second
         // export finds it instead of creating another.
         [Fact]
         public void OneNoteExportFindsTheSectionItCreated()
         {
             var utility = new OneNoteExportUtility();
-            string notebook = @"C:\Users\paper\Documents\galrotix Paper " + Guid.NewGuid().ToString("N");
+            string notebook = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "galrotix Paper " + Guid.NewGuid().ToString("N"));
 
             string notebookId = Call<string>(utility, "FindOrCreateNotebook", notebook);
             string sectionId = Call<string>(utility, "FindOrCreateSection", "Meeting", notebook);

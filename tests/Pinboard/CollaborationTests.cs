@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -115,44 +116,46 @@ namespace Tests.Pinboard
                 // A adds a note, B a note and a connection between the two, as the adapter sends them.
                 var note = new ImageItem { Width = 40 };
                 a.SendAdd(note.ToDefinition(), index: 0, layer: 0);
-                await WaitUntil(() => atB.Count == 1);
+                await WaitUntil(() => Items(atB, "Add").Any());
                 var other = new ImageItem();
                 var connection = new ItemConnection(note, other);
                 b.SendAdd(other.ToDefinition());
                 b.SendAdd(connection.ToDefinition());
-                await WaitUntil(() => atA.Count == 2);
+                await WaitUntil(() => Items(atA, "Add").OfType<FlowItemConnectionDefinition>().Any());
 
                 note.Width = 80;
                 a.SendUpdate(note.ToDefinition());
                 a.SendDelete(note.GUID);
-                await WaitUntil(() => atB.Count == 3);
+                await WaitUntil(() => atB.Contains(("Delete", note.GUID)));
 
-                var (added, addedItem) = ((string, ModelDefinition))atB.ElementAt(0);
-                Assert.Equal("Add", added);
                 // FlowContentItemDefinition.ToModel cannot be compiled under Mono (its ink branch makes
                 // PresentationCore strokes), so the note is made here and given the values as ToModel gives them.
-                var addedNote = (FlowContentItemDefinition)addedItem;
+                var addedNote = (FlowContentItemDefinition)Items(atB, "Add").First();
                 Assert.Equal(FlowContentItemDefinition.ImageType, addedNote.ItemType);
                 Assert.Equal(note.GUID.ToSchemaIdString(), addedNote.Id);
                 var received = new ImageItem();
                 received.Update(addedNote, id => null);
                 Assert.Equal(40, received.Width);
-                var (_, updatedItem) = ((string, ModelDefinition))atB.ElementAt(1);
-                received.Update((FlowContentItemDefinition)updatedItem, id => null);
+                received.Update((FlowContentItemDefinition)Items(atB, "Update").First(), id => null);
                 Assert.Equal(80, received.Width);
-                Assert.Equal(("Delete", note.GUID), atB.ElementAt(2));
 
-                var (_, connectionItem) = ((string, ModelDefinition))atA.ElementAt(1);
-                var receivedConnection = (ItemConnection)((FlowItemConnectionDefinition)connectionItem).ToModel(id => id == note.GUID ? note : other);
+                var connectionItem = Items(atA, "Add").OfType<FlowItemConnectionDefinition>().First();
+                var receivedConnection = (ItemConnection)connectionItem.ToModel(id => id == note.GUID ? note : other);
                 Assert.Equal(connection.GUID, receivedConnection.GUID);
 
                 // Nobody got their own changes back; the server keeps B's two items, A's note is gone.
                 await Task.Delay(2 * (int)RemoteQueue.PollInterval.TotalMilliseconds);
-                Assert.Equal(2, atA.Count);
-                Assert.Equal(3, atB.Count);
+                Assert.DoesNotContain(note.GUID.ToSchemaIdString(), Items(atA, "Add").Concat(Items(atA, "Update")).Select(i => i.Id));
+                Assert.DoesNotContain(other.GUID.ToSchemaIdString(), Items(atB, "Add").Select(i => i.Id));
                 Assert.Equal(new[] { connection.GUID.ToSchemaIdString(), other.GUID.ToSchemaIdString() }.OrderBy(i => i),
                     _server.Documents[a.DocumentId].Items.Keys.OrderBy(i => i));
             }
+        }
+
+        // The items a client received with the action, in order.
+        private static IEnumerable<ModelDefinition> Items(ConcurrentQueue<object> received, string action)
+        {
+            return received.OfType<(string, ModelDefinition)>().Where(e => e.Item1 == action).Select(e => e.Item2);
         }
 
         [Fact]

@@ -70,6 +70,18 @@ namespace Tests.Pinboard
         }
 
         [Fact]
+        public void UndoOfAGroupMemberAddLeavesTheGroupWhenTheMemberIsGone()
+        {
+            var group = new ItemStack();
+            group.Stack.Add(new ImageItem());
+            var board = new ContentItemCollection { group };
+
+            new StackChildItemDeleteOperation(null, board, group.GUID, new ImageItem(), 0).Execute();
+
+            Assert.Single(group.Stack);
+        }
+
+        [Fact]
         public void UndoOfANoteFirstUndoesTheLaterStepsOfOthersOnTheSameNote()
         {
             Guid note = Guid.NewGuid();

@@ -145,7 +145,8 @@ namespace FlowInterop
 
             item.SetGuid(Id.ToGuidFromSchemaIdString());
             item.Update(this, findItem);
-            return item;
+            // The board shows images as ink notes with their image (the viewers know ink, text and web notes).
+            return item is ImageItem image ? new InkItem(image) : item;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -5,17 +6,21 @@ using System.Windows.Data;
 namespace Pinboard.View
 {
     /// <summary>
-    /// The buttons beside an item in edit mode, bound to the editor's InkAndTextViewModel
-    /// (the DataContext it inherits): done, delete, and for text the font size. It shows while
-    /// the editor is open.
+    /// The buttons beside an item in edit mode: done and delete are reported to the ItemEditor
+    /// (FinishClicked, RemoveViewer), the font size buttons of a text are bound to the editor's
+    /// InkAndTextViewModel (the DataContext it inherits). It shows while the editor is open.
     /// </summary>
     public class EditorControlPanel : UserControl
     {
         public EditorControlPanel()
         {
             var panel = new StackPanel { Orientation = Orientation.Vertical };
-            panel.Children.Add(CreateButton("\u2713", nameof(InkAndTextViewModel.ExitEditMode)));
-            panel.Children.Add(CreateButton("\u2715", nameof(InkAndTextViewModel.RemoveItem)));
+            var finish = new Button { Content = "\u2713", Width = 40, Height = 40, Margin = new Thickness(4) };
+            finish.Click += (s, e) => FinishClicked?.Invoke(this, EventArgs.Empty);
+            var remove = new Button { Content = "\u2715", Width = 40, Height = 40, Margin = new Thickness(4) };
+            remove.Click += (s, e) => RemoveViewer?.Invoke(this, EventArgs.Empty);
+            panel.Children.Add(finish);
+            panel.Children.Add(remove);
             var larger = CreateButton("A+", nameof(InkAndTextViewModel.IncreaseFontSize));
             var smaller = CreateButton("A-", nameof(InkAndTextViewModel.DecreaseFontSize));
             var textVisibility = new Binding(nameof(InkAndTextViewModel.IsTextItem)) { Converter = new BooleanToVisibilityConverter() };
@@ -26,6 +31,10 @@ namespace Pinboard.View
             Content = panel;
             Visibility = Visibility.Collapsed;
         }
+
+        public event EventHandler FinishClicked;
+
+        public event EventHandler RemoveViewer;
 
         public void Open()
         {

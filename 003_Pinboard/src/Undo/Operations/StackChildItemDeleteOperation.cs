@@ -79,6 +79,7 @@ namespace Pinboard.Undo.Operations
             {
                 this.Index = 0;
                 Trace.WriteLine("StackChildItemDeleteOperation: Tried to insert out of bounds. Corrected Index.");
+                return;
             }
 
             // The recorded Index is only a hint, because the stack may have changed since the

@@ -35,8 +35,14 @@ namespace InputFramework.MultiUserControls.Ink.InkRecognition
         /// </summary>
         public static Task<string> ToTextAsync(this ObservableStrokeCollection strokes, Transform transform)
         {
-            if (strokes == null || strokes.Count == 0 || !RecognizerAvailable())
+            if (strokes == null || strokes.Count == 0)
             {
+                return Task.FromResult<string>(null);
+            }
+
+            if (!RecognizerAvailable())
+            {
+                Trace.TraceWarning("No handwriting recognizer (Windows ink analysis) on this machine: the ink gives no text.");
                 return Task.FromResult<string>(null);
             }
 
