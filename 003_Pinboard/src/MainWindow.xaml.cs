@@ -11,6 +11,7 @@ using Authentication;
 
 using InputFramework;
 using InputFramework.MultiUserControls;
+using InputFramework.MultiUserControls.SystemInfo;
 using InputFramework.MultiUserControls.Controls.AppMenu;
 using InputFramework.MultiUserControls.Controls.SlidingPanel;
 using InputFramework.MultiUserControls.Files;
@@ -97,6 +98,16 @@ namespace Pinboard
 
             this.ConnectCommands();
 
+            // The touch mode of the options: touch moves the canvas (and does not draw) or works like a pen.
+            this.OptionsViewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(OptionsViewModel.InteractionMode))
+                {
+                    this.ApplyTouchInteractionMode();
+                }
+            };
+            this.Loaded += (s, e) => this.ApplyTouchInteractionMode();
+
             // The performance overlay, shown and hidden with Ctrl+I as in Qualadex.
             _performanceView = new Performance.PerformanceView(this.InkInputManager, ViewModelManager.Instance);
             this.uxRootGrid.Children.Add(_performanceView);
@@ -140,6 +151,13 @@ namespace Pinboard
         public UserNotifications UserNotifications { get; }
 
         public InkInputManager InkInputManager { get; }
+
+        private void ApplyTouchInteractionMode()
+        {
+            bool touchMovesCanvas = this.OptionsViewModel.InteractionMode == TouchInteractionModes.MoveCanvas;
+            this.uxMainView.uxWallView.PageManager.IsSingleTouchNavigationEnabled = touchMovesCanvas;
+            this.InteractionMode = touchMovesCanvas ? AppInteractionMode.Touch : AppInteractionMode.Mouse;
+        }
 
         private void OnMainWindowPreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {

@@ -21,7 +21,8 @@ namespace RemoteCollaboration
     /// (GET &lt;server&gt;/documents/&lt;document id&gt;/messages?from=&lt;index&gt;, a JSON array), first all
     /// earlier ones, then the new ones every PollInterval, and each message another client sent
     /// raises ItemAdded, ItemUpdated or ItemDeleted (on a worker thread).
-    /// A message is the JSON object { Sender, Action ("Add", "Update", "Delete"), Type (the
+    /// A message is the JSON object { Sender, MessageId (so the server keeps a retried post once),
+    /// Action ("Add", "Update", "Delete"), Type (the
     /// definition's class: its name in RemoteCollaboration.CollaborationSchema, else its full name),
     /// Id, Item (the definition) }.
     /// </summary>
@@ -188,6 +189,7 @@ namespace RemoteCollaboration
             var message = new JObject
             {
                 ["Sender"] = _sender,
+                ["MessageId"] = Guid.NewGuid().ToString("N"),
                 ["Action"] = action,
                 ["Type"] = item == null ? null : item.GetType().Namespace + "." == SchemaNamespace ? item.GetType().Name : item.GetType().FullName,
                 ["Id"] = id,

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -12,7 +13,8 @@ namespace RemoteCollaboration
     /// Makes the RemoteQueue of a shared document: a new document (CreateAsync) or an existing one (OpenAsync).
     /// The collaboration server configured in RemoteConfiguration keeps each document's title and password
     /// (&lt;server&gt;/documents/&lt;document id&gt;) and checks the password before a document is opened; the
-    /// document's id is made here.
+    /// document's id is made here. A document is shared only by a client version the server accepts
+    /// (CheckClientVersionAsync).
     /// </summary>
     public class RemoteQueueFactory
     {
@@ -23,8 +25,10 @@ namespace RemoteCollaboration
         /// </summary>
         /// <exception cref="ConnectionException">No collaboration server is configured or it cannot be reached.</exception>
         /// <exception cref="PasswordRequiredException">The configuration requires a password and none was given.</exception>
+        /// <exception cref="InvalidVersionException">The server does not accept this client's version.</exception>
         public async Task<RemoteQueue> CreateAsync(string password, string title)
         {
+            await CheckClientVersionAsync().ConfigureAwait(false);
             using (var configuration = new RemoteConfiguration())
             {
                 if (configuration.DocumentPasswordRequired && string.IsNullOrEmpty(password))
@@ -103,13 +107,24 @@ namespace RemoteCollaboration
         }
 
         /// <summary>
-        /// Checks that a collaboration server is configured for this client.
+        /// Asks the collaboration server (&lt;server&gt;/version, {MinimumClientVersion}) for the lowest client
+        /// version it accepts and compares this client's version: the entry assembly's, else this library's.
         /// </summary>
-        /// <exception cref="ConnectionException">No collaboration server is configured.</exception>
-        public Task CheckClientVersionAsync()
+        /// <exception cref="ConnectionException">No collaboration server is configured, it cannot be reached or it fails.</exception>
+        /// <exception cref="InvalidVersionException">This client is older than the server accepts.</exception>
+        public async Task CheckClientVersionAsync()
         {
-            GetDocumentsAddress();
-            return Task.CompletedTask;
+            Version minimum;
+            using (var response = await SendAsync(HttpMethod.Get, new Uri(GetDocumentsAddress(), "../version"), null).ConfigureAwait(false))
+            {
+                minimum = Version.Parse((string)JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false))["MinimumClientVersion"]);
+            }
+
+            Version own = (Assembly.GetEntryAssembly() ?? typeof(RemoteQueueFactory).Assembly).GetName().Version;
+            if (own < minimum)
+            {
+                throw new InvalidVersionException($"This version ({own}) can no longer share documents online: the server needs version {minimum} or later. Please upgrade the app.");
+            }
         }
 
         /// <summary>
@@ -145,7 +160,12 @@ namespace RemoteCollaboration
         /// <exception cref="InvalidPasswordException">The server answered 403: the password is wrong.</exception>
         private static async Task<HttpResponseMessage> SendAsync(HttpMethod method, string documentId, string path, JObject body, HttpStatusCode? accepted = null)
         {
-            var request = new HttpRequestMessage(method, new Uri(GetDocumentsAddress(), Uri.EscapeDataString(documentId) + path));
+            return await SendAsync(method, new Uri(GetDocumentsAddress(), Uri.EscapeDataString(documentId) + path), body, accepted).ConfigureAwait(false);
+        }
+
+        private static async Task<HttpResponseMessage> SendAsync(HttpMethod method, Uri address, JObject body, HttpStatusCode? accepted = null)
+        {
+            var request = new HttpRequestMessage(method, address);
             if (body != null)
             {
                 request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");

@@ -12,7 +12,10 @@
 // /accounts/signin {UserName, Password} answers {Token, IsLicenseValid, OrganizationPolicies} for
 // an account in Accounts (401 otherwise); like a licence server stand-in it holds no licences, so
 // IsLicenseValid is always false, POST /accounts/token {Token} renews a token (401 when
-// unknown). Files put into Files (e.g. the samples repository) are served on GET.
+// unknown). Files put into Files (e.g. the samples repository) are served on GET. GET /version
+// answers {MinimumClientVersion}, the lowest client version the server accepts. A posted message
+// whose MessageId the document already has (a client's retry after a lost answer) is acknowledged
+// and not stored again.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,6 +33,7 @@ namespace CollaborationServer
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, byte[]> _images = new ConcurrentDictionary<string, byte[]>();
         private readonly ConcurrentDictionary<string, List<string>> _messages = new ConcurrentDictionary<string, List<string>>();
+        private readonly ConcurrentDictionary<string, HashSet<string>> _messageIds = new ConcurrentDictionary<string, HashSet<string>>();
         private readonly ConcurrentDictionary<string, byte[]> _files = new ConcurrentDictionary<string, byte[]>();
         private readonly ConcurrentDictionary<string, Document> _documents = new ConcurrentDictionary<string, Document>();
         private readonly ConcurrentDictionary<string, Account> _accounts = new ConcurrentDictionary<string, Account>();
@@ -104,6 +108,11 @@ namespace CollaborationServer
             }
         }
 
+        /// <summary>
+        /// The lowest client version the server accepts (default: all).
+        /// </summary>
+        public Version MinimumClientVersion { get; set; } = new Version(0, 0);
+
         public void Dispose()
         {
             _listener.Close();
@@ -123,48 +132,80 @@ namespace CollaborationServer
                     return;
                 }
 
-                var request = context.Request;
-                var response = context.Response;
-                string path = request.Url.AbsolutePath;
-                string[] segments = path.Trim('/').Split('/');
-                if (path.StartsWith("/documents/") && path.EndsWith("/messages"))
+                // Each request is answered on its own, so one that stalls (a client gone mid-request) holds
+                // up no other.
+                Task.Run(() => this.ServeOneAsync(context));
+            }
+        }
+
+        private async Task ServeOneAsync(HttpListenerContext context)
+        {
+            try
+            {
+                await HandleAsync(context.Request, context.Response);
+            }
+            catch (Exception e)
+            {
+                // A client that went away while it was answered (or a malformed request) ends only
+                // its own request: the server goes on serving the others.
+                System.Diagnostics.Trace.TraceWarning("CollaborationServer: " + e.Message);
+            }
+            finally
+            {
+                try
                 {
-                    await RelayAsync(path, segments[1], request, response);
+                    context.Response.Close();
                 }
-                else if (segments[0] == "documents" && (segments.Length == 2 || (segments.Length == 3 && segments[2] != "images")))
+                catch (Exception)
                 {
-                    await ServeDocumentAsync(segments, request, response);
                 }
-                else if (segments[0] == "accounts" && request.HttpMethod == "POST")
+            }
+        }
+
+        private async Task HandleAsync(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            string path = request.Url.AbsolutePath;
+            string[] segments = path.Trim('/').Split('/');
+            if (path.StartsWith("/documents/") && path.EndsWith("/messages"))
+            {
+                await RelayAsync(path, segments[1], request, response);
+            }
+            else if (segments[0] == "documents" && (segments.Length == 2 || (segments.Length == 3 && segments[2] != "images")))
+            {
+                await ServeDocumentAsync(segments, request, response);
+            }
+            else if (segments[0] == "accounts" && request.HttpMethod == "POST")
+            {
+                await ServeAccountAsync(segments, request, response);
+            }
+            else if (path == "/version" && request.HttpMethod == "GET")
+            {
+                await WriteJsonAsync(response, new JObject { ["MinimumClientVersion"] = MinimumClientVersion.ToString() });
+            }
+            else if (request.HttpMethod == "GET" && _files.TryGetValue(path, out byte[] file))
+            {
+                await response.OutputStream.WriteAsync(file, 0, file.Length);
+            }
+            else if (!path.StartsWith("/documents/") || !path.Contains("/images/"))
+            {
+                response.StatusCode = 404;
+            }
+            else if (request.HttpMethod == "PUT")
+            {
+                using (var body = new MemoryStream())
                 {
-                    await ServeAccountAsync(segments, request, response);
+                    await request.InputStream.CopyToAsync(body);
+                    _images[path] = body.ToArray();
                 }
-                else if (request.HttpMethod == "GET" && _files.TryGetValue(path, out byte[] file))
-                {
-                    await response.OutputStream.WriteAsync(file, 0, file.Length);
-                }
-                else if (!path.StartsWith("/documents/") || !path.Contains("/images/"))
-                {
-                    response.StatusCode = 404;
-                }
-                else if (request.HttpMethod == "PUT")
-                {
-                    using (var body = new MemoryStream())
-                    {
-                        await request.InputStream.CopyToAsync(body);
-                        _images[path] = body.ToArray();
-                    }
-                    response.StatusCode = 201;
-                }
-                else if (request.HttpMethod == "GET" && _images.TryGetValue(path, out byte[] image))
-                {
-                    await response.OutputStream.WriteAsync(image, 0, image.Length);
-                }
-                else
-                {
-                    response.StatusCode = request.HttpMethod == "GET" ? 404 : 405;
-                }
-                response.Close();
+                response.StatusCode = 201;
+            }
+            else if (request.HttpMethod == "GET" && _images.TryGetValue(path, out byte[] image))
+            {
+                await response.OutputStream.WriteAsync(image, 0, image.Length);
+            }
+            else
+            {
+                response.StatusCode = request.HttpMethod == "GET" ? 404 : 405;
             }
         }
 
@@ -181,11 +222,17 @@ namespace CollaborationServer
                 {
                     message = await reader.ReadToEndAsync();
                 }
+                var change = JObject.Parse(message);
+                HashSet<string> ids = _messageIds.GetOrAdd(path, p => new HashSet<string>());
                 lock (messages)
                 {
+                    if ((string)change["MessageId"] != null && !ids.Add((string)change["MessageId"]))
+                    {
+                        response.StatusCode = 200;
+                        return;
+                    }
                     messages.Add(message);
                 }
-                var change = JObject.Parse(message);
                 var items = _documents.GetOrAdd(documentId, id => new Document()).Items;
                 if ((string)change["Action"] == "Delete")
                 {

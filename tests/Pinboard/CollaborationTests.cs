@@ -4,7 +4,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Security.Authentication;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Authentication;
@@ -206,6 +210,46 @@ namespace Tests.Pinboard
         }
 
         [Fact]
+        public async Task Share_ByAClientOlderThanTheServerAccepts_IsRefusedAsUpgradeRequired()
+        {
+            // StartShareSession → DoCreateRemoteSession → CreateAsync; its InvalidVersionException is the
+            // "upgrade required" message.
+            _server.MinimumClientVersion = new Version(int.MaxValue, 0);
+
+            await Assert.ThrowsAsync<InvalidVersionException>(() => _factory.CreateAsync(null, "Board"));
+            Assert.Empty(_server.Documents);
+        }
+
+        [Fact]
+        public async Task AChangeWhosePostIsStoredButAnsweredAsFailed_IsSentAgain_AndKeptOnce()
+        {
+            string documentId;
+            using (RemoteQueue created = await _factory.CreateAsync(null, "Board"))
+            {
+                documentId = created.DocumentId;
+            }
+
+            using (var proxy = new AnswerLosingProxy(_server.Address))
+            {
+                File.WriteAllText(RemoteConfiguration.ConfigFileName,
+                    "<configuration><appSettings><add key=\"CollaborationServer\" value=\"" + proxy.Address + "\" /></appSettings></configuration>");
+                using (RemoteQueue a = await _factory.OpenAsync(documentId, null))
+                {
+                    a.SendAdd(new ImageItem().ToDefinition());
+                    await WaitUntil(() => a.UnsentCount == 0);
+                    Assert.True(proxy.AnswerLost);
+                }
+
+                using (RemoteQueue b = await _factory.OpenAsync(documentId, null))
+                {
+                    var atB = Record(b);
+                    await b.StartAsync();
+                    Assert.Single(atB);
+                }
+            }
+        }
+
+        [Fact]
         public async Task SignIn_LogsTheUserInButGrantsNoLicence()
         {
             _server.Accounts["ann"] = new Account { Password = "pw", OrganizationPolicies = (int)OrganizationPolicies.RequirePasswords };
@@ -237,6 +281,83 @@ namespace Tests.Pinboard
 
             Assert.True(user.IsGuest);
             Assert.False(user.IsLicenseValid);
+        }
+
+        /// <summary>
+        /// Passes requests on to the server, but answers the first posted message, once the server has stored it,
+        /// with 504 Gateway Timeout, as a gateway that lost the server's answer would. (Mono's
+        /// HttpListenerResponse.Abort does not make the client's request fail, so it cannot stand for a reset.)
+        /// </summary>
+        private sealed class AnswerLosingProxy : IDisposable
+        {
+            private readonly HttpListener _listener = new HttpListener();
+            private readonly HttpClient _client = new HttpClient();
+            private readonly string _target;
+            private int _answerLost;
+
+            public AnswerLosingProxy(string target)
+            {
+                _target = target;
+                var freePort = new TcpListener(IPAddress.Loopback, 0);
+                freePort.Start();
+                Address = "http://127.0.0.1:" + ((IPEndPoint)freePort.LocalEndpoint).Port + "/";
+                freePort.Stop();
+                _listener.Prefixes.Add(Address);
+                _listener.Start();
+                Task.Run(ServeAsync);
+            }
+
+            public string Address { get; }
+
+            public bool AnswerLost => _answerLost == 1;
+
+            public void Dispose()
+            {
+                _listener.Close();
+                _client.Dispose();
+            }
+
+            private async Task ServeAsync()
+            {
+                while (_listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = await _listener.GetContextAsync();
+                    }
+                    catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
+                    {
+                        return;
+                    }
+
+                    var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), _target + context.Request.RawUrl.TrimStart('/'));
+                    if (context.Request.HasEntityBody)
+                    {
+                        using (var body = new MemoryStream())
+                        {
+                            await context.Request.InputStream.CopyToAsync(body);
+                            request.Content = new ByteArrayContent(body.ToArray());
+                        }
+                    }
+
+                    using (HttpResponseMessage answer = await _client.SendAsync(request))
+                    {
+                        if (context.Request.HttpMethod == "POST" && context.Request.Url.AbsolutePath.EndsWith("/messages")
+                            && Interlocked.Exchange(ref _answerLost, 1) == 0)
+                        {
+                            context.Response.StatusCode = 504;
+                        }
+                        else
+                        {
+                            context.Response.StatusCode = (int)answer.StatusCode;
+                            byte[] content = await answer.Content.ReadAsByteArrayAsync();
+                            await context.Response.OutputStream.WriteAsync(content, 0, content.Length);
+                        }
+                        context.Response.Close();
+                    }
+                }
+            }
         }
 
         private class RecordingCommand : ICommand

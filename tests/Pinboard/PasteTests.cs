@@ -2,8 +2,14 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Docnet.Core.Exceptions;
+using InterchangeFormat.Common;
+using InterchangeFormat.Common.Utilities;
+using InterchangeFormat.Paper;
+using InterchangeFormat.Pinboard;
+using InterchangeFormat.Sketch;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using Xunit;
@@ -75,6 +81,30 @@ namespace Tests.Pinboard
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Theory]
+        [InlineData(typeof(PinboardTransferObject))]
+        [InlineData(typeof(SketchTransferObject))]
+        [InlineData(typeof(PaperTransferObject))]
+        public void EveryFieldOfATransferObjectCanCrossTheClipboardBetweenApps(Type transferObject)
+        {
+            // WPF's clipboard serializes a custom format (BinaryFormatter) when it leaves the process,
+            // which fails on any field whose type is not serializable, such as WPF's Color. Mono's
+            // BinaryFormatter cannot be run on these types (it reflects their methods, which name WPF
+            // types), so the rule it applies is checked field by field.
+            var types = new[] { transferObject, typeof(PinboardContentObject), typeof(SketchContentObject), typeof(PaperContentObject), typeof(PaperTransferPage),
+                typeof(AbstractElement), typeof(TextElement), typeof(ImageElement), typeof(InkElement), typeof(GroupElement), typeof(Connection),
+                typeof(SerializableStrokeCollection), typeof(SerializableStroke), typeof(SerializableStrokePoint) };
+            foreach (Type type in types)
+            {
+                Assert.True(type.IsSerializable, type.Name);
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type fieldType = field.FieldType.IsGenericType ? field.FieldType.GetGenericArguments()[0] : field.FieldType;
+                    Assert.True(field.FieldType.IsSerializable && fieldType.IsSerializable, type.Name + "." + field.Name);
+                }
             }
         }
     }

@@ -11,7 +11,7 @@ namespace Pinboard.DataModel
 {
     /// <summary>
     /// A group (stack) of notes. Its own Position and size are the group's frame; Collapsed when the
-    /// notes are packed on top of each other; PeekScale is the note shown enlarged in a packed group
+    /// notes are packed on top of each other (follows the members' IsVisible); PeekScale is the note shown enlarged in a packed group
     /// with its scale; TitleItemGUID the landmark that titles the group. Changes of the member list
     /// (StackCollectionChanged, sender the group) and of the members (StackItemPropertyChanged, sender
     /// the member) are passed on.
@@ -162,6 +162,12 @@ namespace Pinboard.DataModel
 
         private void OnStackItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // Packing hides every member (group menu, pinch); the group is packed while none is shown.
+            if (e.PropertyName == nameof(IsVisible))
+            {
+                Collapsed = Stack.All(item => !item.IsVisible);
+            }
+
             StackItemPropertyChanged?.Invoke(sender, e);
         }
     }

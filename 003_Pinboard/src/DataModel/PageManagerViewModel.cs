@@ -70,7 +70,7 @@ namespace Pinboard.DataModel
         }
 
         /// <summary>
-        /// The page the point lies on, taken into use when it is not yet.
+        /// The page the point lies on, taken into use when it is not yet; a new page is named by its number (PageNumbers shows it).
         /// </summary>
         public PageModel GetOrCreatePageAt(Point point)
         {
@@ -78,7 +78,7 @@ namespace Pinboard.DataModel
             PageModel page = Pages.FirstOrDefault(p => p.Column == coordinates.Item1 && p.Row == coordinates.Item2);
             if (page == null)
             {
-                page = new PageModel(coordinates.Item1, coordinates.Item2, null);
+                page = new PageModel(coordinates.Item1, coordinates.Item2, (Pages.Count + 1).ToString());
                 Pages.Add(page);
             }
             return page;

@@ -109,6 +109,8 @@ namespace Pinboard.Import
         public async void Add(PageDataModel pageDataModel)
         {
             InkItem item = DataModelFactory.Instance.CreateInkItem(pageDataModel);
+            // Added before the background is fetched, so the handler's Arrange and the placement see the note.
+            _contentItems.Add(item);
             if (!string.IsNullOrEmpty(pageDataModel.BackgroundImageUri))
             {
                 CachedFile file = await CachedFile.CreateAsync(new Uri(pageDataModel.BackgroundImageUri).LocalPath);
@@ -123,8 +125,6 @@ namespace Pinboard.Import
 
                 item.ImageSource = storagePath;
             }
-
-            _contentItems.Add(item);
         }
 
         public ItemConnection Add(Connection connection)

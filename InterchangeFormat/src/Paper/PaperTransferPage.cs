@@ -12,7 +12,16 @@ namespace InterchangeFormat.Paper
     {
         public SerializableStrokeCollection Strokes { get; set; } = new SerializableStrokeCollection();
 
-        public Color Color { get; set; }
+        /// <summary>
+        /// Kept as "#AARRGGBB": WPF's Color is not serializable, and the clipboard between apps serializes the page.
+        /// </summary>
+        public Color Color
+        {
+            get { return (Color)ColorConverter.ConvertFromString(_color ?? "#00000000"); }
+            set { _color = value.ToString(); }
+        }
+
+        private string _color;
 
         public bool ColorHasValue { get; set; }
     }
