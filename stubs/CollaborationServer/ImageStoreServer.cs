@@ -158,6 +158,7 @@ namespace CollaborationServer
                 }
                 catch (Exception)
                 {
+                    // The client is gone already: there is nobody left to answer.
                 }
             }
         }
@@ -231,16 +232,17 @@ namespace CollaborationServer
                         response.StatusCode = 200;
                         return;
                     }
+                    // Kept and applied in one step, so the items follow the order of the messages.
                     messages.Add(message);
-                }
-                var items = _documents.GetOrAdd(documentId, id => new Document()).Items;
-                if ((string)change["Action"] == "Delete")
-                {
-                    items.TryRemove((string)change["Id"], out _);
-                }
-                else
-                {
-                    items[(string)change["Id"]] = change["Item"].ToString();
+                    var items = _documents.GetOrAdd(documentId, id => new Document()).Items;
+                    if ((string)change["Action"] == "Delete")
+                    {
+                        items.TryRemove((string)change["Id"], out _);
+                    }
+                    else
+                    {
+                        items[(string)change["Id"]] = change["Item"].ToString();
+                    }
                 }
                 response.StatusCode = 200;
             }
