@@ -631,11 +631,6 @@ namespace Qualadex
 
         #region Input helpers
 
-        private bool IsWithinThreshold(Point first, Point second, double threshold)
-        {
-            return (first - second).Length <= threshold;
-        }
-
         /// <summary>
         /// A mouse double click leaves the dots of its clicks as tiny strokes; they are removed again. The strokes
         /// removed are the newest strokes that lie within the double click distance of the position.

@@ -116,14 +116,6 @@ namespace InputFramework.MultiUserControls.Controls
         protected override int VisualChildrenCount => base.VisualChildrenCount + 1;
 
         /// <summary>
-        /// Converts a screen point to this canvas's own coordinates.
-        /// </summary>
-        public Point AccuratePointFromScreen(Point screenPoint)
-        {
-            return this.PointFromScreen(screenPoint);
-        }
-
-        /// <summary>
         /// Converts a screen point to inner canvas coordinates.
         /// </summary>
         public Point GetInnerCanvasPositionFromScreen(Point screenPoint)
