@@ -23,7 +23,8 @@ namespace RemoteCollaboration
     /// raises ItemAdded, ItemUpdated or ItemDeleted (on a worker thread).
     /// A message is the JSON object { Sender, MessageId (so the server keeps a retried post once),
     /// Action ("Add", "Update", "Delete"), Type (the
-    /// definition's class: its name in RemoteCollaboration.CollaborationSchema, else its full name),
+    /// definition's class: its name in RemoteCollaboration.CollaborationSchema, else its full name and its
+    /// assembly's name, e.g. "FlowInterop.FlowItemConnectionDefinition, Pinboard"),
     /// Id, Item (the definition) }.
     /// </summary>
     public partial class RemoteQueue : IDisposable
@@ -191,7 +192,7 @@ namespace RemoteCollaboration
                 ["Sender"] = _sender,
                 ["MessageId"] = Guid.NewGuid().ToString("N"),
                 ["Action"] = action,
-                ["Type"] = item == null ? null : item.GetType().Namespace + "." == SchemaNamespace ? item.GetType().Name : item.GetType().FullName,
+                ["Type"] = item == null ? null : item.GetType().Namespace + "." == SchemaNamespace ? item.GetType().Name : item.GetType().FullName + ", " + item.GetType().Assembly.GetName().Name,
                 ["Id"] = id,
                 ["Item"] = item == null ? null : JObject.FromObject(item),
                 ["Index"] = index,
@@ -333,7 +334,7 @@ namespace RemoteCollaboration
 
         /// <summary>
         /// The definition class a message names: a class of the schema namespace by its name, an app's own
-        /// definition (e.g. Pinboard's FlowInterop) by its full name in any loaded assembly; else the base class.
+        /// definition (e.g. Pinboard's FlowInterop) by its full name and assembly; else the base class.
         /// </summary>
         private static Type GetDefinitionType(string name)
         {
@@ -346,11 +347,10 @@ namespace RemoteCollaboration
                 return known;
             }
 
-            Type type = typeof(ModelDefinition).Assembly.GetType(SchemaNamespace + name)
-                ?? AppDomain.CurrentDomain.GetAssemblies()
-                    .Select(assembly => assembly.GetType(name))
-                    .FirstOrDefault(t => t != null && typeof(ModelDefinition).IsAssignableFrom(t));
-            if (type == null)
+            // Type.GetType loads the named assembly when needed (Mono's AppDomain.GetAssemblies was seen to leave
+            // out a loaded Pinboard.exe).
+            Type type = typeof(ModelDefinition).Assembly.GetType(SchemaNamespace + name) ?? Type.GetType(name, false);
+            if (type == null || !typeof(ModelDefinition).IsAssignableFrom(type))
             {
                 return typeof(ModelDefinition);
             }

@@ -177,11 +177,38 @@ namespace Pinboard.Resources.i18n {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Open in a wall window (next start).
+        /// </summary>
+        public static string OptionsContent_Content_Open_in_a_wall_window {
+            get {
+                return ResourceManager.GetString("OptionsContent_Content_Open_in_a_wall_window", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Reset to defaults.
         /// </summary>
         public static string OptionsContent_Content_Reset_to_defaults {
             get {
                 return ResourceManager.GetString("OptionsContent_Content_Reset_to_defaults", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Send anonymous usage data.
+        /// </summary>
+        public static string OptionsContent_Content_Send_usage_data {
+            get {
+                return ResourceManager.GetString("OptionsContent_Content_Send_usage_data", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Single-user mode.
+        /// </summary>
+        public static string OptionsContent_Content_Single_user_mode {
+            get {
+                return ResourceManager.GetString("OptionsContent_Content_Single_user_mode", resourceCulture);
             }
         }
         
