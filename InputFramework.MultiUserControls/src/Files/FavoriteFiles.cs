@@ -1,9 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using InputFramework.MultiUserControls.Controls;
 
 namespace InputFramework.MultiUserControls.Files
@@ -66,39 +64,12 @@ namespace InputFramework.MultiUserControls.Files
         /// </summary>
         public void Save()
         {
-            try
-            {
-                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(_storagePath));
-                using (FileStream stream = File.Create(_storagePath))
-                {
-                    new XmlSerializer(typeof(FavoriteFile[])).Serialize(stream, RecentFiles.ToArray());
-                }
-            }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-            {
-                Trace.TraceWarning("FavoriteFiles: cannot write " + _storagePath + ": " + e.Message);
-            }
+            XmlListFile.Write(_storagePath, RecentFiles, nameof(FavoriteFiles));
         }
 
         private static FavoriteFile[] Read(string storagePath)
         {
-            if (!File.Exists(storagePath))
-            {
-                return new FavoriteFile[0];
-            }
-
-            try
-            {
-                using (FileStream stream = File.OpenRead(storagePath))
-                {
-                    return (FavoriteFile[])new XmlSerializer(typeof(FavoriteFile[])).Deserialize(stream);
-                }
-            }
-            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException)
-            {
-                Trace.TraceWarning("FavoriteFiles: cannot read " + storagePath + ": " + e.Message);
-                return new FavoriteFile[0];
-            }
+            return XmlListFile.Read<FavoriteFile>(storagePath, nameof(FavoriteFiles));
         }
     }
 }

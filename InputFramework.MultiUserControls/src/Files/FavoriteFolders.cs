@@ -1,10 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 
 namespace InputFramework.MultiUserControls.Files
 {
@@ -117,39 +115,12 @@ namespace InputFramework.MultiUserControls.Files
 
         private void Save()
         {
-            try
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(_storagePath));
-                using (FileStream stream = File.Create(_storagePath))
-                {
-                    new XmlSerializer(typeof(string[])).Serialize(stream, PinnedFolders.ToArray());
-                }
-            }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-            {
-                Trace.TraceWarning("FavoriteFolders: cannot write " + _storagePath + ": " + e.Message);
-            }
+            XmlListFile.Write(_storagePath, PinnedFolders, nameof(FavoriteFolders));
         }
 
         private static string[] Read(string storagePath)
         {
-            if (!File.Exists(storagePath))
-            {
-                return new string[0];
-            }
-
-            try
-            {
-                using (FileStream stream = File.OpenRead(storagePath))
-                {
-                    return (string[])new XmlSerializer(typeof(string[])).Deserialize(stream);
-                }
-            }
-            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is UnauthorizedAccessException)
-            {
-                Trace.TraceWarning("FavoriteFolders: cannot read " + storagePath + ": " + e.Message);
-                return new string[0];
-            }
+            return XmlListFile.Read<string>(storagePath, nameof(FavoriteFolders));
         }
     }
 }
