@@ -109,27 +109,6 @@ namespace Qualadex
             TraceLoggingHelper.Stop();
         }
 
-        /// <summary>
-        /// Updates the splash screen message. Invoke this from the thread that initialized the splash screen.
-        /// </summary>
-        public void SetSplashScreenMessage(string message)
-        {
-            if (this.splashHandle == null)
-            {
-                return;
-            }
-
-            this.splashHandle.ExecuteOnCurrentWindowThread(() =>
-            {
-                if (this.splashHandle == null || this.splashHandle.CurrentWindow == null)
-                {
-                    return;
-                }
-
-                this.splashHandle.CurrentWindow.SetLoadingMessage(message);
-            });
-        }
-
         public void UpdateSplashScreenRollingMessage(string[] messages)
         {
             if (this.splashHandle == null)

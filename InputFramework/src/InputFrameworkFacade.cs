@@ -1,7 +1,7 @@
 // The framework's device layer entry: loads the device drivers for a window. The Evmetix
 // digital-pen driver is hardware that is not here, so loading it only writes a trace line. The
 // pointer and mouse drivers work over WPF's own mouse, pen and touch input (WindowPointerDriver):
-// their devices are announced by WPFTouchPointDevice.DeviceAdded and listed in WPFTouchPointDevice.Devices.
+// their devices are announced by WPFTouchPointDevice.DeviceAdded.
 using System.Diagnostics;
 using System.Windows;
 

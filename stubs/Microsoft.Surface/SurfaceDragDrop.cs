@@ -28,11 +28,6 @@ namespace Microsoft.Surface.Presentation
             ((UIElement)element).AddHandler(DropEvent, handler);
         }
 
-        public static void RemoveDropHandler(DependencyObject element, EventHandler<SurfaceDragDropEventArgs> handler)
-        {
-            ((UIElement)element).RemoveHandler(DropEvent, handler);
-        }
-
         /// <summary>
         /// Starts dragging data from dragSource and returns the cursor at once; the WPF drag (which follows the
         /// pressed mouse, pen or promoted touch) runs right after the caller returns, so the caller can set up the

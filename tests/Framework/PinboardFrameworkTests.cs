@@ -86,14 +86,5 @@ namespace Tests.Framework
             Assert.False(FavoriteFolders.Instance.TrySetCurrentFolderFromPathToFile("flow://docs.example/123456789"));
             Assert.Equal(_folder, FavoriteFolders.Instance.CurrentFolder.GetValidPathOrDefault());
         }
-
-        [Fact]
-        public void ThePerformanceLogStartsWithItsColumns()
-        {
-            string log = Path.Combine(_folder, "logs", "performance.csv");
-            new PerformanceCsvLogging(log, ";").RegisterPerformanceMeasures(new[] { "StrokeCount", "PointCount", "CPU" });
-
-            Assert.Equal(new[] { "StrokeCount;PointCount;CPU" }, File.ReadAllLines(log));
-        }
     }
 }

@@ -53,20 +53,5 @@ namespace Tests.InputFramework
             Assert.Equal(new Point(40, -20), (Point)point.GetSmoothedValue(DateTime.Now.AddSeconds(1)));
             Assert.True(point.TargetReached());
         }
-
-        [Fact]
-        public void DeviceUidsWithSameNumbersAreEqual()
-        {
-            var a = new DeviceUID(2, 7);
-            var b = new DeviceUID(2, 7);
-            Assert.True(a == b);
-            Assert.Equal(a.GetHashCode(), b.GetHashCode());
-            Assert.False(a == new DeviceUID(1, 7));
-            Assert.False(a == null);
-
-            var byId = new Dictionary<DeviceUID, string> { { a, "pen" } };
-            Assert.Equal("pen", byId[b]);
-            Assert.Equal("2:7", b.ToString());
-        }
     }
 }

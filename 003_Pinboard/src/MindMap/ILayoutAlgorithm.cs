@@ -1,10 +1,9 @@
 namespace Pinboard.MindMap
 {
     /// <summary>
-    /// Places the nodes of a mind map tree; returns the root it laid out from.
+    /// A layout algorithm that places the nodes of a mind map tree.
     /// </summary>
     public interface ILayoutAlgorithm
     {
-        IMindMapNode GenerateLayout(IMindMapNode root, bool LeftToRight = true, bool partial = false);
     }
 }

@@ -84,12 +84,6 @@ namespace InputFramework.MultiUserControls.Utilities.QuadTree
             return result;
         }
 
-        public void Clear()
-        {
-            _root = null;
-            _nodeOf.Clear();
-        }
-
         /// <summary>
         /// Doubles the root towards bounds; the old root becomes one quarter of the new one.
         /// </summary>

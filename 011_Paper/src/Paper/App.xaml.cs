@@ -75,11 +75,6 @@ namespace Paper
             get { return (App)Current; }
         }
 
-        internal ErrorFeedbackAndRecovery ErrorAndRecoveryManager
-        {
-            get { return _exceptionReporter; }
-        }
-
         /// <summary>
         /// Result of the licence check at start. Without a valid licence the document is read-only:
         /// no pen strokes are taken into it.

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Paper.DataModel;
 
@@ -15,9 +14,5 @@ namespace Paper.DataAccess
         void SaveDocument(DocumentDataModel model, Stream stream = null);
 
         DocumentDataModel LoadDocumentFromFile(string fileName);
-
-        DocumentDataModel LoadDocumentFromStream(Stream stream);
-
-        DocumentDataModel LoadDocument(Guid id);
     }
 }

@@ -32,11 +32,6 @@ namespace Qualadex.Plugins
             get { return _instance ?? (_instance = new PluginManager()); }
         }
 
-        public IEnumerable<ISketchPlugin> LoadedPlugins
-        {
-            get { return _loadedPlugins; }
-        }
-
         /// <summary>
         /// The app's main window, for plug-ins that add to it.
         /// </summary>

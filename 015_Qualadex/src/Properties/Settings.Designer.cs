@@ -50,18 +50,6 @@ namespace Qualadex.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool TelemetryEnabled {
-            get {
-                return ((bool)(this["TelemetryEnabled"]));
-            }
-            set {
-                this["TelemetryEnabled"] = value;
-            }
-        }
-        
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("800")]
         public int LongDownTimeout {
             get {

@@ -86,14 +86,14 @@ namespace InputFramework.MultiUserControls.Ink
             return tool;
         }
 
-        internal override void HandleDown(InkCanvas canvas, TouchEventArgs e)
+        internal void HandleDown(InkCanvas canvas, TouchEventArgs e)
         {
             this.PrimaryInkCanvas = canvas;
             this.IsDown = true;
             this._activeTool.OnDown(canvas, e);
         }
 
-        internal override void HandleMove(InkCanvas canvas, TouchEventArgs e)
+        internal void HandleMove(InkCanvas canvas, TouchEventArgs e)
         {
             if (this.IsDown)
             {
@@ -101,7 +101,7 @@ namespace InputFramework.MultiUserControls.Ink
             }
         }
 
-        internal override void HandleUp(InkCanvas canvas, TouchEventArgs e)
+        internal void HandleUp(InkCanvas canvas, TouchEventArgs e)
         {
             if (this.IsDown)
             {
@@ -112,7 +112,7 @@ namespace InputFramework.MultiUserControls.Ink
             this.EndTemporaryActivation();
         }
 
-        internal override void HandleCancel()
+        internal void HandleCancel()
         {
             this.IsDown = false;
             this._activeTool.CancelAction();

@@ -1,5 +1,3 @@
-using System.Windows.Input;
-using InputFramework.MultiUserControls.Controls;
 using InputFramework.WPFDevices;
 
 namespace InputFramework.MultiUserControls.Ink
@@ -20,13 +18,5 @@ namespace InputFramework.MultiUserControls.Ink
         /// True between the device's down on a canvas and its up (or a cancel).
         /// </summary>
         public bool IsDown { get; protected set; }
-
-        internal abstract void HandleDown(InkCanvas canvas, TouchEventArgs e);
-
-        internal abstract void HandleMove(InkCanvas canvas, TouchEventArgs e);
-
-        internal abstract void HandleUp(InkCanvas canvas, TouchEventArgs e);
-
-        internal abstract void HandleCancel();
     }
 }

@@ -16,7 +16,6 @@ namespace InputFramework.WPFDevices
     /// </summary>
     public class WPFTouchPointDevice : TouchDevice
     {
-        private static readonly List<WPFTouchPointDevice> _devices = new List<WPFTouchPointDevice>();
 
         private readonly Visual _root;
         private Point _position;
@@ -39,17 +38,9 @@ namespace InputFramework.WPFDevices
         }
 
         /// <summary>
-        /// Raised when a driver adds a device. Subscribers that come later find the earlier devices in <see cref="Devices"/>.
+        /// Raised when a driver adds a device.
         /// </summary>
         public static event EventHandler<WPFTouchPointDevice> DeviceAdded;
-
-        /// <summary>
-        /// All devices the drivers have added, in the order they were added.
-        /// </summary>
-        public static IEnumerable<WPFTouchPointDevice> Devices
-        {
-            get { return _devices; }
-        }
 
         public InteractingUser User { get; }
 
@@ -101,11 +92,10 @@ namespace InputFramework.WPFDevices
         }
 
         /// <summary>
-        /// Makes the device known to the program (Devices, DeviceAdded).
+        /// Makes the device known to the program (DeviceAdded).
         /// </summary>
         internal static void Register(WPFTouchPointDevice device)
         {
-            _devices.Add(device);
             DeviceAdded?.Invoke(null, device);
         }
 

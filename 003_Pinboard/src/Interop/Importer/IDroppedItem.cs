@@ -25,11 +25,6 @@ namespace Pinboard.Interop.Importer
         void Add(PageDataModel pageDataModel);
 
         /// <summary>
-        /// A connection between two added notes, by their Guids.
-        /// </summary>
-        ItemConnection Add(Connection connection);
-
-        /// <summary>
         /// Exchanged elements; parents are linked among them.
         /// </summary>
         void Add(IEnumerable<AbstractElement> elements);

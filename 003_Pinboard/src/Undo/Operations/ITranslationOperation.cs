@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace Pinboard.Undo.Operations
 {
     /// <summary>
@@ -7,8 +5,5 @@ namespace Pinboard.Undo.Operations
     /// </summary>
     public interface ITranslationOperation
     {
-        Point BeginTranslation { get; set; }
-
-        Point EndTranslation { get; set; }
     }
 }

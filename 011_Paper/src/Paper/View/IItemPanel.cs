@@ -1,5 +1,3 @@
-using System;
-
 namespace Paper.View
 {
     /// <summary>
@@ -9,18 +7,8 @@ namespace Paper.View
     public interface IItemPanel
     {
         /// <summary>
-        /// Set by NavigationHelper while the panel is the one the user works in.
-        /// </summary>
-        bool IsActive { get; set; }
-
-        /// <summary>
         /// WPF's visibility of the panel.
         /// </summary>
         bool IsVisible { get; }
-
-        /// <summary>
-        /// Raised once each time the panel has switched to its Visible state.
-        /// </summary>
-        event EventHandler SwitchedToVisibleState;
     }
 }

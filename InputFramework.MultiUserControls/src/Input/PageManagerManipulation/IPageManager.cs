@@ -17,19 +17,11 @@ namespace InputFramework.MultiUserControls.Input.PageManagerManipulation
 
         TransformGroup ViewTransform { get; }
 
-        TranslateTransform ViewTranslation { get; }
-
-        ScaleTransform ViewScale { get; }
-
         MatrixTransform ViewMatrixTransform { get; set; }
 
         double MinMultiTouchScaleFactor { get; set; }
 
         double MaxMultiTouchScaleFactor { get; set; }
-
-        double CurrentScaleFactor { get; set; }
-
-        bool IsSingleTouchNavigationEnabled { get; set; }
 
         bool IsPerformingAnimations { get; }
 

@@ -48,24 +48,9 @@ namespace InputFramework.WPFDevices.PreProcessing
             ((IInputElement)element).AddHandler(LongDownEvent, handler);
         }
 
-        public static void RemoveLongDownHandler(DependencyObject element, LongDownRoutedEventHandler handler)
-        {
-            ((IInputElement)element).RemoveHandler(LongDownEvent, handler);
-        }
-
         public static void AddLongDownEventHandler(DependencyObject element, LongDownRoutedEventHandler handler)
         {
             AddLongDownHandler(element, handler);
-        }
-
-        public static void AddGestureRecognizedHandler(DependencyObject element, GestureRecognizedRoutedEventHandler handler)
-        {
-            ((IInputElement)element).AddHandler(GestureRecognizedEvent, handler);
-        }
-
-        public static void RemoveGestureRecognizedHandler(DependencyObject element, GestureRecognizedRoutedEventHandler handler)
-        {
-            ((IInputElement)element).RemoveHandler(GestureRecognizedEvent, handler);
         }
     }
 }

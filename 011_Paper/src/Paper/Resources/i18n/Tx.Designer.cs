@@ -79,15 +79,6 @@ namespace Paper.Resources.i18n {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Pen.
-        /// </summary>
-        public static string PenNotification_Title {
-            get {
-                return ResourceManager.GetString("PenNotification_Title", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Arrange pages.
         /// </summary>
         public static string QuickAccessBar_Arrange_pages {
@@ -210,15 +201,6 @@ namespace Paper.Resources.i18n {
         public static string QuickAccessBar_Temporary_group {
             get {
                 return ResourceManager.GetString("QuickAccessBar_Temporary_group", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Ungroup.
-        /// </summary>
-        public static string QuickAccessBar_Ungroup {
-            get {
-                return ResourceManager.GetString("QuickAccessBar_Ungroup", resourceCulture);
             }
         }
         

@@ -62,21 +62,5 @@ namespace Qualadex.Utilities.Importer.Paste
 
             return false;
         }
-
-        /// <summary>
-        /// Pastes the data into the document at position with the first handler that accepts it.
-        /// Returns false when no handler accepts it.
-        /// </summary>
-        public async Task<bool> PasteObject(IDataObject dataObject, Point position, DocumentVM document)
-        {
-            IPasteHandler handler;
-            if (!CanPaste(dataObject, out handler))
-            {
-                return false;
-            }
-
-            await handler.PasteAsync(dataObject, position, document);
-            return true;
-        }
     }
 }
