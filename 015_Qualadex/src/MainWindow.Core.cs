@@ -302,6 +302,13 @@ namespace Qualadex
                 return _snappingAdapter.GetSnappingController(adorner);
             };
             SelectAdorner.GetDropFittingStrategy = _snappingAdapter.GetDropFittingStrategy;
+            // A finished move or scale of a selection (snapped or dropped into a cell) moves its strokes' models: one undo step.
+            SelectAdorner.SelectionTransformed = (strokes, transformation) =>
+            {
+                _historyManager.BeginBatch(UserContext.CurrentUser);
+                this.ViewModel.TransformStrokes(strokes, transformation);
+                _historyManager.EndBatch(UserContext.CurrentUser);
+            };
 
             // Options
             this.OptionsViewModel = new OptionsViewModel(this.IsWallWindow);

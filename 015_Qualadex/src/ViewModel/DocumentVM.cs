@@ -255,6 +255,18 @@ namespace Qualadex.ViewModel
         }
 
         /// <summary>
+        /// A finished move or scale of canvas strokes (a selection): their models take the
+        /// transformation on, which the history manager records.
+        /// </summary>
+        public void TransformStrokes(IEnumerable<System.Windows.Ink.Stroke> strokes, Matrix transformation)
+        {
+            foreach (StrokeVM vm in StrokeVMs.Where(s => strokes.Contains(s.Stroke)).ToList())
+            {
+                vm.Model.Transformation *= transformation;
+            }
+        }
+
+        /// <summary>
         /// Makes a stroke drawn on the canvas a stroke of the whiteboard model and activates the
         /// pages it touches.
         /// </summary>
@@ -381,8 +393,15 @@ namespace Qualadex.ViewModel
                 return;
             }
 
-            RemoveFromCanvas(vm.Stroke);
             InputFramework.MultiUserControls.Ink.Stroke inkStroke = CreateInkStroke(model);
+            if (inkStroke != null && vm.Stroke != null)
+            {
+                // Changed in place, so a selection holding the shown stroke keeps it.
+                vm.Stroke.StylusPoints = inkStroke.StylusPoints;
+                vm.Stroke.DrawingAttributes = inkStroke.DrawingAttributes;
+                return;
+            }
+            RemoveFromCanvas(vm.Stroke);
             vm.Stroke = inkStroke;
             AddToCanvas(inkStroke);
         }

@@ -32,8 +32,8 @@ namespace Qualadex.UndoRedo.Operations
 
         #region Overrides
         /// <summary>
-        /// Both matrices are inverted and IsInverse is flipped, so Execute switches from Prepend to
-        /// Append. For example, Begin = translate(10,0) and End = translate(30,0) moves the stroke
+        /// Both matrices are inverted and IsInverse is flipped, so Execute switches from Append to
+        /// Prepend. For example, Begin = translate(10,0) and End = translate(30,0) moves the stroke
         /// +20. The inverse uses translate(-10,0) and translate(-30,0), which gives a move of -20.
         /// </summary>
         public override Operation Inverse()
@@ -62,11 +62,11 @@ namespace Qualadex.UndoRedo.Operations
             inverseBeginTransformation.Invert();
             if (!IsInverse)
             {
-                inverseBeginTransformation.Prepend(EndTransformation);//Our relative transformed reference from one time, to the second time
-            }
-            else //Inverse operations append instead of prepend
-            {
                 inverseBeginTransformation.Append(EndTransformation);//Our relative transformed reference from one time, to the second time
+            }
+            else //Inverse operations prepend instead of append
+            {
+                inverseBeginTransformation.Prepend(EndTransformation);//Our relative transformed reference from one time, to the second time
             }
             // Only the relative step from Begin to End is composed onto the current
             // transformation. Running Execute twice applies the move twice.

@@ -34,6 +34,7 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
         private Point? _lastPosition;
         private ISnappingStrategy _snapping;
         private Rect _dragBounds;
+        private Matrix _dragTransformation = Matrix.Identity;
 
         public SelectAdorner(SelectTool owner, InkCanvas canvas, StrokeCollection strokes)
         {
@@ -51,6 +52,7 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
             };
             this._scaleHandle = new SelectHandle();
             this._scaleHandle.Dragged += this.OnScaleHandleDragged;
+            this._scaleHandle.AddHandler(TouchUpEvent, new EventHandler<TouchEventArgs>((s, e) => this.OnDragCompleted()), true);
             this.Children.Add(this._hull);
             this.Children.Add(this._scaleHandle);
 
@@ -80,6 +82,12 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
         /// Asked when a drag ends: the strategy that fits the dropped selection, or null.
         /// </summary>
         public static Func<ISnappingStrategy> GetDropFittingStrategy { get; set; }
+
+        /// <summary>
+        /// Called when a drag that moved or scaled the selection ends, with the selected strokes
+        /// and the transformation the whole drag applied to them.
+        /// </summary>
+        public static Action<StrokeCollection, Matrix> SelectionTransformed { get; set; }
 
         /// <summary>
         /// The select tool that owns the selection.
@@ -157,6 +165,8 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
                 {
                     this.MoveTo(dropFitting.Snap(this._strokes.GetBounds()));
                 }
+
+                this.OnDragCompleted();
             }
 
             this._snapping = null;
@@ -180,6 +190,7 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
             matrix.Scale(bounds.Width > 0 ? target.Width / bounds.Width : 1, bounds.Height > 0 ? target.Height / bounds.Height : 1);
             matrix.Translate(target.X, target.Y);
             this._strokes.Transform(matrix, false);
+            this._dragTransformation.Append(matrix);
             this.UpdateLayoutFromStrokes();
         }
 
@@ -199,8 +210,19 @@ namespace InputFramework.MultiUserControls.Ink.Tools.Select
 
             var matrix = Matrix.Identity;
             matrix.ScaleAt(scale, scale, bounds.X, bounds.Y);
-            this._strokes.Transform(matrix, true);
+            this._strokes.Transform(matrix, false);
+            this._dragTransformation.Append(matrix);
             this.UpdateLayoutFromStrokes();
+        }
+
+        private void OnDragCompleted()
+        {
+            if (!this._dragTransformation.IsIdentity)
+            {
+                SelectionTransformed?.Invoke(this._strokes, this._dragTransformation);
+            }
+
+            this._dragTransformation = Matrix.Identity;
         }
 
         /// <summary>
