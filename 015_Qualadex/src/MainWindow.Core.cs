@@ -238,6 +238,9 @@ namespace Qualadex
             this.InkInputManager = new InkInputManager(this);
             this.InkInputManager.DeviceAdded += this.OnInkDeviceAdded;
             WPFTouchPointDevice.DeviceAdded += this.OnWPFTouchDeviceAdded;
+            // One ink contact (down to up) of a user is one undo step, e.g. an eraser's swipe over several strokes.
+            this.InkInputManager.NotifyBeforeProcessingDownEvent += (s, e) => _historyManager.BeginBatch(e.Device.Device.User);
+            this.AddHandler(TouchUpEvent, new EventHandler<TouchEventArgs>((s, e) => _historyManager.EndBatch((e.TouchDevice as WPFTouchPointDevice)?.User)), true);
 
             // History: the window must be the application's main window before the region manager is created.
             _historyManager = new HistoryManager(new SketchHistory(), this.Session.SessionModel)

@@ -280,9 +280,9 @@ namespace Qualadex.UndoRedo
         /// </summary>
         public void BeginBatch(InteractingUser user)
         {
-            if (IsActivated && _history.GetCurrentBatchOperation(user) == null)
+            if (IsActivated)
             {
-                _history.BeginBatch(_history.CreateBatchOperation(DateTime.Now, user));
+                _history.BeginBatch(user);
             }
         }
 
