@@ -13,23 +13,32 @@ namespace Qualadex.Model
 {
     /// <summary>
     /// A .sketch file: a zip package with the document (document.xml, an InterchangeFormat.Sketch.SketchDocument
-    /// made from the session model) and a picture of the board (thumbnail.png, which the Explorer extension shows).
+    /// made from the session model), a picture of the board (thumbnail.png, which the Explorer extension shows) and
+    /// the local image files the document shows (images/, named there by their elements' Url).
     /// </summary>
     public static class SketchFile
     {
         public const string Extension = "sketch";
         public const string DocumentEntryName = "document.xml";
         public const string ThumbnailEntryName = "thumbnail.png";
+        public const string ImagesFolderName = "images/";
 
         /// <summary>
-        /// Writes the document and the PNG picture of the board to a .sketch package at path.
+        /// Writes the document, the PNG picture of the board and the local image files the document names to a
+        /// .sketch package at path.
         /// </summary>
         public static void Save(string path, SketchDocument document, byte[] thumbnail)
         {
-            var stream = new MemoryStream();
-            document.Save(stream);
             using (var zip = new ZipFile())
             {
+                foreach (ImageElement image in document.Content.Concat(document.BackgroundContent).OfType<ImageElement>().Where(i => File.Exists(ToLocalPath(i.Url))))
+                {
+                    string entryName = ImagesFolderName + image.Guid.ToString("N") + Path.GetExtension(image.Url);
+                    zip.AddEntry(entryName, File.ReadAllBytes(ToLocalPath(image.Url)));
+                    image.Url = entryName;
+                }
+                var stream = new MemoryStream();
+                document.Save(stream);
                 zip.AddEntry(DocumentEntryName, stream.ToArray());
                 zip.AddEntry(ThumbnailEntryName, thumbnail);
                 zip.Save(path);
@@ -39,7 +48,7 @@ namespace Qualadex.Model
         /// <summary>
         /// Reads the session model of a .sketch package. A file that is no zip (ZipException), a zip without
         /// the document (InvalidDataException) or a document that cannot be read (InvalidOperationException)
-        /// is refused.
+        /// is refused. The images the package holds are taken out into a folder of their own in the temp folder.
         /// </summary>
         public static SessionModel Load(string path)
         {
@@ -53,8 +62,23 @@ namespace Qualadex.Model
                 var document = new MemoryStream();
                 zip[DocumentEntryName].Extract(document);
                 document.Position = 0;
-                return ToModel(SketchDocument.Load(document));
+                SessionModel model = ToModel(SketchDocument.Load(document));
+                string folder = Path.Combine(Path.GetTempPath(), "Qualadex", "Opened", Guid.NewGuid().ToString("N"));
+                foreach (ImageModel image in model.WhiteboardModel.Content.Concat(model.WhiteboardModel.BackgroundContent).OfType<ImageModel>().Where(i => i.Url != null && zip.ContainsEntry(i.Url)))
+                {
+                    zip[image.Url].Extract(folder);
+                    image.Url = Path.GetFullPath(Path.Combine(folder, image.Url));
+                }
+                return model;
             }
+        }
+
+        /// <summary>
+        /// The file a local image's Url names; null for a remote address.
+        /// </summary>
+        private static string ToLocalPath(string url)
+        {
+            return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && uri.IsFile ? uri.LocalPath : null;
         }
 
         /// <summary>
