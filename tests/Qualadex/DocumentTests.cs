@@ -69,6 +69,23 @@ namespace Tests.Qualadex
         }
 
         [Fact]
+        public void PastedImageOpensFromThePackageWhenItsFileIsGone()
+        {
+            // A pasted bitmap is written to the temp folder and placed by its path.
+            string pasted = Path.Combine(folder, "pasted.png");
+            File.WriteAllBytes(pasted, Png(Color.Blue));
+            var model = new SessionModel();
+            model.WhiteboardModel.Content.Add(new ImageModel { Url = pasted, Width = 8, Height = 6 });
+            string path = Path.Combine(folder, "board.sketch");
+
+            SketchFile.Save(path, SketchFile.ToDocument(model), Png(Color.White));
+            File.Delete(pasted);
+            var image = (ImageModel)SketchFile.Load(path).WhiteboardModel.Content.Single();
+
+            Assert.Equal(Png(Color.Blue), File.ReadAllBytes(image.Url));
+        }
+
+        [Fact]
         public void ExplorerExtensionShowsTheThumbnailOfASavedDocument()
         {
             string path = Path.Combine(folder, "board.sketch");

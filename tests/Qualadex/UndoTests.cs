@@ -57,6 +57,54 @@ namespace Tests.Qualadex
         }
 
         [Fact]
+        public void MovedAndScaledStrokesAreUndoneAndRedoneInOrder()
+        {
+            SimpleStrokeModel moved = NewStroke(0);
+            SimpleStrokeModel scaled = NewStroke(500);
+            Draw("anna", moved);
+            Draw("anna", scaled);
+            Move("anna", moved, 20);
+            Move("anna", scaled, 30);
+            // A finished scale at the selection's corner: the model's transformation followed by the drag's.
+            Matrix drag = Matrix.Identity;
+            drag.ScaleAt(2, 2, 530, 0);
+            Operation scale = Transform("anna", scaled, scaled.Transformation * drag);
+
+            Undo("anna");
+            Assert.Equal(new Matrix(1, 0, 0, 1, 30, 0), scaled.Transformation);
+            Undo("anna");
+            Undo("anna");
+            Assert.Equal(new[] { Matrix.Identity, Matrix.Identity }, new[] { moved.Transformation, scaled.Transformation });
+
+            Redo("anna");
+            Redo("anna");
+            Redo("anna");
+            Assert.Equal(new[] { new Matrix(1, 0, 0, 1, 20, 0), new Matrix(2, 0, 0, 2, -470, 0) }, new[] { moved.Transformation, scaled.Transformation });
+            Assert.Single(_history.GetParentBatchOperation(scale).Operations);
+        }
+
+        [Fact]
+        public void OneEraserContactOverThreeStrokesIsOneUndoStep()
+        {
+            SimpleStrokeModel[] strokes = { NewStroke(0), NewStroke(50), NewStroke(100) };
+            foreach (SimpleStrokeModel stroke in strokes)
+            {
+                Draw("anna", stroke);
+            }
+
+            // HistoryManager opens the user's batch at the contact's down and closes it at its up.
+            _history.BeginBatch("anna");
+            foreach (SimpleStrokeModel stroke in strokes)
+            {
+                Erase("anna", stroke);
+            }
+            _history.EndBatch("anna");
+            Undo("anna");
+
+            Assert.Equal(strokes, _model.Strokes);
+        }
+
+        [Fact]
         public void EachUserUndoesTheLastStepInTheirOwnRegion()
         {
             SimpleStrokeModel annas = NewStroke(0);
@@ -231,8 +279,13 @@ namespace Tests.Qualadex
         {
             Matrix end = stroke.Transformation;
             end.Translate(dx, 0);
-            var move = new StrokeTransformationOperation(null, stroke.Transformation, end, stroke);
-            return Record(user, move, move.Inverse(), dependentOn);
+            return Transform(user, stroke, end, dependentOn);
+        }
+
+        private Operation Transform(string user, SimpleStrokeModel stroke, Matrix end, Operation dependentOn = null)
+        {
+            var transformation = new StrokeTransformationOperation(null, stroke.Transformation, end, stroke);
+            return Record(user, transformation, transformation.Inverse(), dependentOn);
         }
 
         private Operation Erase(string user, SimpleStrokeModel stroke)
@@ -242,17 +295,21 @@ namespace Tests.Qualadex
         }
 
         /// <summary>
-        /// Applies the change and records it in a batch of its own, as HistoryManager does for a
-        /// change outside an open batch.
+        /// Applies the change and records it in the user's open batch or, as HistoryManager does for a
+        /// change outside an open batch, in a batch of its own.
         /// </summary>
         private Operation Record(string user, Operation change, Operation inverse, Operation dependentOn = null)
         {
+            bool ownBatch = _history.GetCurrentBatchOperation(user) == null;
             _history.BeginBatch(user);
             change.Execute();
             Operation recorded = Recorded.Of(user, change, inverse ?? change.Inverse());
             recorded.DependentOn = dependentOn;
             _history.AddOperation(recorded);
-            _history.EndBatch(user);
+            if (ownBatch)
+            {
+                _history.EndBatch(user);
+            }
             return recorded;
         }
 
