@@ -204,15 +204,6 @@ namespace Pinboard.Resources.i18n {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Single-user mode.
-        /// </summary>
-        public static string OptionsContent_Content_Single_user_mode {
-            get {
-                return ResourceManager.GetString("OptionsContent_Content_Single_user_mode", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Show/hide advanced options.
         /// </summary>
         public static string OptionsContent_Header_Show_hide_advanced_options {
