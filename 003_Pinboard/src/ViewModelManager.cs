@@ -1004,6 +1004,8 @@ namespace Pinboard
             Session loadedSession = new DataModel.Session( _autosavePath, DefaultExtension, DefaultName);
             // Load warnings replace any earlier ones and stay available through WarningMessages.
             loadedSession.Load(stream, out _warningMessages);
+            // As in Reset, the read-only state follows the licence; the file never sets it.
+            loadedSession.IsReadOnly = !Singleton<UserAuthentication>.Instance.IsLicenseValid;
 
             PaperDocumentViewModel.New();
             PaperDocumentViewModel.ChangeModel(loadedSession.PaperDataModel);

@@ -80,12 +80,19 @@ namespace Pinboard.View
             new UIPropertyMetadata(null));
 
         /// <summary>
-        /// Inherits down the visual tree, so children read the wall's read-only state.
+        /// Inherits down the visual tree, so children read the wall's read-only state. Ink input
+        /// follows the wall's own state, as it does on an overview mode change.
         /// </summary>
         public static readonly DependencyProperty IsReadOnlyProperty =
             DependencyProperty.RegisterAttached(
                 "IsReadOnly", typeof(bool), typeof(WallView),
-                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.Inherits));
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.Inherits, (d, e) =>
+                {
+                    if (d is WallView wall)
+                    {
+                        MainWindow.Instance.InkInputManager.IsEnabled = !wall.PageManager.OverviewModeEnabled && !wall.IsReadOnly;
+                    }
+                }));
 
         #endregion
 
