@@ -59,13 +59,15 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu
             var item = (QuickAccessBarMenuItem)((FrameworkElement)sender).DataContext;
             if (item is QuickAccessBarToggleItem toggle)
             {
-                // The button runs the command after its Click, so the command sees the new state.
+                // The command runs after the flip, so it sees the new state.
                 toggle.IsChecked = !toggle.IsChecked;
             }
             else if (item.Command == null)
             {
                 item.IsExpanded = !item.IsExpanded;
             }
+            // As a menu entry does, the command runs for the current device (the one that touched last).
+            item.Invoke();
         }
     }
 }
