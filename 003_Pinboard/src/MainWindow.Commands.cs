@@ -77,8 +77,8 @@ namespace Pinboard
         }
 
         /// <summary>
-        /// "bgd://file" (a template chosen on the page) makes a new document with that background; without a
-        /// file (the page's browse button) the picture is asked for first.
+        /// "bgd://file" (a template or a picture chosen on the page) makes a new document with that background;
+        /// without a file the picture is asked for first.
         /// </summary>
         private async Task OnNewWithBackground(string command, CommandParameterObject parameter)
         {

@@ -7,6 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using InputFramework.MultiUserControls.Dialogs;
+using InputFramework.MultiUserControls.Files;
+using InputFramework.MultiUserControls.Resources.i18n;
 using InputFramework.MultiUserControls.Utilities;
 using InputFramework.MultiUserControls.ViewModel;
 using InputFramework.WPFDevices;
@@ -17,8 +20,8 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages
     /// Chooses a background: a tile for no background (ItemBackgroundImage), one per standard template
     /// (StandardTemplates) and one per picture in CustomTemplatesPath. Touching a tile marks it; the confirmation
     /// button (TemplateConfirmationLabel; without a label a touch chooses at once) raises FileSelected with the
-    /// picture's path, empty for no background. The browse button runs SelectCustomTemplateCommmand, or else
-    /// BrowseCommand; the pin button runs PinFolderCommand with CustomTemplatesPath. The tiles are read each time
+    /// picture's path, empty for no background. The browse button asks for a picture and raises FileSelected with
+    /// it; the pin button runs PinFolderCommand with CustomTemplatesPath. The tiles are read each time
     /// the page opens.
     /// </summary>
     public class TemplateSelectorContent : AppMenuContentPage
@@ -55,8 +58,7 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages
         public TemplateSelectorContent()
         {
             var browse = new Button { Content = new Icons { Icon = IconSet.FolderOpen, FontSize = 20 }, Margin = new Thickness(2) };
-            browse.Click += (_, __) => CommandHelper.ExecuteCommand(this.SelectCustomTemplateCommmand ?? this.BrowseCommand,
-                new CommandParameterObject(UserContext.CurrentDevice, this, null), this);
+            browse.Click += (_, __) => this.BrowseForPicture();
             var pin = new Button { Content = new Icons { Icon = IconSet.Flag, FontSize = 20 }, Margin = new Thickness(2) };
             pin.Click += (_, __) => CommandHelper.ExecuteCommand(this.PinFolderCommand,
                 new CommandParameterObject(UserContext.CurrentDevice, this, this.CustomTemplatesPath), this);
@@ -208,6 +210,23 @@ namespace InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages
             tile.BorderThickness = new Thickness(3);
             tile.BorderBrush = Brushes.Transparent;
             return tile;
+        }
+
+        /// <summary>
+        /// Asks for a picture; the chosen one is raised as FileSelected, as a chosen tile is.
+        /// </summary>
+        private void BrowseForPicture()
+        {
+            var dialog = new FileDialog(FileDialogMode.Open, CommonTx.Choose, null)
+            {
+                InitialDirectory = FavoriteFolders.Instance.CurrentFolder.GetValidPathOrDefault(),
+                Filters = new List<FileDialogFilter> { new FileDialogFilter("images", CommonTx.FileDialogFilter_Images, "*.png; *.jpg; *.jpeg; *.bmp", IconSet.Image) }
+            };
+            string file = dialog.ShowDialog();
+            if (file != null)
+            {
+                this.FileSelected?.Invoke(this, new FileSelectedEventArgs(file));
+            }
         }
 
         private void UpdateConfirmButton()
