@@ -63,13 +63,13 @@ namespace AppMenuImportPage
         public DelegateCommand MoreCommand { get; private set; }
 
         /// <summary>
-        /// Starts a new search: the results are those of the first page for the keywords.
+        /// Starts a new search: the results are those of the first page for the keywords (catalogs count pages from 1).
         /// </summary>
         public async Task SearchAsync(string keywords)
         {
             Keywords = keywords;
             Results.Clear();
-            await LoadPageAsync(0);
+            await LoadPageAsync(1);
         }
 
         private async Task LoadPageAsync(int pageNumber)
