@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using InputFramework.MultiUserControls.Ink;
 using InputFramework.MultiUserControls.Performance;
+using Pinboard.DataModel;
 using Pinboard.Undo;
 
 namespace Pinboard.Performance
@@ -145,6 +147,25 @@ namespace Pinboard.Performance
         }
 
         #endregion Public properties to be displayed
+
+        /// <summary>
+        /// Counts what is on the board (group members included), the ink devices and the undo history.
+        /// </summary>
+        protected override void Sample()
+        {
+            base.Sample();
+            var items = _viewModelManager.ActiveDataModel.Items.EnumerateAllItems().ToList();
+            var strokes = items.OfType<InkItem>().SelectMany(item => item.StrokeCollection).ToList();
+            StrokeCount = strokes.Count;
+            PointCount = strokes.Sum(stroke => stroke.StylusPoints.Count);
+            InkItems = items.OfType<InkItem>().Count();
+            MediaItems = items.Count(item => !(item is InkItem) && !(item is ItemStack));
+            Groups = items.OfType<ItemStack>().Count();
+            Connections = _viewModelManager.ActiveDataModel.Connections.Count;
+            ConnectedUsers = _inkInputManager.Devices.Count();
+            UndoBatchOperations = _historyManager.History.BatchOperationHistory.Count;
+            UndoOperations = _historyManager.History.OperationHistory.Count;
+        }
 
         private void InitLogging()
         {

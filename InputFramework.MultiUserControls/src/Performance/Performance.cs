@@ -122,7 +122,10 @@ namespace InputFramework.MultiUserControls.Performance
             _frames++;
         }
 
-        private void Sample()
+        /// <summary>
+        /// Takes the measures once a second while calculating; an app's own counters are added here.
+        /// </summary>
+        protected virtual void Sample()
         {
             DateTime now = DateTime.UtcNow;
             double seconds = (now - _lastSample).TotalSeconds;
