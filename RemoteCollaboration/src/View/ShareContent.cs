@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using InputFramework.MultiUserControls.Controls.AppMenu.AppMenuDefaultPages;
+using InputFramework.MultiUserControls.Resources.i18n;
 using InputFramework.MultiUserControls.Utilities;
 
 namespace RemoteCollaboration
@@ -20,7 +21,7 @@ namespace RemoteCollaboration
 
         public ShareContent()
         {
-            var share = new System.Windows.Controls.Button { Content = "Share" };
+            var share = new System.Windows.Controls.Button { Content = CommonTx.Menu_Share };
             share.SetBinding(System.Windows.Controls.Primitives.ButtonBase.CommandProperty, new Binding("ShareSession"));
             share.Click += (s, e) => share.CommandParameter = new CommandParameterObject(null, _password.Password, _title.Text);
             var close = new System.Windows.Controls.Button { Content = "×" };
@@ -28,9 +29,9 @@ namespace RemoteCollaboration
 
             var panel = new StackPanel();
             panel.Children.Add(close);
-            panel.Children.Add(new TextBlock { Text = "Title" });
+            panel.Children.Add(new TextBlock { Text = CommonTx.ShareContent_Label_Title });
             panel.Children.Add(_title);
-            panel.Children.Add(new TextBlock { Text = "Password (optional)" });
+            panel.Children.Add(new TextBlock { Text = CommonTx.ShareContent_Label_Password_optional });
             panel.Children.Add(_password);
             panel.Children.Add(share);
             Content = panel;

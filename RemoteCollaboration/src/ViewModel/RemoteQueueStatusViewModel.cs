@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using InputFramework.MultiUserControls.Resources.i18n;
 
 namespace RemoteCollaboration.ViewModel
 {
@@ -43,11 +44,11 @@ namespace RemoteCollaboration.ViewModel
             {
                 switch (_status)
                 {
-                    case QueueStatus.Connected: return "Saved online";
-                    case QueueStatus.Uploading: return $"Uploading {_queue.UnsentCount} change(s)";
-                    case QueueStatus.Disconnected: return "Disconnected";
-                    case QueueStatus.Reconnecting: return $"Reconnecting, {_queue.UnsentCount} change(s) waiting";
-                    default: return "Connecting";
+                    case QueueStatus.Connected: return CommonTx.RemoteDocument_Status_Saved_online;
+                    case QueueStatus.Uploading: return string.Format(CommonTx.RemoteDocument_Status_Uploading__0__changes, _queue.UnsentCount);
+                    case QueueStatus.Disconnected: return CommonTx.RemoteDocument_Status_Disconnected;
+                    case QueueStatus.Reconnecting: return string.Format(CommonTx.RemoteDocument_Status_Reconnecting__0__changes_waiting, _queue.UnsentCount);
+                    default: return CommonTx.RemoteDocument_Status_Connecting;
                 }
             }
         }

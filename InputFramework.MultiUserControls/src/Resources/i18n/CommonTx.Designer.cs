@@ -445,6 +445,14 @@ namespace InputFramework.MultiUserControls.Resources.i18n
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Online document (id or link)
+        /// </summary>
+        public static string OpenContent_Label_Online_document_id_or_link
+        {
+            get { return ResourceManager.GetString("OpenContent_Label_Online_document_id_or_link", resourceCulture); }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to An application restart is required to change the language.
         /// </summary>
         public static string OptionsContent_ChangeLanguage_Title_An_application_restart_is_required
@@ -746,6 +754,46 @@ namespace InputFramework.MultiUserControls.Resources.i18n
         public static string RemoteDocument_Password_Message_Enter_the_document_password
         {
             get { return ResourceManager.GetString("RemoteDocument_Password_Message_Enter_the_document_password", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Connecting
+        /// </summary>
+        public static string RemoteDocument_Status_Connecting
+        {
+            get { return ResourceManager.GetString("RemoteDocument_Status_Connecting", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Disconnected
+        /// </summary>
+        public static string RemoteDocument_Status_Disconnected
+        {
+            get { return ResourceManager.GetString("RemoteDocument_Status_Disconnected", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Reconnecting, {0} change(s) waiting
+        /// </summary>
+        public static string RemoteDocument_Status_Reconnecting__0__changes_waiting
+        {
+            get { return ResourceManager.GetString("RemoteDocument_Status_Reconnecting__0__changes_waiting", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Saved online
+        /// </summary>
+        public static string RemoteDocument_Status_Saved_online
+        {
+            get { return ResourceManager.GetString("RemoteDocument_Status_Saved_online", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Uploading {0} change(s)
+        /// </summary>
+        public static string RemoteDocument_Status_Uploading__0__changes
+        {
+            get { return ResourceManager.GetString("RemoteDocument_Status_Uploading__0__changes", resourceCulture); }
         }
 
         /// <summary>
@@ -1090,6 +1138,22 @@ namespace InputFramework.MultiUserControls.Resources.i18n
         public static string Share_Error_Title_Upgrade_required_to_share_document
         {
             get { return ResourceManager.GetString("Share_Error_Title_Upgrade_required_to_share_document", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Password (optional)
+        /// </summary>
+        public static string ShareContent_Label_Password_optional
+        {
+            get { return ResourceManager.GetString("ShareContent_Label_Password_optional", resourceCulture); }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Title
+        /// </summary>
+        public static string ShareContent_Label_Title
+        {
+            get { return ResourceManager.GetString("ShareContent_Label_Title", resourceCulture); }
         }
 
         /// <summary>
