@@ -25,7 +25,7 @@ namespace RemoteCollaboration
     }
 
     /// <summary>
-    /// The shared document needs a password and none was given.
+    /// A new shared document needs a password (the configuration requires one) and none was given.
     /// </summary>
     public class PasswordRequiredException : Exception
     {

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using InputFramework.MultiUserControls.Utilities;
 using Newtonsoft.Json.Linq;
 using RemoteCollaboration.ViewModel;
 
@@ -13,8 +14,8 @@ namespace RemoteCollaboration
     /// Makes the RemoteQueue of a shared document: a new document (CreateAsync) or an existing one (OpenAsync).
     /// The collaboration server configured in RemoteConfiguration keeps each document's title and password
     /// (&lt;server&gt;/documents/&lt;document id&gt;) and checks the password before a document is opened; the
-    /// document's id is made here. A document is shared only by a client version the server accepts
-    /// (CheckClientVersionAsync).
+    /// document's id is made here, a nine-digit number as DocumentUrl takes it (flow://docs.example/&lt;id&gt;).
+    /// A document is shared only by a client version the server accepts (CheckClientVersionAsync).
     /// </summary>
     public class RemoteQueueFactory
     {
@@ -37,7 +38,7 @@ namespace RemoteCollaboration
                 }
             }
 
-            var documentId = Guid.NewGuid().ToSchemaIdString();
+            var documentId = (BitConverter.ToUInt32(Guid.NewGuid().ToByteArray(), 0) % 1000000000).ToString("D9");
             using (await SendAsync(HttpMethod.Post, documentId, string.Empty, new JObject { ["Title"] = title, ["Password"] = password }).ConfigureAwait(false))
             {
             }
@@ -47,8 +48,7 @@ namespace RemoteCollaboration
         /// <summary>
         /// The queue of an existing shared document.
         /// </summary>
-        /// <exception cref="PasswordRequiredException">The document has a password and none was given.</exception>
-        /// <exception cref="InvalidPasswordException">The password is wrong.</exception>
+        /// <exception cref="InvalidPasswordException">The document has a password and none or a wrong one was given.</exception>
         public async Task<RemoteQueue> OpenAsync(string documentId, string password)
         {
             return CreateQueue(documentId, await AuthorizeAsync(documentId, password).ConfigureAwait(false));
@@ -74,8 +74,7 @@ namespace RemoteCollaboration
             }
         }
 
-        /// <exception cref="PasswordRequiredException">The document has a password and none was given.</exception>
-        /// <exception cref="InvalidPasswordException">The password is wrong.</exception>
+        /// <exception cref="InvalidPasswordException">The document has a password and none or a wrong one was given.</exception>
         public Task AuthorizeDocumentAsync(string documentId, string password)
         {
             return AuthorizeAsync(documentId, password);
@@ -132,7 +131,7 @@ namespace RemoteCollaboration
         /// </summary>
         public async Task<OpenOnlineDocumentViewModel.CanOpenDocumentResult> CheckCanOpenDocument(string documentId)
         {
-            if (string.IsNullOrWhiteSpace(documentId) || documentId.Trim().Length != Guid.Empty.ToSchemaIdString().Length)
+            if (string.IsNullOrWhiteSpace(documentId) || !DocumentUrl.IsValidDocumentId(documentId.Trim()))
             {
                 return OpenOnlineDocumentViewModel.CanOpenDocumentResult.InvalidDocumentId;
             }
@@ -156,8 +155,8 @@ namespace RemoteCollaboration
         /// Sends a request about the document; the server's refusals become this library's exceptions.
         /// </summary>
         /// <exception cref="ConnectionException">No collaboration server is configured, it cannot be reached or it fails.</exception>
-        /// <exception cref="PasswordRequiredException">The server answered 401: the document has a password and none was given.</exception>
-        /// <exception cref="InvalidPasswordException">The server answered 403: the password is wrong.</exception>
+        /// <exception cref="InvalidPasswordException">The server answered 401 (the document has a password and none was
+        /// given) or 403 (the password is wrong): the open loop of the apps asks the user for the password on it.</exception>
         private static async Task<HttpResponseMessage> SendAsync(HttpMethod method, string documentId, string path, JObject body, HttpStatusCode? accepted = null)
         {
             return await SendAsync(method, new Uri(GetDocumentsAddress(), Uri.EscapeDataString(documentId) + path), body, accepted).ConfigureAwait(false);
@@ -189,7 +188,6 @@ namespace RemoteCollaboration
             switch (response.StatusCode)
             {
                 case HttpStatusCode.Unauthorized:
-                    throw new PasswordRequiredException();
                 case HttpStatusCode.Forbidden:
                     throw new InvalidPasswordException();
                 default:

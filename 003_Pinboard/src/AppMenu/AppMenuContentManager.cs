@@ -243,7 +243,7 @@ namespace Pinboard.AppMenu
                                     { Name = "PageItem", Childs = pageSubItems, IsExpanded = true });
         // The toggle is always created, even when remote collaboration is off, because
         // OnSessionIsRemoteChanged sets its visibility unconditionally. It is only added to the
-        // bar when the setting is enabled.
+        // bar when remote collaboration is on (a collaboration server is configured).
         _followMeToggle = new QuickAccessBarToggleItem(
             primaryIcon: IconSet.Person,
             secondaryIcon: IconSet.Presenter,
@@ -251,7 +251,7 @@ namespace Pinboard.AppMenu
             toolTip: null,
             enabledCommand: _viewModelManager.SwitchFollowMeMode)
         { IsVisible = false };
-                if (Properties.Settings.Default.IsRemoteCollaborationEnabled)
+                if (MainWindow.IsRemoteCollaborationEnabled)
                 {
                     var followMeToggleIsCheckedBinding = new Binding(nameof(QuickAccessBarToggleItem.IsChecked)) { Source = _followMeToggle };
                     // The command parameter is bound to the toggle's own IsChecked, so
@@ -788,7 +788,7 @@ namespace Pinboard.AppMenu
                                 new FileDialogFilter("pinboard", CommonTx.FileDialogFilter_Jalnezo_Flow_document, "*.pinboard"), 
                                 new FileDialogFilter("brainstorm", CommonTx.FileDialogFilter_Jalnezo_Flow_document, "*.brainstorm") }
                 };
-                if (Properties.Settings.Default.IsRemoteCollaborationEnabled)
+                if (MainWindow.IsRemoteCollaborationEnabled)
                 {
                     openPanel.OpenOnlineViewModel = GetOpenOnlineDocumentViewModel();
                 }
@@ -943,7 +943,7 @@ namespace Pinboard.AppMenu
                     .Add(_saveCopy = IsDisabledForGuests(new AppMenuItem(IconSet.Download, CommonTx.Menu_Download_copy, CommonTx.Menu_ToolTip_Download_a_copy_of_this_document, null, _viewModelManager.SaveCopyDialog) 
                         { Name = "SaveCopy" }))
                     .Add(_saveAs = IsDisabledForGuests(new AppMenuItem(IconSet.Save, CommonTx.Menu_Save_as, CommonTx.Menu_ToolTip_Save_document_as, null, _viewModelManager.SaveAs)));
-                if (Properties.Settings.Default.IsRemoteCollaborationEnabled)
+                if (MainWindow.IsRemoteCollaborationEnabled)
                 {
                     AppMenuContent
                         .Add(IsDisabledForGuests(new AppMenuItem(IconSet.Share, CommonTx.Menu_Share, CommonTx.Menu_ToolTip_Share_document_online, GetShareOnlineContent())));
@@ -1035,7 +1035,7 @@ namespace Pinboard.AppMenu
                     BrowseCommand                        = _viewModelManager.Open,
                     SessionViewModel                     = ViewModelManager.Instance
                 };
-                if (Properties.Settings.Default.IsRemoteCollaborationEnabled)
+                if (MainWindow.IsRemoteCollaborationEnabled)
                 {
                     _openRecentContent.OpenOnlineViewModel = GetOpenOnlineDocumentViewModel();
                 }

@@ -2,12 +2,14 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using InputFramework.MultiUserControls.Utilities;
 
 namespace RemoteCollaboration.ViewModel
 {
     /// <summary>
-    /// The "open online document" entry: the user types a document id or flow: address; it is checked with
-    /// the given function and, when it can be opened, handed to the open command as the document's address.
+    /// The "open online document" entry: the user types a document id or flow: address (the field bound to
+    /// DocumentId) and presses Open; it is checked with the given function and, when it can be opened, handed to
+    /// the open command as the document's flow:// link, as a link given to the app is.
     /// </summary>
     public class OpenOnlineDocumentViewModel : INotifyPropertyChanged
     {
@@ -27,6 +29,7 @@ namespace RemoteCollaboration.ViewModel
         {
             _openCommand = openCommand;
             _canOpen = canOpen;
+            Open = new DelegateCommand(_ => OpenAsync().Forget());
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -38,6 +41,11 @@ namespace RemoteCollaboration.ViewModel
         }
 
         /// <summary>
+        /// The open button's command: OpenAsync.
+        /// </summary>
+        public ICommand Open { get; }
+
+        /// <summary>
         /// The result of the last check, null before one.
         /// </summary>
         public CanOpenDocumentResult? CheckResult
@@ -47,21 +55,21 @@ namespace RemoteCollaboration.ViewModel
         }
 
         /// <summary>
-        /// Checks the id and opens "flow://&lt;id&gt;" through the open command unless the id is invalid; true when opened.
+        /// Checks the id and opens its flow:// link through the open command unless the id is invalid; true when opened.
         /// </summary>
         public async Task<bool> OpenAsync()
         {
-            var id = (DocumentId ?? string.Empty).Trim();
-            if (Uri.TryCreate(id, UriKind.Absolute, out var address))
+            if (!DocumentUrl.TryParse((DocumentId ?? string.Empty).Trim(), out DocumentUrl address, DocumentUrl.Schemes.Flow))
             {
-                id = address.Host;
+                CheckResult = CanOpenDocumentResult.InvalidDocumentId;
+                return false;
             }
-            CheckResult = await _canOpen(id);
+            CheckResult = await _canOpen(address.DocumentId);
             if (CheckResult == CanOpenDocumentResult.InvalidDocumentId)
             {
                 return false;
             }
-            var parameter = new InputFramework.MultiUserControls.Utilities.CommandParameterObject("flow://" + id);
+            var parameter = new CommandParameterObject(address.ToString());
             if (!_openCommand.CanExecute(parameter))
             {
                 return false;
