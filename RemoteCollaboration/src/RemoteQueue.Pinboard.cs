@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -110,9 +111,16 @@ namespace RemoteCollaboration
             ConnectionStatusChanged?.Invoke(this, status);
         }
 
+        /// <summary>
+        /// A server that cannot be reached, fails or does not answer in time shows only in the connection status
+        /// (the queue keeps trying); any other failure is an error (ErrorOccured).
+        /// </summary>
         private void OnConnectionFailed(Exception e)
         {
-            ErrorOccured?.Invoke(this, e);
+            if (!(e is HttpRequestException || e is TaskCanceledException))
+            {
+                ErrorOccured?.Invoke(this, e);
+            }
             SetConnectionStatus(RemoteSessionConnectionStatus.Disconnected);
         }
 

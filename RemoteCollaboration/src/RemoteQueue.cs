@@ -150,7 +150,7 @@ namespace RemoteCollaboration
         /// new ones until the queue is disposed.
         /// </summary>
         /// <remarks>With startAsync the earlier messages are read in the background: the call returns at once
-        /// and ReplayComplete (or ErrorOccured) tells when they are read.</remarks>
+        /// and ReplayComplete (or, when reading fails, ConnectionStatusChanged to Disconnected) tells when they are read.</remarks>
         public async Task StartAsync(bool startAsync = false)
         {
             if (startAsync)
@@ -272,7 +272,7 @@ namespace RemoteCollaboration
                     await ReceiveAsync().ConfigureAwait(false);
                     SetConnectionStatus(RemoteSessionConnectionStatus.Connected);
                 }
-                catch (OperationCanceledException)
+                catch (OperationCanceledException) when (_stop.IsCancellationRequested)
                 {
                     return;
                 }

@@ -15,7 +15,7 @@
 // unknown). Files put into Files (e.g. the samples repository) are served on GET. GET /version
 // answers {MinimumClientVersion}, the lowest client version the server accepts. A posted message
 // whose MessageId the document already has (a client's retry after a lost answer) is acknowledged
-// and not stored again.
+// and not stored again. A request whose handling fails (e.g. a malformed message) is answered 500.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -147,8 +147,10 @@ namespace CollaborationServer
             catch (Exception e)
             {
                 // A client that went away while it was answered (or a malformed request) ends only
-                // its own request: the server goes on serving the others.
+                // its own request: the server goes on serving the others. The request is answered as
+                // failed (500), so a client does not take a message the server did not keep as sent.
                 System.Diagnostics.Trace.TraceWarning("CollaborationServer: " + e.Message);
+                context.Response.StatusCode = 500;
             }
             finally
             {
