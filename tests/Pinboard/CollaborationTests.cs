@@ -14,6 +14,7 @@ using System.Windows.Input;
 using Authentication;
 using CollaborationServer;
 using FlowInterop;
+using InputFramework.MultiUserControls.Utilities;
 using Pinboard.DataModel;
 using RemoteCollaboration;
 using RemoteCollaboration.CollaborationSchema;
@@ -73,23 +74,30 @@ namespace Tests.Pinboard
         }
 
         [Fact]
-        public async Task Share_KeepsTitleAndPasswordOnTheServer_AndAnotherClientOpensTheBoardByItsFlowUrl()
+        public async Task Share_GivesAFlowLink_ThatOpensTheBoardThroughTheOpenPage_AndAsALink()
         {
-            // ShareSession → RemoteFlowAdapter.StartShareSession → DoCreateRemoteSession.
+            // ShareSession → RemoteFlowAdapter.StartShareSession → DoCreateRemoteSession, which makes the board's link.
             using (RemoteQueue shared = await _factory.CreateAsync("secret", "Retro"))
             {
                 Assert.Equal("Retro", _server.Documents[shared.DocumentId].Title);
+                string link = DocumentUrl.Create(DocumentUrl.Schemes.Flow, shared.DocumentId).ToString();
 
-                // The open-online page checks the id of the flow:// address and hands it to QuickOpen, whose open
-                // (DoOpenRemoteSession) opens the queue with the password.
+                // The open page's Open button checks the id the user typed and hands its link to QuickOpen, which
+                // takes it (OnQuickOpen) as it takes a link given to the app, and opens it (DoOpenRemoteSession).
                 var quickOpen = new RecordingCommand();
-                var page = new OpenOnlineDocumentViewModel(quickOpen, _factory.CheckCanOpenDocument) { DocumentId = "flow://" + shared.DocumentId };
-                Assert.True(await page.OpenAsync());
+                var page = new OpenOnlineDocumentViewModel(quickOpen, _factory.CheckCanOpenDocument)
+                {
+                    DocumentId = new DocumentUrl(link).DocumentIdWithDashes
+                };
+                page.Open.Execute(null);
+                await WaitUntil(() => quickOpen.Parameter != null);
                 Assert.Equal(OpenOnlineDocumentViewModel.CanOpenDocumentResult.PasswordRequired, page.CheckResult);
-                Assert.Equal("flow://" + shared.DocumentId, quickOpen.Parameter);
-                Assert.True(await _factory.IsPasswordRequired(shared.DocumentId));
+                Assert.Equal(link, quickOpen.Parameter);
+                Assert.True(DocumentUrl.IsValidUrl(quickOpen.Parameter, DocumentUrl.Schemes.Flow));
 
-                using (RemoteQueue opened = await _factory.OpenAsync(shared.DocumentId, "secret"))
+                string documentId = new DocumentUrl(quickOpen.Parameter).DocumentId;
+                Assert.True(await _factory.IsPasswordRequired(documentId));
+                using (RemoteQueue opened = await _factory.OpenAsync(documentId, "secret"))
                 {
                     Assert.Equal("Retro", opened.DocumentMetadata.DocumentName);
                 }
@@ -97,12 +105,13 @@ namespace Tests.Pinboard
         }
 
         [Fact]
-        public async Task Open_RefusesAWrongPassword_AndAMissingOne()
+        public async Task Open_AnswersAMissingPasswordAsAWrongOne_OnWhichTheOpenLoopAsksForIt()
         {
+            // DoOpenRemoteSession tries the stored password or none, and asks the user on InvalidPasswordException.
             using (RemoteQueue shared = await _factory.CreateAsync("secret", "Retro"))
             {
+                await Assert.ThrowsAsync<InvalidPasswordException>(() => _factory.OpenAsync(shared.DocumentId, null));
                 await Assert.ThrowsAsync<InvalidPasswordException>(() => _factory.OpenAsync(shared.DocumentId, "guess"));
-                await Assert.ThrowsAsync<PasswordRequiredException>(() => _factory.OpenAsync(shared.DocumentId, null));
             }
         }
 
@@ -187,6 +196,9 @@ namespace Tests.Pinboard
             using (RemoteQueue a = await _factory.CreateAsync(null, "Board"))
             using (var status = new RemoteQueueStatusViewModel(a))
             {
+                // RemoteFlowAdapter hands each ErrorOccured to MainWindow's message box.
+                var errors = new ConcurrentQueue<Exception>();
+                a.ErrorOccured += (s, e) => errors.Enqueue(e);
                 await a.StartAsync();
                 Assert.Equal(RemoteQueueStatusViewModel.QueueStatus.Connected, status.Status);
                 _server.Dispose();
@@ -194,7 +206,10 @@ namespace Tests.Pinboard
                 a.SendAdd(new ImageItem().ToDefinition());
                 a.SendAdd(new ImageItem().ToDefinition());
                 await WaitUntil(() => status.Status == RemoteQueueStatusViewModel.QueueStatus.Reconnecting);
+                await Task.Delay(4 * (int)RemoteQueue.PollInterval.TotalMilliseconds);
                 Assert.Equal(2, a.UnsentCount);
+                Assert.Contains("2", status.StatusString);
+                Assert.Empty(errors);
 
                 using (var back = new ImageStoreServer(port))
                 {
