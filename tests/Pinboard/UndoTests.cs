@@ -112,7 +112,8 @@ namespace Tests.Pinboard
 
         private BatchOperation Record(string user, string name, Guid note)
         {
-            BatchOperation batch = _history.BeginBatch(user);
+            var batch = new BrainstormAdvancedBatchOperation(DateTime.Now, user);
+            _history.BeginBatch(batch);
             _history.AddOperation(new Step(user, name, note, _log));
             _history.EndBatch(user);
             return batch;
