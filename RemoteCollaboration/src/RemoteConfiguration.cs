@@ -17,7 +17,7 @@ namespace RemoteCollaboration
     /// There is no built-in server address: without the setting CollaborationServer is null.
     /// A setting missing from the file takes its value from DefaultValues (the production or the
     /// staging defaults, chosen at start). Remote collaboration, the samples repository and the
-    /// connectivity checks and the sign-in service all use the one server; without a server remote collaboration is off.
+    /// connectivity checks all use the one server; without a server remote collaboration is off.
     /// The file is opened with the instance and read on the first setting asked for.
     /// </summary>
     public class RemoteConfiguration : IDisposable
@@ -130,19 +130,6 @@ namespace RemoteCollaboration
 
                 // A base address ends in '/', so relative paths are resolved below it.
                 return new Uri(value.EndsWith("/") ? value : value + "/", UriKind.Absolute);
-            }
-        }
-
-        /// <summary>
-        /// The address of the sign-in service (UserAuthentication.SignInAsync): accounts/ below the collaboration
-        /// server, or null when none is configured.
-        /// </summary>
-        public Uri SignInService
-        {
-            get
-            {
-                Uri server = this.CollaborationServer;
-                return server == null ? null : new Uri(server, "accounts/");
             }
         }
 

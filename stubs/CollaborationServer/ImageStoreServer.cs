@@ -1,4 +1,4 @@
-// Stand-in for the collaboration server and the sign-in service (neither is rebuilt): an HTTP
+// Stand-in for the collaboration server (not rebuilt): an HTTP
 // server on a free 127.0.0.1 port. It keeps each image put to /documents/<id>/images/<name> in
 // memory (201 Created) and serves it back on GET (404 when unknown), and relays the change
 // messages of a document among its clients: POST /documents/<id>/messages appends the body (one
@@ -8,11 +8,8 @@
 // creates one (409 when it exists), GET /documents/<id> answers {DocumentName, PasswordRequired}
 // (404 when unknown), POST /documents/<id>/authorize {Password} checks the password (401 none
 // given, 403 wrong; a document never created is open), PUT /documents/<id>/password {Password,
-// CurrentPassword} and PUT /documents/<id>/title {Title, Password} change them. Sign-in: POST
-// /accounts/signin {UserName, Password} answers {Token, IsLicenseValid, OrganizationPolicies} for
-// an account in Accounts (401 otherwise); like a licence server stand-in it holds no licences, so
-// IsLicenseValid is always false, POST /accounts/token {Token} renews a token (401 when
-// unknown). Files put into Files (e.g. the samples repository) are served on GET. GET /version
+// CurrentPassword} and PUT /documents/<id>/title {Title, Password} change them.
+// Files put into Files (e.g. the samples repository) are served on GET. GET /version
 // answers {MinimumClientVersion}, the lowest client version the server accepts. A posted message
 // whose MessageId the document already has (a client's retry after a lost answer) is acknowledged
 // and not stored again. A request whose handling fails (e.g. a malformed message) is answered 500.
@@ -36,8 +33,6 @@ namespace CollaborationServer
         private readonly ConcurrentDictionary<string, HashSet<string>> _messageIds = new ConcurrentDictionary<string, HashSet<string>>();
         private readonly ConcurrentDictionary<string, byte[]> _files = new ConcurrentDictionary<string, byte[]>();
         private readonly ConcurrentDictionary<string, Document> _documents = new ConcurrentDictionary<string, Document>();
-        private readonly ConcurrentDictionary<string, Account> _accounts = new ConcurrentDictionary<string, Account>();
-        private readonly ConcurrentDictionary<string, string> _tokens = new ConcurrentDictionary<string, string>();
 
         /// <summary>
         /// A server on the port (0: a free one), e.g. on the port of an earlier one to stand for a server that is back.
@@ -94,17 +89,6 @@ namespace CollaborationServer
             get
             {
                 return _documents;
-            }
-        }
-
-        /// <summary>
-        /// The accounts users can sign in with, by user name.
-        /// </summary>
-        public ConcurrentDictionary<string, Account> Accounts
-        {
-            get
-            {
-                return _accounts;
             }
         }
 
@@ -176,10 +160,6 @@ namespace CollaborationServer
             else if (segments[0] == "documents" && (segments.Length == 2 || (segments.Length == 3 && segments[2] != "images")))
             {
                 await ServeDocumentAsync(segments, request, response);
-            }
-            else if (segments[0] == "accounts" && request.HttpMethod == "POST")
-            {
-                await ServeAccountAsync(segments, request, response);
             }
             else if (path == "/version" && request.HttpMethod == "GET")
             {
@@ -319,42 +299,6 @@ namespace CollaborationServer
             }
         }
 
-        /// <summary>
-        /// Signs a user in with an account's name and password, or renews a token it gave.
-        /// </summary>
-        private async Task ServeAccountAsync(string[] segments, HttpListenerRequest request, HttpListenerResponse response)
-        {
-            JObject body = await ReadJsonAsync(request);
-            string userName;
-            if (segments.Length == 2 && segments[1] == "signin")
-            {
-                userName = (string)body["UserName"];
-                if (userName == null || !_accounts.TryGetValue(userName, out Account signingIn) || signingIn.Password != (string)body["Password"])
-                {
-                    response.StatusCode = 401;
-                    return;
-                }
-            }
-            else if (segments.Length == 2 && segments[1] == "token" && _tokens.TryRemove((string)body["Token"] ?? string.Empty, out userName))
-            {
-            }
-            else
-            {
-                response.StatusCode = 401;
-                return;
-            }
-
-            Account account = _accounts[userName];
-            string token = Guid.NewGuid().ToString("N");
-            _tokens[token] = userName;
-            await WriteJsonAsync(response, new JObject
-            {
-                ["Token"] = token,
-                ["IsLicenseValid"] = false,
-                ["OrganizationPolicies"] = account.OrganizationPolicies
-            });
-        }
-
         private static async Task<JObject> ReadJsonAsync(HttpListenerRequest request)
         {
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
@@ -387,16 +331,5 @@ namespace CollaborationServer
         public bool IsReadOnly { get; set; }
 
         public ConcurrentDictionary<string, string> Items { get; } = new ConcurrentDictionary<string, string>();
-    }
-
-    /// <summary>
-    /// An account of the sign-in service: its password and its organisation's policies (the flags of
-    /// Authentication.OrganizationPolicies).
-    /// </summary>
-    public class Account
-    {
-        public string Password { get; set; }
-
-        public int OrganizationPolicies { get; set; }
     }
 }

@@ -7,11 +7,9 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Security.Authentication;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Authentication;
 using CollaborationServer;
 using FlowInterop;
 using InputFramework.MultiUserControls.Utilities;
@@ -262,40 +260,6 @@ namespace Tests.Pinboard
                     Assert.Single(atB);
                 }
             }
-        }
-
-        [Fact]
-        public async Task SignIn_LogsTheUserInButGrantsNoLicence()
-        {
-            _server.Accounts["ann"] = new Account { Password = "pw", OrganizationPolicies = (int)OrganizationPolicies.RequirePasswords };
-            var user = new UserAuthentication();
-            Assert.True(user.IsGuest);
-
-            using (var configuration = new RemoteConfiguration())
-            {
-                await user.SignInAsync(configuration.SignInService, "ann", "pw");
-            }
-
-            // IsDisabledForGuests binds the menu entries' IsEnabled to IsLicenseValid: the stand-in grants none.
-            Assert.False(user.IsGuest);
-            Assert.True(user.OrganizationPolicies.HasFlag(OrganizationPolicies.RequirePasswords));
-            Assert.False(user.IsLicenseValid);
-            await user.RefreshAuthTokenAsync();
-        }
-
-        [Fact]
-        public async Task SignIn_WithAWrongPassword_IsRefusedAndTheUserStaysAGuest()
-        {
-            _server.Accounts["ann"] = new Account { Password = "pw" };
-            var user = new UserAuthentication();
-
-            using (var configuration = new RemoteConfiguration())
-            {
-                await Assert.ThrowsAsync<AuthenticationException>(() => user.SignInAsync(configuration.SignInService, "ann", "guess"));
-            }
-
-            Assert.True(user.IsGuest);
-            Assert.False(user.IsLicenseValid);
         }
 
         /// <summary>
