@@ -78,6 +78,8 @@ namespace Pinboard
 
             _inkingToolsManager = new InkingToolsManager(this, this.uxMainView.uxWallView);
             this.InkInputManager = _inkingToolsManager.InkInputManager;
+            // The wall and everything on it follow the document's read-only state (set by the licence check), ink input with it.
+            this.uxMainView.uxWallView.SetBinding(WallView.IsReadOnlyProperty, new System.Windows.Data.Binding(nameof(ViewModelManager.IsReadOnly)) { Source = ViewModelManager.Instance });
 
             this.HistoryManager = HistoryManager.Instance;
             this.HistoryManager.UserNotifications = this.UserNotifications;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Media;
 using Pinboard.Localizable;
 
@@ -73,8 +72,6 @@ namespace Pinboard.View
             if (ViewModelManager.Instance != null)
             {
                 ViewModelManager.Instance.RegisterOnActiveView(uxWallView);
-                // The wall and everything on it follow the document's read-only state (set by the licence check).
-                uxWallView.SetBinding(WallView.IsReadOnlyProperty, new Binding(nameof(ViewModelManager.IsReadOnly)) { Source = ViewModelManager.Instance });
             }
         }
     }

@@ -90,7 +90,7 @@ namespace Pinboard.View
                 {
                     if (d is WallView wall)
                     {
-                        MainWindow.Instance.InkInputManager.IsEnabled = !wall.PageManager.OverviewModeEnabled && !wall.IsReadOnly;
+                        MainWindow.Instance.InkInputManager.IsEnabled = wall.PageManager?.OverviewModeEnabled != true && !wall.IsReadOnly;
                     }
                 }));
 
