@@ -3,18 +3,25 @@ namespace StrokeServiceProxyLib
     using System;
     using System.Runtime.Serialization;
     using System.ServiceModel;
+    using System.Threading;
 
     /// <summary>
     /// Duplex client of the stroke service: subscribes under an application name and raises the
-    /// service's pen events. Every operation is one-way, as in the service's contract.
+    /// service's pen events. Every operation is one-way, as in the service's contract. While
+    /// subscribed, a heartbeat keeps the session alive; when it fails (the service is gone or was
+    /// restarted), a new channel is opened and subscribed again.
     /// </summary>
     public class StrokeServiceProxy : IPenEventCallback, IDisposable
     {
         public const string DefaultServiceUri = "net.tcp://127.0.0.1:47016/jalnezo.strokeservice/ISubscribe";
 
+        private static readonly TimeSpan HeartbeatInterval = TimeSpan.FromSeconds(5);
+
         private readonly string appName;
 
         private readonly DuplexChannelFactory<IPenEvent> factory;
+
+        private readonly Timer heartbeatTimer;
 
         private IPenEvent channel;
 
@@ -22,6 +29,7 @@ namespace StrokeServiceProxyLib
         {
             this.appName = appName;
             this.factory = new DuplexChannelFactory<IPenEvent>(new InstanceContext(this), new NetTcpBinding(SecurityMode.None), new EndpointAddress(serviceUri));
+            this.heartbeatTimer = new Timer(this.OnHeartbeat);
         }
 
         public event Action<string, string, ulong, byte, bool> OnPenUpEvent;
@@ -57,10 +65,12 @@ namespace StrokeServiceProxyLib
             }
 
             this.channel.Subscribe(this.appName);
+            this.heartbeatTimer.Change(HeartbeatInterval, HeartbeatInterval);
         }
 
         public void Unsubscribe()
         {
+            this.heartbeatTimer.Change(Timeout.Infinite, Timeout.Infinite);
             this.channel.Unsubscribe(this.appName);
         }
 
@@ -96,7 +106,28 @@ namespace StrokeServiceProxyLib
 
         public void Dispose()
         {
+            this.heartbeatTimer.Dispose();
             this.factory.Abort();
+        }
+
+        private void OnHeartbeat(object state)
+        {
+            try
+            {
+                this.channel.Heartbeat();
+            }
+            catch (Exception)
+            {
+                try
+                {
+                    this.channel = null;
+                    this.Subscribe();
+                }
+                catch (Exception)
+                {
+                    // The service is not there (yet): the next heartbeat tries again.
+                }
+            }
         }
 
         void IPenEventCallback.OnPenUp(string penSerial, string penType, ulong time, byte penDownSeqNbr, bool isSpcdGenerated) => this.OnPenUpEvent?.Invoke(penSerial, penType, time, penDownSeqNbr, isSpcdGenerated);

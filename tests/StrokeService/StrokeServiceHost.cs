@@ -32,7 +32,8 @@ namespace Tests.StrokeService
         }
 
         // Without apps the host starts with none connected; the app "app" is then only known to the store.
-        internal StrokeServiceHost(bool apps)
+        // The address is the service's (without "/ISubscribe"), by default on a free port.
+        internal StrokeServiceHost(bool apps, string address = null)
         {
             Clean();
             // An event older than the maximum age and a recent one, stored before the service starts.
@@ -51,11 +52,13 @@ namespace Tests.StrokeService
                 }
             }
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            string address = $"net.tcp://127.0.0.1:{port}/jalnezo.strokeservice";
+            if (address == null)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                address = $"net.tcp://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/jalnezo.strokeservice";
+                listener.Stop();
+            }
             this.Address = address + "/ISubscribe";
 
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StrokeServiceHost.exe");

@@ -238,5 +238,25 @@ namespace Tests.StrokeService
                 }
             }
         }
+
+        [Fact]
+        public void SubscribedAppIsSubscribedAgainWhenTheHostRestarts()
+        {
+            var host = new StrokeServiceHost(apps: false);
+            string address = host.Address.Replace("/ISubscribe", "");
+            using (var app = new Client(StrokeServiceHost.Prefix + "app", host.Address))
+            {
+                host.Subscribe(app);
+                host.Dispose();
+                using (host = new StrokeServiceHost(false, address))
+                {
+                    host.Play("down T-restart");
+                    host.Play("up T-restart");
+
+                    Assert.Equal("down T-restart", app.Next("T-restart", 20000));
+                    Assert.Equal("up T-restart", app.Next("T-restart"));
+                }
+            }
+        }
     }
 }
