@@ -42,14 +42,15 @@ namespace Paper
             InitializeComponent();
 
             var document = new DocumentViewModel(Settings.Default.SaveLoadFolderPath, "Paper", ".zip");
-            // Without a licence the document is read-only: pen strokes are not taken into it.
+            // Without a licence the document is read-only: pen strokes are not taken into it, and
+            // the ink input (mouse, touch, stylus) is switched off.
             document.IsReadOnly = !App.Instance.IsLicenseValid;
             SessionViewModel = new SessionViewModel(document);
 
             UserNotifications = new UserNotifications(this, uxApplicationGrid);
             QuickAccessBarContent = new QuickAccessBarViewModel();
             uxQuickAccessBar.DataContext = QuickAccessBarContent;
-            InkInputManager = new InkInputManager(this);
+            InkInputManager = new InkInputManager(this) { IsEnabled = !document.IsReadOnly };
 
             uxPageOverviewPanel.DocumentViewModel = document;
             uxFilterPanel.DataContext = document;
