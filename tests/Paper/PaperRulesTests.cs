@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Paper
 {
 	/// <summary>
-	/// The pen colour mapping file that the filter panel's pen groups are named from: a ColorMapping.xml in the
+	/// The pen colour mapping file that ColorConverterHelper names pen colours from: a ColorMapping.xml in the
 	/// common application data folder, read once per process. Under Mono the helper's Windows folder name
 	/// (backslashes) is one oddly named folder, and it writes its defaults beside that folder rather than in it, so
 	/// they are never read back there; the fixture puts the file where the helper reads it, as on Windows.

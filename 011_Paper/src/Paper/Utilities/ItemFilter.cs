@@ -16,13 +16,13 @@ namespace Paper.Utilities
     public static class ItemFilter
     {
         /// <summary>
-        /// One group per pen, named by the pen's colour (ColorConverterHelper's mapping); groups in
-        /// order of their names.
+        /// One group per pen that wrote the pages last, named by the pen's serial (pages of files
+        /// that do not tell the pen in one group with an empty name); groups in order of their names.
         /// </summary>
         public static void FilterByPens(IEnumerable<PageViewModel> pages, ObservableCollection<ItemViewModel> filteredItems, bool incremental)
         {
             var groups = pages
-                .GroupBy(page => ColorConverterHelper.Instance.GetColorName(page.PenColor.ToString()))
+                .GroupBy(page => page.PenSerial ?? "")
                 .OrderBy(group => group.Key, StringComparer.CurrentCulture);
             Apply(groups, filteredItems, incremental);
         }
