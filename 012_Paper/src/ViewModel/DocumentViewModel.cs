@@ -288,7 +288,8 @@ namespace Paper.ViewModel
             // Pen units of the letter area to page units.
             var bounds = Settings.Default.PaperBounds_Letter;
             var point = new Point((x - bounds.X) * PageWidth / bounds.Width, (y - bounds.Y) * PageHeight / bounds.Height);
-            var stylusPoint = new StylusPoint(point.X, point.Y, force / 255f);
+            // The stroke service sends the force as 0..128.
+            var stylusPoint = new StylusPoint(point.X, point.Y, force / 128f);
 
             if (pen.Stroke != null && pen.Page == page)
             {
