@@ -407,7 +407,6 @@ namespace Paper.ViewModel
         {
             var page = WasteBin.FirstOrDefault(binned => binned.Model == model) ?? new PageViewModel(model);
             _pageViewModels[model] = page;
-            Items.Add(page);
 
             var identifier = page.PageIdentifier;
             var groups = Items.OfType<GroupViewModel>().ToList();
@@ -421,10 +420,22 @@ namespace Paper.ViewModel
                 Items.Add(group);
             }
 
-            // Group order follows the group model's list; a page new to the group goes last.
+            // Group order follows the group model's list; a page new to the group goes last. A page
+            // new to its group is in the group before it is in Items, so the page overview places it
+            // next to the group's previous page; a page its group lists already (a document being
+            // opened) goes into Items first, as the group's later pages are not there yet.
             int index = group.PageIdentifiers.IndexOf(identifier);
             int position = index < 0 ? group.Pages.Count : group.Pages.Count(member => group.PageIdentifiers.IndexOf(member.PageIdentifier) < index);
+            if (index >= 0)
+            {
+                Items.Add(page);
+            }
+
             group.Pages.Insert(position, page);
+            if (index < 0)
+            {
+                Items.Add(page);
+            }
         }
 
         private void RemovePageViewModel(PageDataModel model)

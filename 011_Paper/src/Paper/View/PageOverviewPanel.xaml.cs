@@ -187,7 +187,8 @@ namespace Paper.View
         }
 
         /// <summary>
-        /// One outline per group of the document, around the aligned corners of its pages.
+        /// One outline per group of the document, around the aligned corners of its pages on the
+        /// canvas; rebuilt when a group's pages change.
         /// </summary>
         private void UpdateGroupViews()
         {
@@ -205,8 +206,10 @@ namespace Paper.View
 
             foreach (var group in _documentViewModel.GetItems<GroupViewModel>())
             {
+                group.Pages.CollectionChanged -= OnGroupPagesCollectionChanged;
+                group.Pages.CollectionChanged += OnGroupPagesCollectionChanged;
                 var points = new List<Point>();
-                foreach (var page in _documentViewModel.GetGroupMembers(group))
+                foreach (var page in _documentViewModel.GetGroupMembers(group).Where(_pageViews.ContainsKey))
                 {
                     double halfWidth = page.GetAlignedWidth() / 2 + 10;
                     double halfHeight = page.GetAlignedHeight() / 2 + 10;
@@ -222,6 +225,11 @@ namespace Paper.View
                 _groupViews.Add(groupView);
                 uxGroupLayer.Children.Add(groupView);
             }
+        }
+
+        private void OnGroupPagesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            UpdateGroupViews();
         }
 
         private void OnGroupTap(object sender, SingleTapRoutedEventArgs e)
