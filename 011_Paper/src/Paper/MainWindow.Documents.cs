@@ -45,6 +45,7 @@ namespace Paper
         private object _contextMenuItem;
         private DispatcherTimer _autoSaveTimer;
         private string _autoSaveFile;
+        private DateTime _autoSaveCleanUpTime;
 
         /// <summary>
         /// The pages of a page or group of the context menu.
@@ -332,8 +333,9 @@ namespace Paper
 
         /// <summary>
         /// With EnableAutoSave, the document is written every AutosaveInterval to one file of this
-        /// run in the autosave folder; autosaves of earlier runs last written longer than
-        /// CleanUpAutosavesInterval ago are deleted then.
+        /// run in the autosave folder. Every CleanUpAutosavesInterval (first with the first
+        /// autosave), autosaves of earlier runs last written longer than AutosaveRetentionTime ago
+        /// are deleted, except the newest AutosavesToRetain autosaves.
         /// </summary>
         private void StartAutoSave()
         {
@@ -364,9 +366,15 @@ namespace Paper
                     SessionViewModel.DocumentViewModel.Save(stream);
                 }
 
-                foreach (string file in Directory.GetFiles(folder, "Paper_*.zip"))
+                if (DateTime.Now < _autoSaveCleanUpTime)
                 {
-                    if (file != _autoSaveFile && DateTime.Now - File.GetLastWriteTime(file) > Settings.Default.CleanUpAutosavesInterval)
+                    return;
+                }
+
+                _autoSaveCleanUpTime = DateTime.Now + Settings.Default.CleanUpAutosavesInterval;
+                foreach (string file in Directory.GetFiles(folder, "Paper_*.zip").OrderByDescending(File.GetLastWriteTime).Skip(Settings.Default.AutosavesToRetain))
+                {
+                    if (file != _autoSaveFile && DateTime.Now - File.GetLastWriteTime(file) > Settings.Default.AutosaveRetentionTime)
                     {
                         File.Delete(file);
                     }
