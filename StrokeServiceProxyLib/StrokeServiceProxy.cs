@@ -84,26 +84,6 @@ namespace StrokeServiceProxyLib
             this.channel.RequestRemainingBatteryCapacity(penSerial);
         }
 
-        public void RegisterForAutoStart(string startRange, string endRange, string exeName, string target, string workingDir)
-        {
-            this.channel.RegisterForAutoStart(startRange, endRange, exeName, target, workingDir);
-        }
-
-        public void PenDown(string penSerial, string penType, ulong time, byte penDownSeqNbr)
-        {
-            this.channel.PenDown(penSerial, penType, time, penDownSeqNbr, "", false, 0, 0, 0, false, this.appName);
-        }
-
-        public void NewCoordinate(string penSerial, string penType, ulong time, string page, int x, int y, byte imgSeqNbr, byte force)
-        {
-            this.channel.NewCoordinate(penSerial, penType, time, page, x, y, imgSeqNbr, force, this.appName);
-        }
-
-        public void PenUp(string penSerial, string penType, ulong time, byte penDownSeqNbr)
-        {
-            this.channel.PenUp(penSerial, penType, time, penDownSeqNbr, false, this.appName);
-        }
-
         public void Dispose()
         {
             this.heartbeatTimer.Dispose();

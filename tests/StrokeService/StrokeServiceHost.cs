@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using SQLite;
 using StrokeServiceLib.DataAccessLayer.Domain;
@@ -241,6 +242,14 @@ namespace Tests.StrokeService
         }
 
         public StrokeServiceProxy Proxy { get; }
+
+        // Calls an operation of the service's contract that no app of the suite calls (producing pen events,
+        // registering for auto-start) on this client's own session.
+        public void Call(string operation, params object[] arguments)
+        {
+            object channel = typeof(StrokeServiceProxy).GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this.Proxy);
+            typeof(StrokeServiceProxy).Assembly.GetType("StrokeServiceProxyLib.IPenEvent").GetMethod(operation).Invoke(channel, arguments);
+        }
 
         public ManualResetEventSlim Synced { get; } = new ManualResetEventSlim();
 

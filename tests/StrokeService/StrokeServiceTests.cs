@@ -42,8 +42,8 @@ namespace Tests.StrokeService
         [Fact]
         public void ProducerDoesNotGetItsOwnEvents()
         {
-            this.host.Producer.Proxy.PenDown("T-produced", "remote", 1, 1);
-            this.host.Producer.Proxy.PenUp("T-produced", "remote", 2, 1);
+            this.host.Producer.Call("PenDown", "T-produced", "remote", 1UL, (byte)1, "", false, (byte)0, (byte)0, (byte)0, false, StrokeServiceHost.Prefix + "producer");
+            this.host.Producer.Call("PenUp", "T-produced", "remote", 2UL, (byte)1, false, StrokeServiceHost.Prefix + "producer");
 
             Assert.Equal(new[] { "down T-produced", "up T-produced" }, Take(this.host.App, "T-produced", 2));
             this.host.Sync(this.host.Producer);
@@ -59,9 +59,9 @@ namespace Tests.StrokeService
         [InlineData("1582.22.0.0", 120, "100")]
         public void InboundCoordinatesAreNormalisedAndWallPagesDropped(string page, byte force, string expectedForce)
         {
-            this.host.Producer.Proxy.PenDown("T-inbound", "remote", 1, 1);
-            this.host.Producer.Proxy.NewCoordinate("T-inbound", "remote", 2, page, 3, 4, 1, force);
-            this.host.Producer.Proxy.PenUp("T-inbound", "remote", 3, 1);
+            this.host.Producer.Call("PenDown", "T-inbound", "remote", 1UL, (byte)1, "", false, (byte)0, (byte)0, (byte)0, false, StrokeServiceHost.Prefix + "producer");
+            this.host.Producer.Call("NewCoordinate", "T-inbound", "remote", 2UL, page, 3, 4, (byte)1, force, StrokeServiceHost.Prefix + "producer");
+            this.host.Producer.Call("PenUp", "T-inbound", "remote", 3UL, (byte)1, false, StrokeServiceHost.Prefix + "producer");
 
             Assert.Equal("down T-inbound", this.host.App.Next("T-inbound"));
             if (expectedForce != null)
@@ -189,7 +189,7 @@ namespace Tests.StrokeService
                 this.host.Play(unlocked ? "unlock" : "lock");
                 this.host.Play("connect T-autostart ADP_601 7");
                 Assert.StartsWith("connected T-autostart", this.host.App.Next("T-autostart"));
-                this.host.App.Proxy.RegisterForAutoStart("100.1.0.0", "100.1.9.9", "galrotix-autostart", target, "");
+                this.host.App.Call("RegisterForAutoStart", "100.1.0.0", "100.1.9.9", "galrotix-autostart", target, "");
                 // Answered once the registration before it on the same session is done.
                 this.host.App.Proxy.RequestRemainingBatteryCapacity("T-autostart");
                 Assert.StartsWith("capacity T-autostart", this.host.App.Next("T-autostart"));
