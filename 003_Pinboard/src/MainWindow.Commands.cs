@@ -22,21 +22,18 @@ namespace Pinboard
 {
     /// <summary>
     /// The commands of the ViewModelManager: each one created there (with no body of its own) is carried out
-    /// here. Open, SaveAs, SaveCopyDialog and a template page's browse (NewWithBackground without a file) ask
-    /// for the file with the framework's file dialog, then do what the page's own file choice does.
+    /// here. Open, SaveAs and SaveCopyDialog ask for the file with the framework's file dialog, then do what the
+    /// page's own file choice does. NewWithBackground ("bgd://file", a template or a picture chosen on the page) is New.
     /// </summary>
     public partial class MainWindow
     {
         private const string BackgroundPrefix = "bgd://";
 
-        private static readonly FileDialogFilter BackgroundImagesFilter = new FileDialogFilter("images", CommonTx.FileDialogFilter_Images,
-            "*.jpg; *.jpeg; *.png; *.tiff; *.tif; *.bmp; *.gif", IconSet.Image);
-
         private void ConnectCommands()
         {
             ViewModelManager vmm = ViewModelManager.Instance;
             vmm.New.ExecuteTargets += p => this.Run(nameof(vmm.New), p, this.OnNew);
-            vmm.NewWithBackground.ExecuteTargets += p => this.Run(nameof(vmm.NewWithBackground), p, this.OnNewWithBackground);
+            vmm.NewWithBackground.ExecuteTargets += p => this.Run(nameof(vmm.NewWithBackground), p, this.OnNew);
             vmm.Open.ExecuteTargets += p => this.Run(nameof(vmm.Open), p, this.OnOpen);
             vmm.QuickOpen.ExecuteTargets += p => this.Run(nameof(vmm.QuickOpen), p, this.OnQuickOpen);
             vmm.QuickSave.ExecuteTargets += p => this.Run(nameof(vmm.QuickSave), p, this.OnQuickSave);
@@ -74,33 +71,6 @@ namespace Pinboard
             {
                 await this.ShowExceptionAsync(e.Message, CommonTx.Error_Title_Application_error, e);
             }
-        }
-
-        /// <summary>
-        /// "bgd://file" (a template or a picture chosen on the page) makes a new document with that background;
-        /// without a file the picture is asked for first.
-        /// </summary>
-        private async Task OnNewWithBackground(string command, CommandParameterObject parameter)
-        {
-            string text = parameter?.Parameter;
-            if (text == null || !text.StartsWith(BackgroundPrefix, StringComparison.OrdinalIgnoreCase))
-            {
-                var dialog = new FileDialog(FileDialogMode.Open, CommonTx.Menu_New, this.GetFileDialogPosition())
-                {
-                    InitialDirectory = FavoriteFolders.Instance.CurrentFolder.GetValidPathOrDefault(),
-                    Filters = new List<FileDialogFilter> { BackgroundImagesFilter }
-                };
-                string file = dialog.ShowDialog();
-                if (file == null)
-                {
-                    return;
-                }
-
-                await this.HideMenu(true);
-                parameter = new CommandParameterObject(parameter?.Device, BackgroundPrefix + file);
-            }
-
-            await this.OnNew(command, parameter);
         }
 
         /// <summary>
