@@ -155,10 +155,11 @@ namespace Pinboard.Performance
         {
             base.Sample();
             var items = _viewModelManager.ActiveDataModel.Items.EnumerateAllItems().ToList();
-            var strokes = items.OfType<InkItem>().SelectMany(item => item.StrokeCollection).ToList();
+            var inkItems = items.OfType<InkItem>().ToList();
+            var strokes = inkItems.SelectMany(item => item.StrokeCollection).ToList();
             StrokeCount = strokes.Count;
             PointCount = strokes.Sum(stroke => stroke.StylusPoints.Count);
-            InkItems = items.OfType<InkItem>().Count();
+            InkItems = inkItems.Count;
             MediaItems = items.Count(item => !(item is InkItem) && !(item is ItemStack));
             Groups = items.OfType<ItemStack>().Count();
             Connections = _viewModelManager.ActiveDataModel.Connections.Count;

@@ -31,11 +31,15 @@ namespace Qualadex.Model
         {
             using (var zip = new ZipFile())
             {
-                foreach (ImageElement image in document.Content.Concat(document.BackgroundContent).OfType<ImageElement>().Where(i => File.Exists(ToLocalPath(i.Url))))
+                foreach (ImageElement image in document.Content.Concat(document.BackgroundContent).OfType<ImageElement>())
                 {
-                    string entryName = ImagesFolderName + image.Guid.ToString("N") + Path.GetExtension(image.Url);
-                    zip.AddEntry(entryName, File.ReadAllBytes(ToLocalPath(image.Url)));
-                    image.Url = entryName;
+                    string file = ToLocalPath(image.Url);
+                    if (File.Exists(file))
+                    {
+                        string entryName = ImagesFolderName + image.Guid.ToString("N") + Path.GetExtension(file);
+                        zip.AddEntry(entryName, File.ReadAllBytes(file));
+                        image.Url = entryName;
+                    }
                 }
                 var stream = new MemoryStream();
                 document.Save(stream);
