@@ -89,9 +89,10 @@ namespace Pinboard.AppMenu
         }
 
         /// <summary>
-        /// Gets a value indicating whether languages can be switched.
+        /// Gets a value indicating whether languages can be switched. The list always holds
+        /// Auto-detect and English, so a third entry is the first other language.
         /// </summary>
-        public bool CanSwitchLanguages => LocalizationSettings.AvailableUiCultures.Count > 3;
+        public bool CanSwitchLanguages => LocalizationSettings.AvailableUiCultures.Count > 2;
 
         /// <summary>
         /// Gets a value indicating whether telemetry is available in this build.
