@@ -230,7 +230,7 @@ namespace Pinboard.Export
       {
         // Moves content so its top-left edge lands at the padding, e.g. left 300 with padding 20
         // gives an offset of -280, so content starts at x=20.
-        Vector paddingOffset = new Vector(-boundingRect.Left - padding.Left, -boundingRect.Top - padding.Top);
+        Vector paddingOffset = new Vector(-boundingRect.Left + padding.Left, -boundingRect.Top + padding.Top);
         this.OffsetItems(containerCanvas, paddingOffset);
         boundingRect.Offset(paddingOffset);
 
@@ -345,7 +345,7 @@ namespace Pinboard.Export
       {
         throw new ArgumentNullException("filename");
       }
-      // The comparison is case-insensitive and only .gif, .png and .jpg map to an encoder.
+      // The comparison is case-insensitive. .gif and .jpg/.jpeg map to their encoders, anything else to PNG.
       string extension = System.IO.Path.GetExtension(filename).ToLowerInvariant();
       if (extension == ".gif")
       {
@@ -355,12 +355,12 @@ namespace Pinboard.Export
       {
         return new PngBitmapEncoder();
       }
-      if (extension == ".jpg")
+      if (extension == ".jpg" || extension == ".jpeg")
       {
         return new JpegBitmapEncoder();
       }
 
-      return null;
+      return new PngBitmapEncoder();
     }
 
     private UIElement GetViewerFromItem(ContentItem item)
