@@ -518,10 +518,10 @@ namespace Pinboard.Export.PDF
 
                     //Setting correct scale and position for collapsed elements
                     Point originalCenter = GetItemCenter(stack);
-                    // PeekScale must be set and its Guid must match a child, or First throws. The
-                    // factor maps the peek item's current scale to its peek scale: peek 2.0 over
-                    // item scale 0.5 gives 4, and every child is scaled by 4.
-                    double scaleFactor = stack.PeekScale.Item2 /
+                    // Without PeekScale the factor is 1; when set, its Guid must match a child, or
+                    // First throws. The factor maps the peek item's current scale to its peek scale:
+                    // peek 2.0 over item scale 0.5 gives 4, and every child is scaled by 4.
+                    double scaleFactor = stack.PeekScale == null ? 1 : stack.PeekScale.Item2 /
                                          stack.Stack.First(item => item.GUID.Equals(stack.PeekScale.Item1)).ScaleFactor;
                     foreach (ContentItem contentItem in stack.Stack)
                     {
