@@ -53,7 +53,8 @@ namespace Pinboard.Import {
             }
             
             // Grab the actual content
-            WebString webString = new WebString(WebString.RemoveSpanTags(htmlFragmentString.Substring(start, end - start)));
+            var htmlBytes = System.Text.Encoding.UTF8.GetBytes(htmlFragmentString);
+            WebString webString = new WebString(WebString.RemoveSpanTags(System.Text.Encoding.UTF8.GetString(htmlBytes, start, end - start)));
 
             // Handle standalone Images separately
             var imageTags = webString.GetImageTags();
