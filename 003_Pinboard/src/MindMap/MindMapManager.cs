@@ -297,6 +297,7 @@ namespace Pinboard.MindMap
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     // Reset carries no item lists, so the whole active data model is wired again.
+                    Unwire(ViewModelManager.Instance.ActiveDataModel);
                     Wire(ViewModelManager.Instance.ActiveDataModel);
                     break;
                 default:
