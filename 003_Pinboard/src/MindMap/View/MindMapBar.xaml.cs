@@ -187,6 +187,10 @@ namespace Pinboard.MindMap.View
             if (this.Item != null && this.Item.ChildNodes != null)
             {
                 this.Item.ChildNodes.CollectionChanged += this.OnItemChildsCollectionChanged;
+                foreach (var child in this.Item.ChildNodes.OfType<ViewerContainer>())
+                {
+                    child.PropertyChanged += this.OnContainerPropertyChanged;
+                }
             }
         }
 
@@ -200,6 +204,10 @@ namespace Pinboard.MindMap.View
             if (old != null && old.ChildNodes != null)
             {
                 old.ChildNodes.CollectionChanged -= this.OnItemChildsCollectionChanged;
+                foreach (var child in old.ChildNodes.OfType<ViewerContainer>())
+                {
+                    child.PropertyChanged -= this.OnContainerPropertyChanged;
+                }
             }
         }
 
