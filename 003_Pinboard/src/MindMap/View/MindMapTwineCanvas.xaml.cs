@@ -154,7 +154,7 @@ namespace Pinboard.MindMap.View
                 var edge = element as MindMapEdge;
                 // Only edges that are not visible and whose start shows the same item as the child
                 // are re-pointed to the child.
-                if (edge == null || edge.IsVisible || edge.Start == null || edge.Start.MetaViewer.Item != child.MetaViewer.Item)
+                if (edge == null || edge.IsVisible || edge.Start == null || child.MetaViewer == null || edge.Start.MetaViewer.Item != child.MetaViewer.Item)
                     continue;
 
                 edge.Start = child;
@@ -197,6 +197,7 @@ namespace Pinboard.MindMap.View
                 foreach (var connectionHandle in _openConnectionMenus)
                 {
                     connectionHandle.Value.Close();
+                    HistoryManager.Instance.EndBatch(connectionHandle.Key);
                 }
                 // Cleared here, in one step, because the collapsing handlers skip their removals
                 // and EndBatch while the flag is set.
