@@ -126,9 +126,15 @@ namespace Pinboard.MindMap
             var childs = root.ChildNodes.OrderBy(child => child.Position.Y);
             foreach (var child in childs)
             {
+                // A child on a collapsed side still follows its parent but, as in CalcParent,
+                // takes no space. Its side is read before it is moved.
+                bool collapsed = child.IsLeftOf(root) ? root.LeftChildNodesCollapsed : root.RightChildNodesCollapsed;
                 child.Position = new Point(LeftToRight ? x + child.Bounds.Width / 2 : x - child.Bounds.Width / 2, y + child.MindMapProperties.RequiredSpaceY / 2);
                 this.CalcPositions(child,LeftToRight);
-                y += child.MindMapProperties.RequiredSpaceY;
+                if (!collapsed)
+                {
+                    y += child.MindMapProperties.RequiredSpaceY;
+                }
             }
         }
         private List<IMindMapNode> GetNodesOnLevel(IMindMapNode root, int level)
@@ -165,6 +171,7 @@ namespace Pinboard.MindMap
         public List<IMindMapNode> GetTotalTree(IMindMapNode root)
         {
             var nodes = new List<IMindMapNode>();
+            _level = 0;
             nodes = GetTreeRecursive(root, nodes);
             return nodes;
         }
