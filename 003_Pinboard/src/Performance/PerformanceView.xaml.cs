@@ -23,6 +23,8 @@ namespace Pinboard.Performance
 
             // Starts hidden; calculation is switched on only by Show.
             Visibility = Visibility.Hidden;
+            // Measures disposed on Unloaded are created again when the view is back in the tree.
+            Loaded += (s, e) => Initialize(manager, _viewModelManager);
             Unloaded += OnUnloaded;
         }
 
@@ -62,7 +64,7 @@ namespace Pinboard.Performance
 
         private void Initialize(InkInputManager manager, ViewModelManager _viewModelManager)
         {
-            // Guard so that measures are created at most once per view.
+            // Guard so that measures are created at most once until Unloaded disposes them.
             if (_initialized)
             {
                 return;
@@ -102,6 +104,7 @@ namespace Pinboard.Performance
             {
                 PerformanceMeasures.Dispose();
                 PerformanceMeasures = null;
+                _initialized = false;
             }
         }
 
