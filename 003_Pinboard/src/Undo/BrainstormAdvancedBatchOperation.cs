@@ -102,10 +102,10 @@ namespace Pinboard.Undo
         Parent.RedoBatch(dependents);
       }
 
-      //undo all batch operations that have operations which contain contentItems that are previous to our current contentItem in the history
+      //redo all batch operations that have operations which contain contentItems that are previous to our current contentItem in the history
       foreach (BatchOperation operation in GetPreviousBatchOperations(this, true))
       {
-        Parent.UndoBatch(operation);
+        Parent.RedoBatch(operation);
       }
 
       //redo contentItems
