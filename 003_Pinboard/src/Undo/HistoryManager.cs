@@ -137,9 +137,10 @@ namespace Pinboard.Undo {
 
             if (_regionManager != null) {
                 _regionManager.Dispose();
-                if (UndoTechnique == UndoTechnique.PageUndo || UndoTechnique == UndoTechnique.VisibleSpaceUndo) {
-                    _regionManager = new HistoryRegionManager(this);
-                }
+                _regionManager = null;
+            }
+            if (UndoTechnique == UndoTechnique.PageUndo || UndoTechnique == UndoTechnique.VisibleSpaceUndo) {
+                _regionManager = new HistoryRegionManager(this);
             }
 
 
