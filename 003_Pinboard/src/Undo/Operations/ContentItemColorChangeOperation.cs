@@ -46,6 +46,11 @@ namespace Pinboard.Undo.Operations
 
         public override void Execute()
         {
+            if (Element == null)
+            {
+                History.Fail("ContentItemColorChangeOperation: Element does not exist anymore.");
+                return;
+            }
             Element.ColorID = To;
         }
 
