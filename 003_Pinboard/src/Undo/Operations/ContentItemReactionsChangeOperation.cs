@@ -77,8 +77,14 @@ namespace Pinboard.Undo.Operations
 
     public override Rect OnGetBounds()
     {
-      // There is no null check here, so the item must still exist when bounds are requested.
-      return Element.Bounds;
+      // When the item is missing, the failure is reported and empty bounds are returned.
+      ContentItem item = Element;
+      if (item == null)
+      {
+        History.Fail("ContentItemReactionsChangeOperation: Element not found.");
+        return Rect.Empty;
+      }
+      return item.Bounds;
     }
 
     public override PolygonRegion OnGetConvexHull()
