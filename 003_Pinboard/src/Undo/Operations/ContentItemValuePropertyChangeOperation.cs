@@ -79,9 +79,15 @@ namespace Pinboard.Undo.Operations
     /// <seealso cref="Operation.Execute"/>
     public override void Execute()
     {
-      // The item is resolved at execution time. The property must be writable, and To must be
-      // assignable to it.
-      Property.SetValue(Element, To);
+      // The item is resolved at execution time; a missing item is reported and left alone. The
+      // property must be writable, and To must be assignable to it.
+      var element = Element;
+      if (element == null)
+      {
+        History.Fail("ContentItemValuePropertyChangeOperation [" + Property.Name + "]: Element does not exist anymore.");
+        return;
+      }
+      Property.SetValue(element, To);
     }
 
     /// <seealso cref="Operation.Clone()"/>
