@@ -58,13 +58,15 @@ namespace Pinboard.Utilities
 
         /// <summary>
         /// Each image is stored when its BitmapImage finishes loading; the counter goes down per
-        /// started image and up per stored one, and Completed is raised when it reaches zero.
+        /// started image and up per stored, failed or skipped one, and Completed is raised when it
+        /// reaches zero.
         /// </summary>
         public void DownloadAsyncronous(List<string> sourceList)
         {
             _downloadedImages = new Dictionary<BitmapImage, string>();
             _sourceMappingOfDownloadedImages = new Dictionary<string, string>();
 
+            _downloadCounter = 0;
             foreach (string source in sourceList)
             {
                 Uri imgUri = new Uri(source);
@@ -72,8 +74,10 @@ namespace Pinboard.Utilities
                 BitmapImage tmpImg = new BitmapImage(imgUri);
                 _downloadedImages.Add(tmpImg, source);
                 _downloadCounter--;
-                SaveDroppedImage(tmpImg, Path.GetExtension(source).ToLowerInvariant()); 
             }
+
+            foreach (KeyValuePair<BitmapImage, string> pair in _downloadedImages)
+                SaveDroppedImage(pair.Key, Path.GetExtension(pair.Value).ToLowerInvariant());
         }
 
         /// <summary>
@@ -122,8 +126,15 @@ namespace Pinboard.Utilities
         {
             // Extensions outside these lists are neither stored nor added to the mapping; gif, bmp
             // and tif are re-encoded as PNG.
+            if (format != ".jpg" && format != ".jpeg" && format != ".png" && format != ".gif" && format != ".bmp" && format != ".tif")
+            {
+                CountImageWithoutStore();
+                return;
+            }
+
             if (bitmapImage.IsDownloading)
             {
+                bitmapImage.DownloadFailed += (s, e) => CountImageWithoutStore();
                 if (format == ".jpg" || format == ".jpeg")
                     bitmapImage.DownloadCompleted += OnDownloadCompletedStoreJPG;
                 else if (format == ".png" || format == ".gif" || format == ".bmp" || format == ".tif")
@@ -136,6 +147,14 @@ namespace Pinboard.Utilities
                 else if (format == ".png" || format == ".gif" || format == ".bmp" || format == ".tif")
                     OnDownloadCompletedStorePNG(bitmapImage, new EventArgs());
             }
+        }
+
+        private void CountImageWithoutStore()
+        {
+            _downloadCounter++;
+
+            if (_downloadCounter == 0)
+                RaiseCompletedEvent(_sourceMappingOfDownloadedImages);
         }
 
         private void OnDownloadCompletedStorePNG(object sender, EventArgs e)
