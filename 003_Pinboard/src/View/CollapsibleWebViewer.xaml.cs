@@ -82,10 +82,10 @@ namespace Pinboard.View
             foreach (WebString tag in web.GetImageTags())
             {
                 string imgSrc = tag.GetPath("src");
-                // Replace rewrites every occurrence of the src text in the content, not only the
-                // one inside this tag.
+                // Replace rewrites every occurrence of this whole tag in the content, so identical
+                // tags are handled in one pass.
                 string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\" + imgSrc;
-                web.Content = web.Content.Replace(imgSrc, path);
+                web.Content = web.Content.Replace(tag.Content, tag.Content.Replace(imgSrc, path));
             }
 
             // Load HTML source code into web browser which triggers the CropContent method after being loaded
@@ -233,15 +233,15 @@ namespace Pinboard.View
                 _browser.Width = maxWidth;
             }
 
-            _browser.Height = INITIAL_BROWSER_HEIGHT;
-            _browser.Width = INITIAL_BROWSER_WIDTH;
+            _browser.Height = Math.Max(_browser.Height, INITIAL_BROWSER_HEIGHT);
+            _browser.Width = Math.Max(_browser.Width, INITIAL_BROWSER_WIDTH);
 
-            // The render and the crop always start from the fixed initial size, whatever was
-            // measured above.
-            Bitmap bitmap = new Bitmap(INITIAL_BROWSER_WIDTH, INITIAL_BROWSER_HEIGHT);
+            // The render and the crop start from the browser size set above, which is at least
+            // the initial size.
+            Bitmap bitmap = new Bitmap(_browser.Width, _browser.Height);
 
             // Actual initial height and with of browser needed for high pixel densitiy
-            Rectangle bounds = new Rectangle(0, 0, INITIAL_BROWSER_WIDTH, INITIAL_BROWSER_HEIGHT);
+            Rectangle bounds = new Rectangle(0, 0, _browser.Width, _browser.Height);
             _browser.DrawToBitmap(bitmap, bounds);
 
             // Invoke returns only after the delegate has run, so the cropped bitmap replaces the
@@ -667,6 +667,8 @@ namespace Pinboard.View
             // px would otherwise pass the limit.
             if (small.Width > largest.Width)
                 small.Width = largest.Width;
+            if (small.Width == 0)
+                small.Width = largest.Width;
 
             for (int y = small.Height - 1; y >= 0; y--)
             {
@@ -704,6 +706,8 @@ namespace Pinboard.View
             bitmap.UnlockBits(bmpData);
 
             if (small.Height > largest.Height)
+                small.Height = largest.Height;
+            if (small.Height == 0)
                 small.Height = largest.Height;
 
             return bitmap.Clone(small, bitmap.PixelFormat);
