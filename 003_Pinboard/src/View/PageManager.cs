@@ -349,12 +349,12 @@ namespace Pinboard.View
 
             viewRectScreen = new Rect(wallUpperLeft, wallLowerRight);
 
-            // With no overlap, the wall's own screen rectangle is used instead. If the wall has no
-            // area either, nothing moves.
-            if (viewRectScreen.Width <= 0 || viewRectScreen.Height <= 0)
+            // With no overlap, the whole wall view (in its own coordinates, like the converted
+            // rectangle above) is used instead. If the wall has no area either, nothing moves.
+            if (!(viewRectScreen.Width > 0) || !(viewRectScreen.Height > 0))
             {
                 if (wallRectScreen.Width > 0 && wallRectScreen.Height > 0)
-                    NavigateToPage(pageX, pageY, wallRectScreen);
+                    NavigateToPage(pageX, pageY, new Rect(0, 0, _parentWallView.ActualWidth, _parentWallView.ActualHeight));
                 return;
             }
             
