@@ -279,9 +279,9 @@ namespace Pinboard.View
                         Wall.uxLooseTwineCanvas.SetLooseTwineStatus(Pin.Connectable, true);
                     }
                 }
-                else if(_currentTarget != null && topViewerContainer == null)
+                else if(_currentTarget != null)
                 {
-                    // when loose twine goes out of windows bounds
+                    // when loose twine goes out of windows bounds or back onto its own window
                     _currentTarget.PinControl.SetConnectedPinsShortTermState(PinState.Inactive);
                     _currentTarget = null;
                 }
