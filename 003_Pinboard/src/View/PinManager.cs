@@ -49,7 +49,10 @@ namespace Pinboard.View
             foreach (var connection in _connectionModel)
             {
                 connection.PropertyChanged += OnConnectionPropertyChanged;
-                ConnectOrDisconnect(connection);
+                if (connection.Active)
+                {
+                    ConnectConnection(connection);
+                }
             }
         }
 
@@ -66,11 +69,22 @@ namespace Pinboard.View
         public void UnregisterConnectables(IConnectable connectable)
         {
             _connectables.Remove(connectable);
+            _connectedPins.Remove(connectable);
         }
 
         public void CleanUp()
         {
+            foreach (var connection in _connectionModel)
+            {
+                connection.PropertyChanged -= OnConnectionPropertyChanged;
+                if (connection.Active)
+                {
+                    DisconnectConnection(connection);
+                }
+            }
             _connectionModel.Clear();
+            // The views register their connectables again for the next model.
+            _connectables.Clear();
         }
 
         //
@@ -89,7 +103,10 @@ namespace Pinboard.View
                         foreach (ItemConnection item in e.NewItems)
                         {
                             item.PropertyChanged += OnConnectionPropertyChanged;
-                            ConnectConnection(item);
+                            if (item.Active)
+                            {
+                                ConnectConnection(item);
+                            }
                         }
                     }
                     break;
@@ -100,7 +117,10 @@ namespace Pinboard.View
                         foreach (ItemConnection item in e.OldItems)
                         {
                             item.PropertyChanged -= OnConnectionPropertyChanged;
-                            DisconnectConnection(item);
+                            if (item.Active)
+                            {
+                                DisconnectConnection(item);
+                            }
                         }
                     }
                     break;
@@ -135,7 +155,7 @@ namespace Pinboard.View
         {
             foreach (var itemConnection in _connectionModel)
             {
-                if (itemConnection.OriginGUID == connectable.Item.GUID || itemConnection.TargetGUID == connectable.Item.GUID)
+                if (itemConnection.Active && (itemConnection.OriginGUID == connectable.Item.GUID || itemConnection.TargetGUID == connectable.Item.GUID))
                 {
                     ConnectConnectionEndpoint(connectable);
                 }
