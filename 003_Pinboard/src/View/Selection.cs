@@ -168,7 +168,12 @@ namespace Pinboard.View
             foreach (ISelectable selectable in SelectedElements)
             {
                 selectable.Item.PropertyChanged -= OnSelectedItemPropertyChanged;
-                MetaViewer viewer = (GetSelectable(selectable.Item) as ViewerContainer)?.MetaViewer;
+                ViewerContainer viewerContainer = GetSelectable(selectable.Item) as ViewerContainer;
+                if (viewerContainer != null)
+                {
+                    viewerContainer.CornerCoordinatesChanged -= OnLandmarkViewerContainerCornerCoordinatesChanged;
+                }
+                MetaViewer viewer = viewerContainer?.MetaViewer;
                 if (viewer != null)
                 {
                     SetViewerFlag(viewer, false);
