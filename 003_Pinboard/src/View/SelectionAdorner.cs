@@ -170,6 +170,7 @@ namespace Pinboard.View
             _convexHull.HitBorderThickness = _hitBorderThickness / _accumulatedScale;
             if (_selectionHandle != null)
             {
+                DisposeSelectionHandle();
                 CreateSelectHandler();
             }
 
