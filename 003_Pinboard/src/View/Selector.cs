@@ -71,6 +71,8 @@ namespace Pinboard.View
         public void AddPoint(Point point)
         {
             //filter points with a small distance
+            bool addVisualPoint = _itemHitTester.Points.Count == 0 || (point - _itemHitTester.Points[_itemHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE
+                || _groupHitTester.Points.Count == 0 || (point - _groupHitTester.Points[_groupHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE;
             if (_itemHitTester.Points.Count == 0 || (point - _itemHitTester.Points[_itemHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE)
             {
                 //check if the last point isn't too close to the new one
@@ -83,8 +85,7 @@ namespace Pinboard.View
                 _groupHitTester.AddPoint(point, true, false);
             }
 
-            if (_itemHitTester.Points.Count == 0 || (point - _itemHitTester.Points[_itemHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE
-                || _groupHitTester.Points.Count == 0 || (point - _groupHitTester.Points[_groupHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE)
+            if (addVisualPoint)
             {
                 var transform = MainView.Instance.uxWallView.uxContentTransform;
                 var point2 = transform.Transform(point);
