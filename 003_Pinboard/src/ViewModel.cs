@@ -566,6 +566,7 @@ namespace Pinboard
         private static void DuplicateRelatedConnections(Dictionary<ContentItem, ContentItem> originalCopyDictionary)
         {
             var deviceId = UserContext.CurrentDeviceUID;
+            var copiedConnections = new HashSet<ItemConnection>();
             foreach (var pair in originalCopyDictionary)
             {
               
@@ -575,6 +576,8 @@ namespace Pinboard
                 // The method is static.
                 foreach (var connection in ViewModelManager.Instance.ActiveViewModel.GetAllConnectionsFrom(originalItem))
                 {   //dont copy connections the original is target of
+                    if (!copiedConnections.Add(connection))
+                        continue;
                     if (connection.OriginGUID.Equals(originalItem.GUID))
                     {
                             // A connection is copied only when its other end was duplicated as
