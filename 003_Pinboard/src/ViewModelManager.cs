@@ -207,11 +207,7 @@ namespace Pinboard
 
             // Only changes that leave at least one page mark the document as modified. Removing
             // the last page does not.
-            PaperDocumentViewModel.Model.Pages.CollectionChanged += (s, a) => 
-            {
-                if (PaperDocumentViewModel.Model.Pages.Count > 0)
-                    HasBeenModified = true;
-            }; 
+            PaperDocumentViewModel.Model.Pages.CollectionChanged += OnPaperPagesChanged;
 
             ViewModelManager.Instance = this;
             this._registeredOnActiveView = new List<IActiveViewModel>();
@@ -712,8 +708,10 @@ namespace Pinboard
             
             RaiseAllPropertiesChanged();
 
+            PaperDocumentViewModel.Model.Pages.CollectionChanged -= OnPaperPagesChanged;
             PaperDocumentViewModel.New();
             PaperDocumentViewModel.ChangeModel(Session.PaperDataModel);
+            PaperDocumentViewModel.Model.Pages.CollectionChanged += OnPaperPagesChanged;
             // The existing DroppedPages instance is refilled rather than replaced, so anything
             // bound to it keeps working. It is then handed to the new session's paper model.
             DroppedPages.Clear();
@@ -1007,8 +1005,10 @@ namespace Pinboard
             // As in Reset, the read-only state follows the licence; the file never sets it.
             loadedSession.IsReadOnly = !Singleton<UserAuthentication>.Instance.IsLicenseValid;
 
+            PaperDocumentViewModel.Model.Pages.CollectionChanged -= OnPaperPagesChanged;
             PaperDocumentViewModel.New();
             PaperDocumentViewModel.ChangeModel(loadedSession.PaperDataModel);
+            PaperDocumentViewModel.Model.Pages.CollectionChanged += OnPaperPagesChanged;
             DroppedPages.Clear();
             DroppedPages.AddRange(PaperDocumentViewModel.Model.DroppedPages);
             loadedSession.PaperDataModel.DroppedPages = DroppedPages;
@@ -1265,6 +1265,12 @@ namespace Pinboard
                     DroppedPages.Add(inkItem.LivePageId);
                 }
             }
+        }
+
+        private void OnPaperPagesChanged(object s, System.Collections.Specialized.NotifyCollectionChangedEventArgs a)
+        {
+            if (PaperDocumentViewModel.Model.Pages.Count > 0)
+                HasBeenModified = true;
         }
 
         private void OnViewModelChanged(object sender, EventArgs e)
