@@ -66,7 +66,16 @@ namespace InputFramework.MultiUserControls.Utilities
                 case System.Drawing.Imaging.PixelFormat.Format32bppRgb:
                     return System.Windows.Media.PixelFormats.Bgr32;
 
-                // Only the three formats above map; any other yields a default-constructed
+                case System.Drawing.Imaging.PixelFormat.Format1bppIndexed:
+                    return System.Windows.Media.PixelFormats.Indexed1;
+
+                case System.Drawing.Imaging.PixelFormat.Format4bppIndexed:
+                    return System.Windows.Media.PixelFormats.Indexed4;
+
+                case System.Drawing.Imaging.PixelFormat.Format8bppIndexed:
+                    return System.Windows.Media.PixelFormats.Indexed8;
+
+                // Only the formats above map; any other yields a default-constructed
                 // PixelFormat.
                 default:
                     return new System.Windows.Media.PixelFormat();
