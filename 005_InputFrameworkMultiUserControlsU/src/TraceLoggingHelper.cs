@@ -345,9 +345,14 @@ namespace InputFramework.MultiUserControls.Utilities
             {
                 if (_traceListener != null)
                 {
-                    // Only Trace.Listeners is detached and the flags are left set; the WPF sources
-                    // keep their reference to the listener.
+                    // The listener is detached from Trace and the WPF sources and the flags are
+                    // cleared; the WPF level itself is kept.
                     Trace.Listeners.Remove(_traceListener);
+                    _generalListenerAdded = false;
+                    SourceLevels wpfLevel = _wpfSwitch.Level;
+                    _wpfSwitch.Level = SourceLevels.Off;
+                    SetupWPFTracing();
+                    _wpfSwitch.Level = wpfLevel;
                     _traceListener = null;
                 }
             }
@@ -380,7 +385,7 @@ namespace InputFramework.MultiUserControls.Utilities
 
                     _wpfListenerAdded = true;
                 }
-                else if (_wpfListenerAdded)
+                else if (WPFTraceLevel == SourceLevels.Off && _wpfListenerAdded)
                 {
                     // Disabling WPF Tracing
                     System.Diagnostics.PresentationTraceSources.AnimationSource.Listeners.Remove(_traceListener);
