@@ -98,6 +98,10 @@ namespace InputFramework.Tangibles
                 if (!mTUIList.ContainsKey(tangibleName))
                 {
                     mTUIList.Add(tangibleName, handlerManager);
+                    foreach (TUIPointDevice pen in mPenList.Values)
+                    {
+                        pen.TUIEvent += new EventHandler(handlerManager.OnTUIEvent);
+                    }
                 }
             }
             catch (Exception e)
@@ -175,7 +179,7 @@ namespace InputFramework.Tangibles
                 {
                     // A pen's device is created on its first converted event, and it subscribes
                     // every handler manager registered at that moment. Handler managers added
-                    // later are not attached to pens that already exist.
+                    // later are attached to existing pens by AddTangible.
                     if (!mPenList.ContainsKey(deviceID))
                     {
                         mPenList.Add(deviceID, new TUIPointDevice(deviceID));
