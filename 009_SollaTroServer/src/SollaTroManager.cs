@@ -134,9 +134,9 @@ namespace SollaTroServer
                         tcs.SetResult(null);
                         return;
                     }
-                    // Goes ahead if pairing is forced, if no pen is in use, or if the BLE watcher
-                    // exists. Otherwise the attempt is dropped with a null result.
-                    if (forcePair || _penInUse == FALSE || _penBleScanner != null)
+                    // Goes ahead if pairing is forced or if no pen is in use. Otherwise the
+                    // attempt is dropped with a null result.
+                    if (forcePair || _penInUse == FALSE)
                     {
                         // this is a pending connection until it is fully connected and authenticated:
                         _connectionsInProgress.TryAdd(penConnection.BluetoothDevice.Address, penConnection);
@@ -193,6 +193,11 @@ namespace SollaTroServer
                         penConnection.Dispose();
                         tcs.SetResult(null);
                     }
+                }
+                catch (Exception e)
+                {
+                    _connectionsInProgress.TryRemove(penConnection.BluetoothDevice.Address, out _);
+                    tcs.TrySetException(e);
                 }
                 finally
                 {
@@ -400,11 +405,12 @@ namespace SollaTroServer
             // than a disposed one.
             if (_cancelStartToken != null)
             {
-                _cancelStartToken.Cancel();
+                var cancelToken = _cancelStartToken;
+                cancelToken.Cancel();
                 Task.Delay(1000).ContinueWith(_ =>
                 {
-                    _cancelStartToken.Dispose();
-                    _cancelStartToken = null;
+                    cancelToken.Dispose();
+                    Interlocked.CompareExchange(ref _cancelStartToken, null, cancelToken);
                     return Task.CompletedTask;
                 }).BeginAwaitInSeparateThread();
             }
