@@ -227,7 +227,6 @@ namespace SollaTroServer
 					catch (Exception exc)
 					{
 						Trace.TraceError($"Exception occurred invoking action: {exc}");
-						throw;
 					}
 				}
 			}
@@ -489,6 +488,10 @@ namespace SollaTroServer
 					{
 						CommunicationObject.Close();
 					}
+				}
+				catch (Exception exc) when (exc is CommunicationException || exc is TimeoutException)
+				{
+					Trace.TraceWarning($"Caught exception trying to Close communication: {exc}");
 				}
 				finally
 				{
