@@ -387,6 +387,15 @@ namespace Paper.StreamingPages
             sb.Completed += OnFlashInkAnimationCompleted;
 
             ((MainWindow)Application.Current.MainWindow).uxApplicationGrid.PreviewTouchUp += OnApplicationGridPreviewTouchUp;
+
+            this._pointerFadeOutTimer.Tick -= this.OnPointerFadeOutTimerTick;
+            this._pointerFadeOutTimer.Tick += this.OnPointerFadeOutTimerTick;
+
+            if (Page != null)
+            {
+                Page.PropertyChanged -= OnPageViewModelChanged;
+                Page.PropertyChanged += OnPageViewModelChanged;
+            }
         }
 
         public void UnWireExternalEvents()
