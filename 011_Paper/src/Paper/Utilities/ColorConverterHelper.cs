@@ -87,7 +87,7 @@ namespace Paper.Utilities
           {
             try
             {
-              using (Stream stream = new FileStream(file, FileMode.Open))
+              using (Stream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
               using (XmlDictionaryReader reader = XmlDictionaryReader.CreateTextReader(stream, new XmlDictionaryReaderQuotas()))
               {
                 DataContractSerializer dcs = new DataContractSerializer(colorConfigs.GetType());
