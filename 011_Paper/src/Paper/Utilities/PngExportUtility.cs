@@ -86,7 +86,10 @@ namespace Paper.Utilities
                 throw new InvalidOperationException("Rendering the page " + page + " failed");
             }
 
-            PngExportUtility.SaveAsPng(template, stream);
+            if (!PngExportUtility.SaveAsPng(template, stream))
+            {
+                throw new IOException("Writing the page " + page + " failed");
+            }
         }
 
         public void ExportPageToPng(PageViewModel page, string filename, bool overwrite = true)
@@ -163,7 +166,10 @@ namespace Paper.Utilities
                 throw new InvalidOperationException("Rendering the page " + page + " failed");
             }
 
-            PngExportUtility.SaveAsPng(renderImage, filename);
+            if (!PngExportUtility.SaveAsPng(renderImage, filename))
+            {
+                throw new IOException("Writing the page " + page + " to " + filename + " failed");
+            }
         }
 
         public void ExportPagesToPng(IEnumerable<PageViewModel> pages, string filename, bool overwrite = true)
@@ -192,15 +198,13 @@ namespace Paper.Utilities
                 return;
             }
 
-            string filepath = Path.GetDirectoryName(filename);
             string name = Path.GetFileNameWithoutExtension(filename);
             string extension = ".png";
 
 
-            // Pages are rendered into a "png" folder beside the target, zipped, and then the whole
-            // folder is deleted, even when rendering fails. Any files already in that folder are
-            // archived and deleted too.
-            DirectoryInfo dirInfo = Directory.CreateDirectory(filepath + "\\png");
+            // Pages are rendered into a new, uniquely named temporary folder, zipped, and then the
+            // whole folder is deleted, even when rendering fails.
+            DirectoryInfo dirInfo = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
 
             var temp = dirInfo.FullName;
 
