@@ -83,12 +83,11 @@ namespace Paper.Utilities
             }
 
             int i = 0;
-            string filepath = Path.GetDirectoryName(filename);
             string name = Path.GetFileNameWithoutExtension(filename);
 
-            // The whole "svg" folder, including any files already in it, goes into the archive and
+            // A new temporary folder receives the pages, goes into the archive and
             // is then deleted.
-            DirectoryInfo dirInfo = Directory.CreateDirectory(filepath + "\\svg");
+            DirectoryInfo dirInfo = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
             var temp = dirInfo.FullName;
 
             // pages is enumerated again for each page, so it must be safe to enumerate more than
