@@ -152,7 +152,7 @@ namespace Paper.View
         private static void OnViewModelChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             var panel = dependencyObject as GroupItemPanel;
-            if (panel != null)
+            if (panel != null && panel.ViewModel != null)
             {
                 panel.ViewModel.Pages.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(panel.Pages_CollectionChanged);
                 panel.ViewModel.Pages.ItemPropertyChanged += new ItemObservableCollection<PageViewModel>.ItemPropertyChangedEventHandler(panel.Pages_ItemPropertyChanged);
