@@ -65,6 +65,8 @@ namespace Paper
         private void UnWire()
         {
             _documentDataModel.Pages.CollectionChanged -= OnPagesCollectionChanged;
+            foreach (var pageDataModel in _documentDataModel.Pages)
+                pageDataModel.PropertyChanged -= OnPageDataModelPropertyChanged;
             _remoteQueue.ItemAdded -= OnRemoteItemAdded;
             _remoteQueue.ItemDeleted -= OnRemoteItemDeleted;
             _remoteQueue.ItemUpdated -= OnRemoteItemUpdated;
