@@ -80,13 +80,13 @@ namespace RegisterProtocolHandler
 					}
 
 					// Generate command based on arguments
-					Command = args[2] + " \"%1\"";
+					Command = "\"" + args[2] + "\" \"%1\"";
 					// Icon keeps only the file name, e.g. "C:\Apps\my.exe" gives "my.exe,1", which
 					// the shell then looks up without the folder.
 					Icon = Path.GetFileName(args[2]) + ",1";
 					for (int i = 3; i < args.Length; i++)
 					{
-						// Each extra argument is wrapped in quotes after "%1", e.g. "app.exe
+						// Each extra argument is wrapped in quotes after "%1", e.g. "\"app.exe\"
 						// \"%1\" \"-x\"".
 						Command += " \"" + args[i] + '"';
 					}

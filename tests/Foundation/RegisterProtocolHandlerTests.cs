@@ -46,7 +46,7 @@ namespace Tests.Foundation
 			{
 				Assert.Equal("", key.GetValue("URL Protocol"));
 				Assert.Equal("RegisterProtocolHandler.exe,1", key.OpenSubKey("DefaultIcon").GetValue(""));
-				Assert.Equal($"{Tool} \"%1\" \"--extra\"", key.OpenSubKey(@"shell\open\command").GetValue(""));
+				Assert.Equal($"\"{Tool}\" \"%1\" \"--extra\"", key.OpenSubKey(@"shell\open\command").GetValue(""));
 			}
 		}
 
@@ -103,7 +103,7 @@ namespace Tests.Foundation
 			domain.DoCallBack(RegisterInThisDomain);
 
 			Assert.Equal(new[] { false, true, true }, (bool[])domain.GetData("results"));
-			Assert.Equal($"{Tool} \"%1\"", ProtocolHandlerUtilities.GetRegisteredProtocolHandler("galrotixtestreg"));
+			Assert.Equal($"\"{Tool}\" \"%1\"", ProtocolHandlerUtilities.GetRegisteredProtocolHandler("galrotixtestreg"));
 			Assert.Throws<ArgumentOutOfRangeException>(() => ProtocolHandlerUtilities.RegisterThisApplication("galrotix-test").GetAwaiter().GetResult());
 			AppDomain.Unload(domain);
 		}

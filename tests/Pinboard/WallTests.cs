@@ -61,7 +61,7 @@ namespace Tests.Pinboard
             domain.DoCallBack(RegisterFromOptions);
 
             Assert.Equal(new[] { true, true, true, false }, (bool[])domain.GetData("results"));
-            Assert.Equal($"{Tool} \"%1\"", ProtocolHandlerUtilities.GetRegisteredProtocolHandler(Protocol));
+            Assert.Equal($"\"{Tool}\" \"%1\"", ProtocolHandlerUtilities.GetRegisteredProtocolHandler(Protocol));
             AppDomain.Unload(domain);
         }
 
