@@ -135,13 +135,16 @@ namespace Qualadex.UndoRedo.Regioning
                 var data = (KinectPositionData)args.Data;
                 // Kept even for unmapped IDs, so a later touch can be matched against the last
                 // known position.
-                if (_lastPositionData.ContainsKey(data.ID))
+                lock (_lastPositionData)
                 {
-                    _lastPositionData[data.ID] = data;
-                }
-                else
-                {
-                    _lastPositionData.Add(data.ID, data);
+                    if (_lastPositionData.ContainsKey(data.ID))
+                    {
+                        _lastPositionData[data.ID] = data;
+                    }
+                    else
+                    {
+                        _lastPositionData.Add(data.ID, data);
+                    }
                 }
                 CalculateFieldOfView(data);
             }
@@ -273,7 +276,12 @@ namespace Qualadex.UndoRedo.Regioning
             // tracking ID are not mapped again.
             if (!_deviceMapping.Values.Contains(device.User))
             {
-                foreach (var data in _lastPositionData.Values)
+                KinectPositionData[] positions;
+                lock (_lastPositionData)
+                {
+                    positions = _lastPositionData.Values.ToArray();
+                }
+                foreach (var data in positions)
                 {
                     // A zero AbsoluteX or AbsoluteZ is taken as no valid position.
                     if (!_deviceMapping.ContainsKey(data.ID) && data.AbsoluteX != 0 && data.AbsoluteZ != 0)
