@@ -69,7 +69,7 @@ namespace Qualadex.UndoRedo
 
             foreach (BatchOperation op in GetPreviousBatchOperations(this, true))
             {
-                Parent.UndoBatch(op);
+                Parent.RedoBatch(op);
             }
 
             // Only operations still marked undone are passed to AnyUndo, the same call OnUndo uses
