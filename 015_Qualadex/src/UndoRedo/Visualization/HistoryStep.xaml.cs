@@ -295,6 +295,10 @@ namespace Qualadex.UndoRedo.Visualization
         /// </summary>
         private void AddMotionLine(Point p, Matrix relative)
         {
+            // A point that the transformation leaves in place has no direction to show
+            if (relative.Transform(p) == p)
+                return;
+
             // Create the motion line
             ArrowLine motionLine = GetMotionLine(p, relative);
 
