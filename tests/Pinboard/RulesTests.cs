@@ -31,6 +31,21 @@ namespace Tests.Pinboard
         }
 
         [Fact]
+        public void MindMapLayoutGivesACollapsedSideNoSpace()
+        {
+            var root = new Node(new Point(0, 0)) { LeftChildNodesCollapsed = true };
+            var hidden = new Node(new Point(-200, -10)) { ParentNode = root, IsNodeVisible = false };
+            new Node(new Point(-400, -10)) { ParentNode = hidden };
+            var shown = new Node(new Point(200, 10)) { ParentNode = root };
+
+            new WalserMaierTreeLayoutAlgorithm().GenerateLayout(root);
+
+            // Only the shown child takes space, so it is centred beside the root, not below the
+            // hidden branch.
+            Assert.Equal(new Point(150, 0), shown.Position);
+        }
+
+        [Fact]
         public void MindMapDepthSkipsACollapsedSide()
         {
             var root = new Node(new Point(0, 0));
