@@ -70,9 +70,15 @@ namespace Pinboard.Undo.Operations
         /// </summary>
         public override void Execute()
         {
-            // The value is written as given. No range check is made here, and Element must be
-            // non-null.
-            this.Element.ImportanceLevel = To;
+            // The value is written as given. No range check is made here. A missing element is
+            // reported and left alone.
+            var element = this.Element;
+            if (element == null)
+            {
+                InputFramework.MultiUserControls.AnyUndo.History.Fail("ContentItemImportanceChangeOperation: Element does not exist anymore.");
+                return;
+            }
+            element.ImportanceLevel = To;
         }
 
         /// <summary>
