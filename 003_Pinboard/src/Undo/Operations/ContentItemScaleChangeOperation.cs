@@ -85,8 +85,14 @@ namespace Pinboard.Undo.Operations
         public override void Execute()
         {
             // Only the end value is written and From is never compared with the current scale, so
-            // executing twice gives the same result. Element must be non-null here.
-            this.Element.ScaleFactor = this.To;
+            // executing twice gives the same result. A missing element is reported and left alone.
+            var element = this.Element;
+            if (element == null)
+            {
+                InputFramework.MultiUserControls.AnyUndo.History.Fail("ContentItemScaleChangeOperation: Element does not exist anymore.");
+                return;
+            }
+            element.ScaleFactor = this.To;
         }
 
         /// <summary>
