@@ -60,8 +60,14 @@ namespace Pinboard.Undo.Operations
     public override void Execute()
     {
       // A null To clears the parent. Otherwise the parent is looked up by GUID now, so it must
-      // exist at execution time, and Element itself must still exist.
-      Element.Parent = To.HasValue ? ViewModel.GetContentItemByGUID(To.Value) : null;
+      // exist at execution time. A missing Element is reported and left alone.
+      ContentItem element = Element;
+      if (element == null)
+      {
+        History.Fail("ContentItemParentChangeOperation: Element does not exist anymore.");
+        return;
+      }
+      element.Parent = To.HasValue ? ViewModel.GetContentItemByGUID(To.Value) : null;
     }
 
     /// <seealso cref="Operation.Clone()"/>
