@@ -101,8 +101,14 @@ namespace Pinboard.Undo.Operations
         /// <returns></returns>
         public override Rect OnGetBounds()
         {
-            // Element must be set when bounds are requested. There is no null fallback here.
-            return this.Element.Bounds;
+            // When the element is gone, History.Fail is called and default(Rect) is returned.
+            var element = this.Element;
+            if (element == null)
+            {
+                InputFramework.MultiUserControls.AnyUndo.History.Fail("InkItemStrokeChangeOperation: Element does not exist anymore.");
+                return default(Rect);
+            }
+            return element.Bounds;
         }
 
         /// <summary>
