@@ -110,11 +110,32 @@ namespace Tests.Pinboard
             Assert.False(annasAdd.UndoMark);
         }
 
-        private BatchOperation Record(string user, string name, Guid note)
+        [Fact]
+        public void RedoOfAStepLeavesTheEarlierStepsItRedoesApplied()
+        {
+            Guid first = Guid.NewGuid();
+            Guid second = Guid.NewGuid();
+            BatchOperation annasAdd = Record("anna", "add", second);
+            BatchOperation bensLink = Record("ben", "link", first, second);
+            BatchOperation carlsMove = Record("carl", "move", first, second);
+            _history.Undo(annasAdd);
+            _log.Clear();
+
+            _history.Redo(carlsMove);
+
+            Assert.Equal(new[] { "do add", "do link", "do link", "do move", "do move" }, _log);
+            Assert.False(annasAdd.UndoMark);
+            Assert.False(bensLink.UndoMark);
+        }
+
+        private BatchOperation Record(string user, string name, params Guid[] notes)
         {
             var batch = new BrainstormAdvancedBatchOperation(DateTime.Now, user);
             _history.BeginBatch(batch);
-            _history.AddOperation(new Step(user, name, note, _log));
+            foreach (Guid note in notes)
+            {
+                _history.AddOperation(new Step(user, name, note, _log));
+            }
             _history.EndBatch(user);
             return batch;
         }
