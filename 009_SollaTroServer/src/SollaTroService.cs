@@ -513,6 +513,10 @@ namespace SollaTroServer
 						operationCallback.Close();
 					}
 				}
+				catch (Exception exc) when (exc is CommunicationException || exc is TimeoutException)
+				{
+					Trace.TraceWarning($"Caught exception trying to Close communication: {exc}");
+				}
 				finally
 				{
 					if (operationCallback.State != CommunicationState.Closed)
