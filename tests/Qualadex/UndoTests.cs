@@ -171,6 +171,33 @@ namespace Tests.Qualadex
         }
 
         [Fact]
+        public void RedoRedoesEachEarlierUndoneBatchOnTheSameStrokesOnce()
+        {
+            SimpleStrokeModel first = NewStroke(0);
+            SimpleStrokeModel second = NewStroke(500);
+            Draw("anna", first);
+            _history.BeginBatch("ben");
+            Draw("ben", second);
+            Move("ben", first, 10);
+            _history.EndBatch("ben");
+            _history.BeginBatch("carl");
+            Move("carl", second, 20);
+            Move("carl", first, 5);
+            _history.EndBatch("carl");
+            Undo("carl");
+            Undo("ben");
+            Undo("anna");
+
+            // Redoing ben's batch already redoes anna's, which must then stay applied.
+            Redo("carl");
+
+            Assert.Equal(new[] { first, second }, _model.Strokes);
+            Assert.Equal(15, first.Transformation.OffsetX);
+            Assert.Equal(20, second.Transformation.OffsetX);
+            Assert.Empty(UndoneBatches());
+        }
+
+        [Fact]
         public void LaterBatchesMatchOnlyOperationsOnTheSameStrokeOrElement()
         {
             SimpleStrokeModel stroke = NewStroke(0);
