@@ -552,7 +552,7 @@ namespace Pinboard.View
 
                 for (int y = small.Height - 1; y >= 0; y--)
                 {
-                    if (Equal(emptyColor, bitmap.GetPixel(x, y)))
+                    if (ColorsDiffer(emptyColor, bitmap.GetPixel(x, y)))
                     {
                         match = false;
                         break;
@@ -580,7 +580,7 @@ namespace Pinboard.View
 
                 for (int x = small.Width - 1; x >= 0; x--)
                 {
-                    if (Equal(emptyColor, bitmap.GetPixel(x, y)))
+                    if (ColorsDiffer(emptyColor, bitmap.GetPixel(x, y)))
                     {
                         match = false;
                         break;
@@ -722,7 +722,7 @@ namespace Pinboard.View
             return (width * y + x) * 4;
         }
 
-        private bool Equal(System.Drawing.Color c1, System.Drawing.Color c2)
+        private bool ColorsDiffer(System.Drawing.Color c1, System.Drawing.Color c2)
         {
             return (c1.A != c2.A || c1.R != c2.R ||
                     c1.G != c2.G || c1.B != c2.B);
