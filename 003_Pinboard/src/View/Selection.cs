@@ -213,7 +213,7 @@ namespace Pinboard.View
             {
                 _isManipulatingSelection = false;
             }
-            RaiseSelectionChangedEvent(offset, manipulatorPosition);
+            RaiseSelectionMovedEvent(offset, manipulatorPosition);
         }
 
         public void ScaleSelection(double uniformScale, Point? center, Point? manipulatorPosition)
@@ -464,9 +464,9 @@ namespace Pinboard.View
 
 
         /// <summary>
-        /// Despite its name, this overload raises SelectionMoved with the offset that was applied.
+        /// Raises SelectionMoved with the offset that was applied.
         /// </summary>
-        private void RaiseSelectionChangedEvent(Vector offset, Point? manipulatorPosition)
+        private void RaiseSelectionMovedEvent(Vector offset, Point? manipulatorPosition)
         {
             var args = new SelectionMovedEventArgs(offset);
             SelectionMoved?.Invoke(this, args, manipulatorPosition);
