@@ -249,8 +249,7 @@ namespace Pinboard.View
                         // Their ScaleFactor is left unchanged.
                         foreach (var viewer in group.ItemStack.Stack)
                         {
-                            Point offset = (Point)(viewer.Position + translationOffset);
-                            viewer.Position = offset;
+                            viewer.Position += translationOffset;
                         }
                         continue;
                     }
@@ -260,8 +259,7 @@ namespace Pinboard.View
                     Point viewerCenter = selectable.Item.Bounds.TopLeft +
                                          new Vector(selectable.Item.Bounds.Width/2, selectable.Item.Bounds.Height/2);
                     Vector oldOffset = scaleAtMatrix.Transform(viewerCenter) - viewerCenter;
-                    Point viewerprime = (Point) (selectable.Item.Position + oldOffset);
-                    selectable.Item.Position = viewerprime;
+                    selectable.Item.Position += oldOffset;
                     selectable.Item.ScaleFactor = scaleFactor;
                 }
             }
