@@ -41,8 +41,7 @@ namespace Pinboard.Import
 
             const int start = 1;
             int rows = start;
-            // Despite its name, this holds the best aspect ratio found so far, not a difference.
-            double error = Double.MaxValue;
+            double bestAspectRatio = Double.MaxValue;
 
             for(int i = start; i <= itemCount; i++)
             {
@@ -56,13 +55,13 @@ namespace Pinboard.Import
                     double colaspect = (double)(columns * maxItemWidth) / (double)(i * maxItemHeight);
                     
                     // If this new aspect ratio is 'worse' then the old one, stop calculating
-                    if (Math.Abs(error - targetAspectRatioWidthByHeight) < Math.Abs(colaspect - targetAspectRatioWidthByHeight))
+                    if (Math.Abs(bestAspectRatio - targetAspectRatioWidthByHeight) < Math.Abs(colaspect - targetAspectRatioWidthByHeight))
                     {
                         break;
                     }
 
                     // Store as best guess
-                    error = colaspect;
+                    bestAspectRatio = colaspect;
                     rows = i;
                 }
             }
