@@ -276,26 +276,26 @@ namespace PenStateLibrary.ViewModel
             this.OnEvmetixRemainingBatteryCapacity(serial, PenTypeToString(type), time, capacity);
         }
 
-        private void PenManagerOnPenDown(string serial, DP_PenType type, ulong time, byte nbr, DP_PenTipType tipType, bool color, byte b, byte b1, byte b2,
-            bool generated)
+        private void PenManagerOnPenDown(string serial, DP_PenType type, ulong time, byte penDownSeqNbr, DP_PenTipType tipType, bool isValidColor, byte r, byte g, byte b,
+            bool isSpcdGenerated)
         {
-            this.OnEvmetixPenDown(serial, PenTypeToString(type), time, nbr, tipType.ToString(), color, b, b1, b2,
-                generated);
+            this.OnEvmetixPenDown(serial, PenTypeToString(type), time, penDownSeqNbr, tipType.ToString(), isValidColor, r, g, b,
+                isSpcdGenerated);
         }
 
-        private void PenManagerOnPenUp(string serial, DP_PenType type, ulong time, byte nbr, bool generated)
+        private void PenManagerOnPenUp(string serial, DP_PenType type, ulong time, byte penDownSeqNbr, bool isSpcdGenerated)
         {
-            this.OnEvmetixPenUp(serial, PenTypeToString(type), time, nbr, generated);
+            this.OnEvmetixPenUp(serial, PenTypeToString(type), time, penDownSeqNbr, isSpcdGenerated);
         }
 
-        private void PenManagerOnNewCoordinate(string serial, DP_PenType type, ulong time, string page, int x, int y, byte nbr, byte force)
+        private void PenManagerOnNewCoordinate(string serial, DP_PenType type, ulong time, string page, int x, int y, byte imgSeqNbr, byte force)
         {
-            this.OnEvmetixNewCoordinate(serial, PenTypeToString(type), time, page, x, y, nbr, force);
+            this.OnEvmetixNewCoordinate(serial, PenTypeToString(type), time, page, x, y, imgSeqNbr, force);
         }
 
-        private void PenManagerOnPenDecodingStatus(string serial, DP_PenType type, ulong time, byte nbr, DP_DecodingStatusType statusType)
+        private void PenManagerOnPenDecodingStatus(string serial, DP_PenType type, ulong time, byte imgSeqNbr, DP_DecodingStatusType statusType)
         {
-            OnEvmetixPenDecodingStatus(serial, PenTypeToString(type), time, nbr, statusType);
+            OnEvmetixPenDecodingStatus(serial, PenTypeToString(type), time, imgSeqNbr, statusType);
         }
     }
 
