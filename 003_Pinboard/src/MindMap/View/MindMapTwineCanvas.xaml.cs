@@ -321,9 +321,9 @@ namespace Pinboard.MindMap.View
         /// </summary>
         private void PushStyleChangesToChildren(ContentItem item)
         {
-            foreach (var borgViewerContainer in this.GetViewerContainer(item).ChildNodes)
+            foreach (var childNode in this.GetViewerContainer(item).ChildNodes)
             {
-                var twineViewer = borgViewerContainer as ViewerContainer;
+                var twineViewer = childNode as ViewerContainer;
                 if (twineViewer == null)
                     continue;
 
