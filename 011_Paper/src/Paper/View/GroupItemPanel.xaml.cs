@@ -300,35 +300,35 @@ namespace Paper.View
                 easingFunction.EasingMode = EasingMode.EaseOut;
 
                 // Horizontal
-                DoubleAnimation scale = new DoubleAnimation();
-                scale.Duration = TimeSpan.FromMilliseconds(200);
-                scale.From = 0.9;
-                scale.To = 1;
-                scale.EasingFunction = easingFunction;
-                sb.Children.Add(scale);
+                DoubleAnimation scaleXAnimation = new DoubleAnimation();
+                scaleXAnimation.Duration = TimeSpan.FromMilliseconds(200);
+                scaleXAnimation.From = 0.9;
+                scaleXAnimation.To = 1;
+                scaleXAnimation.EasingFunction = easingFunction;
+                sb.Children.Add(scaleXAnimation);
 
                 // Vertical
-                DoubleAnimation scale1 = new DoubleAnimation();
-                scale1.Duration = TimeSpan.FromMilliseconds(200);
-                scale1.From = 0.9;
-                scale1.To = 1;
-                scale1.EasingFunction = easingFunction;
-                sb.Children.Add(scale1);
+                DoubleAnimation scaleYAnimation = new DoubleAnimation();
+                scaleYAnimation.Duration = TimeSpan.FromMilliseconds(200);
+                scaleYAnimation.From = 0.9;
+                scaleYAnimation.To = 1;
+                scaleYAnimation.EasingFunction = easingFunction;
+                sb.Children.Add(scaleYAnimation);
 
-                DoubleAnimation scale2 = new DoubleAnimation();
-                scale2.Duration = TimeSpan.FromMilliseconds(200);
-                scale2.From = 0.8;
-                scale2.To = 1;
-                scale2.EasingFunction = easingFunction;
-                sb.Children.Add(scale2);
+                DoubleAnimation opacityAnimation = new DoubleAnimation();
+                opacityAnimation.Duration = TimeSpan.FromMilliseconds(200);
+                opacityAnimation.From = 0.8;
+                opacityAnimation.To = 1;
+                opacityAnimation.EasingFunction = easingFunction;
+                sb.Children.Add(opacityAnimation);
 
                 //Linking animations to target objects
-                Storyboard.SetTargetProperty(scale, new PropertyPath("RenderTransform.ScaleX"));
-                Storyboard.SetTargetProperty(scale1, new PropertyPath("RenderTransform.ScaleY"));
-                Storyboard.SetTargetProperty(scale2, new PropertyPath("Opacity"));
-                Storyboard.SetTarget(scale1, _streamingPages.Last());
-                Storyboard.SetTarget(scale, _streamingPages.Last());
-                Storyboard.SetTarget(scale2, _streamingPages.Last());
+                Storyboard.SetTargetProperty(scaleXAnimation, new PropertyPath("RenderTransform.ScaleX"));
+                Storyboard.SetTargetProperty(scaleYAnimation, new PropertyPath("RenderTransform.ScaleY"));
+                Storyboard.SetTargetProperty(opacityAnimation, new PropertyPath("Opacity"));
+                Storyboard.SetTarget(scaleYAnimation, _streamingPages.Last());
+                Storyboard.SetTarget(scaleXAnimation, _streamingPages.Last());
+                Storyboard.SetTarget(opacityAnimation, _streamingPages.Last());
 
                 sb.Begin();
             }
