@@ -84,18 +84,18 @@ namespace Paper.View
       }
       else if (visibleMeasures.AreSpacesAllNotEmpty() || IsElementFittingInContainer(uxItemOutterGrid, this))
       {
-        Point offset2 = CalculateOffsetToCenter(uxItemOutterGrid, e.ManipulationContainer);
+        Point offsetToCenter = CalculateOffsetToCenter(uxItemOutterGrid, e.ManipulationContainer);
 
-        matrix.Translate(offset2.X, offset2.Y);
+        matrix.Translate(offsetToCenter.X, offsetToCenter.Y);
       }
       else
       {
         Rect outterCGrid = element.TransformToAncestor(container).TransformBounds(new Rect(new Size(element.ActualWidth, element.ActualHeight)));
-        Point test = uxViewBox.TranslatePoint(new Point(0, 0), this);
+        Point viewBoxPosition = uxViewBox.TranslatePoint(new Point(0, 0), this);
         // Offset of the Viewbox from the outer grid's left edge, i.e. the scaled icon column. The
         // width tests subtract it twice, as IsElementFittingInContainer does. Example: outer width
         // 1000, offset 60, so 880 is compared with the panel width.
-        Double posOfIcon = test.X - outterCGrid.X;
+        Double posOfIcon = viewBoxPosition.X - outterCGrid.X;
         // Top is checked before bottom and right before left; only one gap per axis is closed.
         // Larger than the panel means the gap is closed; otherwise that axis is centred.
         if (visibleMeasures.TopSpace > 0)
@@ -106,9 +106,9 @@ namespace Paper.View
           }
           else
           {
-            Point offset2 = CalculateOffsetToCenter(uxItemOutterGrid, e.ManipulationContainer);
+            Point offsetToCenter = CalculateOffsetToCenter(uxItemOutterGrid, e.ManipulationContainer);
 
-            matrix.Translate(0, offset2.Y);
+            matrix.Translate(0, offsetToCenter.Y);
           }
         }
         else if (visibleMeasures.BottomSpace > 0)
@@ -119,9 +119,9 @@ namespace Paper.View
           }
           else
           {
-            Point offset2 = CalculateOffsetToCenter(uxItemOutterGrid, e.ManipulationContainer);
+            Point offsetToCenter = CalculateOffsetToCenter(uxItemOutterGrid, e.ManipulationContainer);
 
-            matrix.Translate(0, offset2.Y);
+            matrix.Translate(0, offsetToCenter.Y);
           }
         }
 
@@ -133,9 +133,9 @@ namespace Paper.View
           }
           else
           {
-            Point offset2 = CalculateOffsetToCenter(uxItemOutterGrid, e.ManipulationContainer);
+            Point offsetToCenter = CalculateOffsetToCenter(uxItemOutterGrid, e.ManipulationContainer);
 
-            matrix.Translate(offset2.X, 0);
+            matrix.Translate(offsetToCenter.X, 0);
           }
         }
         else if (visibleMeasures.LeftSpace > 0)
