@@ -390,11 +390,11 @@ namespace Pinboard
                 }
                 else if (GetItemStackByChild(item) != null) //adds item to a stack if droppeditem was part of a stack
                 {
-                    var temp = GetItemStackByChild(item);
+                    var itemStack = GetItemStackByChild(item);
 
                     var connectionList = RemoveAllConnections(droppedItem);
                     RemoveItem(droppedItem, true);
-                    temp.Stack.Add(droppedItem);
+                    itemStack.Stack.Add(droppedItem);
                     RestoreConnections(connectionList);
                 }
                 else //create a new stack
