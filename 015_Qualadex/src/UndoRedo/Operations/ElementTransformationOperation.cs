@@ -44,17 +44,17 @@ namespace Qualadex.UndoRedo.Operations
 
         public override void Execute()
         {
-            Matrix tmp = BeginTransformation;
-            tmp.Invert();
+            Matrix difference = BeginTransformation;
+            difference.Invert();
             if (!IsInverse)
-                tmp.Prepend(EndTransformation);
+                difference.Prepend(EndTransformation);
             else
-                tmp.Append(EndTransformation);
-            var tmp2 = Element.Transformation;
+                difference.Append(EndTransformation);
+            var transformation = Element.Transformation;
             // The difference is appended to the current transform, so the element need not still
             // hold EndTransformation.
-            tmp2.Append(tmp);
-            Element.Transformation = tmp2;
+            transformation.Append(difference);
+            Element.Transformation = transformation;
         }
 
         public override object Clone()
