@@ -87,8 +87,7 @@ namespace InputFramework.MultiUserControls.Utilities
         {
             // Resolves the name once, then sends it through the string overload so overrides of
             // that overload still run.
-            string propref = GetPropertyName(expression);
-            OnPropertyChanged(propref);
+            OnPropertyChanged(GetPropertyName(expression));
         }
     }
 }
