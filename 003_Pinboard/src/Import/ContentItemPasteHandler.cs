@@ -27,7 +27,7 @@ namespace Pinboard.Import
             // A payload that is not a ContentItem adds nothing and still returns a completed task.
             if (dataObject.GetData(PinboardTransferObject.PinboardMIME) is ContentItem content)
             {
-                //Issue 629: Clone the content item and give it a new GUID, so that the clone is actually a new item
+                //Clone the content item and give it a new GUID, so that the clone is actually a new item
                 var clone = (content.Clone() as ContentItem);
                 clone.UpdateGUID();
                 dropItem.Add(clone);
