@@ -1,4 +1,4 @@
-// Namespaces that first-commit files import with `using` but from which they use nothing (their types were
+// Namespaces that Pinboard's files import with `using` but from which they use nothing (their types were
 // moved or removed before this code was written): declared empty, so the imports resolve.
 
 namespace Pinboard.AppMenu.AllItemsWindow
