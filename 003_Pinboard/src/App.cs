@@ -98,7 +98,7 @@ namespace Pinboard
             DocumentUrl.DefaultApplicationScheme = DocumentUrl.Schemes.Flow;
 
             // Check if we need to upgrade settings
-            SettingsHelper.CheckAndUpgrade(Settings.Default as ApplicationSettingsBase, "INTERNAL_UpgradeRequired");
+            SettingsHelper.CheckAndUpgrade(Settings.Default, "INTERNAL_UpgradeRequired");
 
             if (Environment.GetCommandLineArgs().Contains("--staging"))
             {

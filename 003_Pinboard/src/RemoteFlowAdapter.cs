@@ -924,10 +924,10 @@ namespace Pinboard
 
         public async Task SendBackgroundChangedAsync()
         {
-            if (((InkItem)_session.DataModel?.TiledBackground)?.ImageSource != null)
+            if (_session.DataModel?.TiledBackground?.ImageSource != null)
             {
                 var backgroundItem = _session.DataModel.TiledBackground;
-                var inkItem = (InkItem)backgroundItem;
+                var inkItem = backgroundItem;
                 string path = inkItem.ImageSource;
                 // pack: resources and https URLs are not uploaded. The update is sent in either
                 // case. After an I/O upload failure it still carries the local path.
@@ -938,7 +938,7 @@ namespace Pinboard
                         var upload = await _remoteImageProcessingQueue.RemoteImageUploadAsync(path)
                             .ConfigureAwait(false);
                         await _dispatcher.RunOnUiThreadAsync(() =>
-                            ((InkItem)backgroundItem).ImageSource = upload.AbsoluteUri).ConfigureAwait(false);
+                            backgroundItem.ImageSource = upload.AbsoluteUri).ConfigureAwait(false);
                     }
                     catch (UploadFailedException e) when (e.InnerException is IOException)
                     {

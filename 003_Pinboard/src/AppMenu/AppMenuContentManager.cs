@@ -190,11 +190,11 @@ namespace Pinboard.AppMenu
                 QuickAccessBarContent
                     .AddFileOptions(
                         _remoteStatus = new QuickAccessBarMenuItem(IconSet.CloudCheck,
-                                                (string) null,
+                                                null,
                                                 CommonTx.QuickAccessBar_Cloud_ToolTip_Document_is_stored_online)
                         { IsVisible = false })
                     .AddFileOptions(_quickSave = new QuickAccessBarMenuItem(IconSet.Save,
-                                                (string) null,
+                                                null,
                                                 CommonTx.QuickAccessBar_Save_Quick_save_of_the_current_document,
                                                 _viewModelManager.QuickSave));
 
@@ -353,7 +353,7 @@ namespace Pinboard.AppMenu
                             {
                                 CommandHelper.ExecuteCommand(
                                     _viewModelManager.New,
-                                    new CommandParameterObject(InputContext.CurrentDevice, (UIElement)null, null));
+                                    new CommandParameterObject(InputContext.CurrentDevice, null, null));
                                 break;
                             }
                         case AppMenuCommands.Open:
@@ -449,7 +449,7 @@ namespace Pinboard.AppMenu
                 // The open-online view model uses QuickOpen to open and the remote collaboration
                 // service to decide whether a document id may be opened.
                 return new OpenOnlineDocumentViewModel(_viewModelManager.QuickOpen,
-                    async documentId => (OpenOnlineDocumentViewModel.CanOpenDocumentResult)await _viewModelManager.RemoteCollaboration.CheckCanOpenDocument(documentId));
+                    async documentId => await _viewModelManager.RemoteCollaboration.CheckCanOpenDocument(documentId));
             }
 
             protected ImportContent GetImportContent()

@@ -61,14 +61,13 @@ namespace Pinboard.DataModel
         {
             BitmapFrame frame = BitmapDecoder.Create(new Uri(imagePath), BitmapCreateOptions.IgnoreColorProfile, BitmapCacheOption.OnLoad).Frames[0];
             double scale = Math.Min(1, Math.Min(maxWidth / frame.PixelWidth, maxHeight / frame.PixelHeight));
-            var item = new InkItem(imagePath, guid)
+            return new InkItem(imagePath, guid)
             {
                 Source = source,
                 Position = position,
                 Width = frame.PixelWidth * scale,
                 Height = frame.PixelHeight * scale
             };
-            return item;
         }
 
         /// <summary>

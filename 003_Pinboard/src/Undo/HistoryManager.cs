@@ -506,12 +506,12 @@ namespace Pinboard.Undo {
         private void PostHistoryChanged(PolygonRegion changedRegion, InteractingUser user) {
             _isChangingHistory = true;
             if (_dispatcher != null)
-                _dispatcher.BeginInvoke((Action) (() => {
+                _dispatcher.BeginInvoke(() => {
                 if (_isChangingHistory) {
                     _isChangingHistory = false;
                     HistoryChanged(changedRegion, user);
                 }
-            }));
+            });
             else {
                 if (_isChangingHistory) {
                     _isChangingHistory = false;
@@ -1248,7 +1248,7 @@ namespace Pinboard.Undo {
 
             if (parentAddOperation.IsNewItem) {
                 // New Item: The modified InkItem from the EditWindow replaces the InkItem of the InkItemAddOperation
-                ((InkItem)parentAddOperation.Element).StrokeCollection = (ObservableStrokeCollection)((InkItem)e.Element).StrokeCollection.Clone();
+                ((InkItem)parentAddOperation.Element).StrokeCollection = ((InkItem)e.Element).StrokeCollection.Clone();
                 ((InkItem)parentAddOperation.Element).EditMode = ((InkItem)e.Element).EditMode;
                 parentAddOperation.IsNewItem = false;
                 return;

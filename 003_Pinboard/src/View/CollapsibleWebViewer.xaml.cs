@@ -140,7 +140,7 @@ namespace Pinboard.View
             {
                 foreach (Stroke s in e.NewItems)
                 {
-                    s.DrawingAttributes.Color = System.Windows.Media.Color.FromArgb((Byte)230, (Byte)255, (Byte)30, (Byte)30);
+                    s.DrawingAttributes.Color = System.Windows.Media.Color.FromArgb(230, 255, 30, 30);
                     // Matches pen width to the thumbnail scale. For example, with a factor of
                     // 0.25, a 4 px pen becomes 4 * 0.25 * 2 = 2 px. Strokes added before the
                     // document has loaded are scaled by 0.
@@ -152,7 +152,7 @@ namespace Pinboard.View
 
         #region DependencyProperties
         // Using a DependencyProperty as the backing store for TitleTextVisible.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty TitleTextVisibleProperty = DependencyProperty.Register("TitleTextVisible", typeof(bool), typeof(CollapsibleWebViewer), new UIPropertyMetadata((bool)true));
+        public static readonly DependencyProperty TitleTextVisibleProperty = DependencyProperty.Register("TitleTextVisible", typeof(bool), typeof(CollapsibleWebViewer), new UIPropertyMetadata(true));
         public bool TitleTextVisible
         {
             get { return (bool)this.GetValue(TitleTextVisibleProperty); }
@@ -160,7 +160,7 @@ namespace Pinboard.View
         }
 
         // Using a DependencyProperty as the backing store for Collapsed.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty CollapsedProperty = DependencyProperty.Register("Collapsed", typeof(bool), typeof(CollapsibleWebViewer), new UIPropertyMetadata((bool)false));
+        public static readonly DependencyProperty CollapsedProperty = DependencyProperty.Register("Collapsed", typeof(bool), typeof(CollapsibleWebViewer), new UIPropertyMetadata(false));
         /// <summary>
         /// The CLR setter runs only for code assignments. Bindings or animations on
         /// CollapsedProperty do not write through to the item.
@@ -176,7 +176,7 @@ namespace Pinboard.View
         }
 
         // Using a DependencyProperty as the backing store for ThumbnailHeight.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty ThumbnailHeightProperty = DependencyProperty.Register("ThumbnailHeight", typeof(double), typeof(CollapsibleWebViewer), new UIPropertyMetadata((double)0.0));
+        public static readonly DependencyProperty ThumbnailHeightProperty = DependencyProperty.Register("ThumbnailHeight", typeof(double), typeof(CollapsibleWebViewer), new UIPropertyMetadata(0.0));
         public double ThumbnailHeight
         {
             get { return (double)this.GetValue(ThumbnailHeightProperty); }
@@ -184,7 +184,7 @@ namespace Pinboard.View
         }
 
         // Using a DependencyProperty as the backing store for LabelWidth.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty LabelWidthProperty = DependencyProperty.Register("LabelWidth", typeof(double), typeof(CollapsibleWebViewer), new UIPropertyMetadata((double)0.0));
+        public static readonly DependencyProperty LabelWidthProperty = DependencyProperty.Register("LabelWidth", typeof(double), typeof(CollapsibleWebViewer), new UIPropertyMetadata(0.0));
         public double LabelWidth
         {
             get { return (double)this.GetValue(LabelWidthProperty); }
@@ -192,7 +192,7 @@ namespace Pinboard.View
         }
 
         // Using a DependencyProperty as the backing store for PaneHeight.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty PaneHeightProperty = DependencyProperty.Register("PaneHeight", typeof(double), typeof(CollapsibleWebViewer), new UIPropertyMetadata((double)0.0));
+        public static readonly DependencyProperty PaneHeightProperty = DependencyProperty.Register("PaneHeight", typeof(double), typeof(CollapsibleWebViewer), new UIPropertyMetadata(0.0));
         public double PaneHeight
         {
             get { return (double)this.GetValue(PaneHeightProperty); }

@@ -44,7 +44,7 @@ namespace Pinboard.View
             InkInputManager = new InkInputManager(visualRoot)
                               {
                                   HandleTouchLikeStylus = false,
-                                  VisualRoot = (FrameworkElement) wallView.uxRoot,
+                                  VisualRoot = wallView.uxRoot,
                               };
 
             // Runs before every down event. The eraser check comes first, so a flipped pen erases
@@ -76,7 +76,7 @@ namespace Pinboard.View
             {
                 // A wide contact or any multi-touch device uses the palm size; only a narrow
                 // contact on a single-touch device uses the pen eraser size.
-                if (properties.ContactRect.Width > MinPalmEraserContactSize || TouchDeviceHelper.IsMultiTouchDevice((TouchDevice) a.TouchEventArgs.TouchDevice))
+                if (properties.ContactRect.Width > MinPalmEraserContactSize || TouchDeviceHelper.IsMultiTouchDevice(a.TouchEventArgs.TouchDevice))
                 {
                     temporaryActivateTool.BrushDimensionInPercent = Settings.Default.PalmEraserSize;
                 }

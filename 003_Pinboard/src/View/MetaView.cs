@@ -69,13 +69,13 @@ namespace Pinboard.View
                     if (_viewModel.DataModel.Items.Count > 0)
                     {
                         OnItemsCollectionChanged(_viewModel.DataModel.Items, new NotifyCollectionChangedEventArgs(
-                            NotifyCollectionChangedAction.Add, (IList)_viewModel.DataModel.Items.ToList()));
+                            NotifyCollectionChangedAction.Add, _viewModel.DataModel.Items.ToList()));
                     }
 
                     if (_viewModel.DataModel.Connections.Count > 0)
                     {
                         OnConnectionCollectionChanged(_viewModel.DataModel.Connections, new NotifyCollectionChangedEventArgs(
-                            NotifyCollectionChangedAction.Add, (IList)_viewModel.DataModel.Connections.ToList()));
+                            NotifyCollectionChangedAction.Add, _viewModel.DataModel.Connections.ToList()));
                     }
                 }
                 else

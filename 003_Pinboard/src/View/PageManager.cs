@@ -86,8 +86,8 @@ namespace Pinboard.View
 
             CurrentScaleFactor = GetFullscreenPageScaleFactor();
 
-            ((TileBrush) _parentWallView.uxPageCustomBackground).Viewport = new Rect(0, 0, PageWidth, PageHeight);
-            ((TileBrush) _parentWallView.uxPageFrameBackground).Viewport = new Rect(0, 0, PageWidth, PageHeight);
+            _parentWallView.uxPageCustomBackground.Viewport = new Rect(0, 0, PageWidth, PageHeight);
+            _parentWallView.uxPageFrameBackground.Viewport = new Rect(0, 0, PageWidth, PageHeight);
 
             // The multi-touch handler is created only once, even when Reset runs this method
             // again.

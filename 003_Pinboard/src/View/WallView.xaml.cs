@@ -469,7 +469,7 @@ namespace Pinboard.View
             GroupManager.SetGroupInactiveIfNoInteraction(UserContext.CurrentDevice);
 
             // Scale inking according to item scale
-            var transform = uxItemCanvas.TransformToVisual((Visual) e.OriginalSource) as Transform;
+            var transform = uxItemCanvas.TransformToVisual(e.OriginalSource) as Transform;
             var scaleFactor = MatrixHelper.GetScaleFactor(transform.Value);
             e.Stroke.DrawingAttributes.Width *= scaleFactor;
             e.Stroke.DrawingAttributes.Height *= scaleFactor;
@@ -483,7 +483,7 @@ namespace Pinboard.View
         {
             HistoryManager.Instance.BeginBatch(UserContext.CurrentUser);
 
-            var transform = (Transform)((Visual)args.OriginalSource).TransformToVisual(uxItemCanvas);
+            var transform = (Transform)args.OriginalSource.TransformToVisual(uxItemCanvas);
 
             var deepStroke = args.Stroke; 
             deepStroke.Transform(transform.Value, true);

@@ -425,7 +425,7 @@ namespace Pinboard.Export.PDF
             var fillColor = (SolidColorBrush)new VisualGroupStyle(stack.ColorID).Fill;
             // Alpha is the color's ScA times the brush Opacity: ScA 1.0 with opacity 0.3 gives 76
             // of 255.
-            var fill = new XSolidBrush(XColor.FromArgb((int)(fillColor.Color.ScA * ((Brush) fillColor).Opacity * 255), fillColor.Color.R, fillColor.Color.G, fillColor.Color.B));
+            var fill = new XSolidBrush(XColor.FromArgb((int)(fillColor.Color.ScA * fillColor.Opacity * 255), fillColor.Color.R, fillColor.Color.G, fillColor.Color.B));
             var outlineColor = (SolidColorBrush)new VisualGroupStyle(stack.ColorID).Outline;
             var outline = new XPen(XColor.FromArgb(outlineColor.Color),GroupOutlineSize);
             var pinColor = new XSolidBrush(XColor.FromArgb(outlineColor.Color));
@@ -695,7 +695,7 @@ namespace Pinboard.Export.PDF
 
             var rect = new XRect(pinPosition.X - 8, pinPosition.Y - 8, 16, 16);
             var fillColor = (SolidColorBrush)new VisualGroupStyle(stack.ColorID).Fill;
-            var fill = new XSolidBrush(XColor.FromArgb((int)(fillColor.Color.ScA * ((Brush) fillColor).Opacity * 255), fillColor.Color.R, fillColor.Color.G, fillColor.Color.B));
+            var fill = new XSolidBrush(XColor.FromArgb((int)(fillColor.Color.ScA * fillColor.Opacity * 255), fillColor.Color.R, fillColor.Color.G, fillColor.Color.B));
             var outlineColor = (SolidColorBrush)new VisualGroupStyle(stack.ColorID).Outline;
             var outline = new XPen(XColor.FromArgb(outlineColor.Color),GroupOutlineSize);
             var iconColor = new XSolidBrush(XColor.FromArgb(outlineColor.Color));
