@@ -48,7 +48,7 @@ public class OneNoteExportUtility
         foreach (PageViewModel page in pages)
         {
             // take a copy of strokes and rotate and scale it appropriate for OneNote.
-            var strokes = (InputFramework.MultiUserControls.Ink.ObservableStrokeCollection)page.Strokes.Clone(); // Storing this here to keep it up to date.
+            var strokes = page.Strokes.Clone(); // Storing this here to keep it up to date.
                 // Rotation is applied before the fivefold scale, and both pass true so the stylus
                 // tip transform changes as well.
                 strokes.Transform(new RotateTransform(page.GetAlignedOrientation()).Value, true);

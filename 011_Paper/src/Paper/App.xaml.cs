@@ -67,7 +67,7 @@ namespace Paper
             TraceLoggingHelper.Start(LogDir);
 
             // Check if we need to upgrade settings
-            SettingsHelper.CheckAndUpgrade(Settings.Default as ApplicationSettingsBase, "INTERNAL_UpgradeRequired");
+            SettingsHelper.CheckAndUpgrade(Settings.Default, "INTERNAL_UpgradeRequired");
         }
 
         internal static App Instance

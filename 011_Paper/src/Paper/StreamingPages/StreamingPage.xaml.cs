@@ -356,7 +356,7 @@ namespace Paper.StreamingPages
                 this.IsReplaying = true;
                 // Replay runs on a worker thread over this snapshot, so changes to Page.Strokes
                 // during the replay do not disturb the enumeration.
-                _replayStrokes = (ObservableStrokeCollection)this.Page.Strokes.Clone();
+                _replayStrokes = this.Page.Strokes.Clone();
                 _displayedReplayStrokes = new StrokeCollection();
                 this.uxReplayInk.Strokes = _displayedReplayStrokes;
                 // The live canvas is hidden while the replay presenter shows the strokes growing.

@@ -104,7 +104,7 @@ namespace Paper.Utilities
             var container = new Border
             {
                 BorderThickness = new Thickness(0, 0, 0, 0),
-                Background = page.ColorBrush as Brush
+                Background = page.ColorBrush
             };
 
             var strokes = page.Strokes;
@@ -117,7 +117,7 @@ namespace Paper.Utilities
 
             var presenterImage = new Image()
             {
-                Source = page.Background as System.Windows.Media.ImageSource,
+                Source = page.Background,
                 Stretch = Stretch.Fill
             };
 
@@ -305,7 +305,7 @@ namespace Paper.Utilities
             var container = new Border
             {
                 BorderThickness = new Thickness(0, 0, 0, 0),
-                Background = page.ColorBrush as Brush
+                Background = page.ColorBrush
             };
 
             var strokes = page.Strokes;
@@ -316,7 +316,7 @@ namespace Paper.Utilities
 
             var presenterImage = new Image()
             {
-                Source = page.Background as System.Windows.Media.ImageSource,
+                Source = page.Background,
                 Stretch = Stretch.Fill
             };
 

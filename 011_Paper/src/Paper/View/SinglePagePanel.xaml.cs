@@ -295,7 +295,7 @@ namespace Paper.View
 
       FrameworkElement cont = container as FrameworkElement;
 
-      FrameworkElement el = this.uxViewBox as FrameworkElement;
+      FrameworkElement el = this.uxViewBox;
 
       Rect b = el.TransformToAncestor(cont).TransformBounds(new Rect(new Size(el.ActualWidth, el.ActualHeight)));
       Point t1 = this.uxViewBox.TranslatePoint(new Point(0.0, 0.0), cont);
