@@ -91,7 +91,7 @@ namespace PenStateLibrary
 
         public void RemoveNotification(PenNotificationViewModel notification)
         {
-            Application.Current.Dispatcher.BeginInvoke((Action) (() =>
+            Application.Current.Dispatcher.BeginInvoke(() =>
             {
                 // Removing an item that is not shown still promotes one buffered item.
                 if (Notifications.Contains(notification))
@@ -111,7 +111,7 @@ namespace PenStateLibrary
                     Visibility = Visibility.Hidden;
                 }
 
-            }));
+            });
         }
 
         private bool AnySimilarItemInQueue(PenNotificationViewModel notification)
@@ -149,7 +149,7 @@ namespace PenStateLibrary
                 // already removed it.
                 RemoveNotification(
                     Notifications.First(n =>
-                        n.Id == (int)int.Parse(element.Tag.ToString())));
+                        n.Id == int.Parse(element.Tag.ToString())));
             }
         }
 
