@@ -64,7 +64,7 @@ namespace Qualadex
             DocumentUrl.DefaultApplicationScheme = DocumentUrl.Schemes.Sketch;
 
             // Check if we need to upgrade settings
-            SettingsHelper.CheckAndUpgrade(Settings.Default as ApplicationSettingsBase, "INTERNAL_UpgradeRequired");
+            SettingsHelper.CheckAndUpgrade(Settings.Default, "INTERNAL_UpgradeRequired");
         }
 
         internal static App Instance

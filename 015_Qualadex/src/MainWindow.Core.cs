@@ -147,7 +147,7 @@ namespace Qualadex
             // go to OnTouchTap (mouse double click, paste menu, background selection).
             this.uxInkCanvas.AddHandler(PreProcessor.SingleTapEvent, new PreProcessor.SingleTapRoutedEventHandler((s, e) =>
             {
-                if ((e.Device as WPFTouchPointDevice)?.DeviceType == InputFramework.DeviceDriver.DeviceType.Stylus)
+                if (e.Device?.DeviceType == InputFramework.DeviceDriver.DeviceType.Stylus)
                 {
                     this.OnSingleTap(s, e);
                 }

@@ -249,7 +249,7 @@ namespace Qualadex
 					IInputElement selectedElement = e.Device.GetCaptured();
 					// Handle the double tap (for SelectTool)
 
-					if (InputFramework.MultiUserControls.Utilities.TabletSupport.DoubleClickSupport.FirePointerDevices.HasPointerDevice((InputDevice)e.Device.TabletDevice))
+					if (InputFramework.MultiUserControls.Utilities.TabletSupport.DoubleClickSupport.FirePointerDevices.HasPointerDevice(e.Device.TabletDevice))
 					{
 						// Devices registered for double-click support never open the paste menu on
 						// a single tap.
@@ -473,10 +473,10 @@ namespace Qualadex
 				if (this.ViewModel != null) //we shall not be switching view when the viewmodel is not initialized
 				{
 					//Use dispatcher to wait for UIElements to calculate their new size fiorst
-					Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+					Application.Current.Dispatcher.BeginInvoke(() =>
 					{
 						PageManager.CenterCurrentPage();
-					}), DispatcherPriority.ApplicationIdle);
+					}, DispatcherPriority.ApplicationIdle);
 				}
 			}
 		}
@@ -547,8 +547,8 @@ namespace Qualadex
 
 				if (this.InkInputManager != null)
 				{
-					var isUsingTouchDevice = InkInputManager.DeviceHandlers.Any<InputHandlerBase>((Func<InputHandlerBase, bool>)(dev => dev.Device.DeviceType == InputFramework.DeviceDriver.DeviceType.MultiTouch));
-					var numStylusDevices = InkInputManager.DeviceHandlers.Count<InputHandlerBase>((Func<InputHandlerBase, bool>)(dev => dev.Device.DeviceType == InputFramework.DeviceDriver.DeviceType.Stylus));
+					var isUsingTouchDevice = InkInputManager.DeviceHandlers.Any<InputHandlerBase>(dev => dev.Device.DeviceType == InputFramework.DeviceDriver.DeviceType.MultiTouch);
+					var numStylusDevices = InkInputManager.DeviceHandlers.Count<InputHandlerBase>(dev => dev.Device.DeviceType == InputFramework.DeviceDriver.DeviceType.Stylus);
 					TelemetryHelper.Instance.TrackInputDeviceUsageMetrics(isUsingTouchDevice, numStylusDevices);
 				}
 

@@ -172,7 +172,7 @@ namespace Qualadex.Model
                 var image = element as ImageElement;
                 var text = element as TextElement;
                 ContentModel content = image != null
-                    ? (ContentModel)new ImageModel { Url = image.Url }
+                    ? new ImageModel { Url = image.Url }
                     : new TextModel { Text = text.Text, FontSize = text.FontSize };
                 content.Id = element.Guid.ToString("N");
                 content.Transformation = element.Transformation;

@@ -311,7 +311,7 @@ namespace Qualadex
                     }
                     else if (content == null)
                     {
-                        content = definition is ImageDefinition ? (ContentModel)new ImageModel() : new TextModel();
+                        content = definition is ImageDefinition ? new ImageModel() : new TextModel();
                         content.Id = definition.Id;
                         FromDefinition(content, definition);
                         _whiteboard.Content.Add(content);

@@ -148,7 +148,7 @@ namespace Qualadex.UndoRedo.Visualization
             if (control._hideTimer != null)
                 control._hideTimer.Stop();
 
-            if ((double)e.NewValue != (double)0)
+            if ((double)e.NewValue != 0)
             {
                 control._hideTimer.Interval = TimeSpan.FromSeconds((double)e.NewValue);
                 control._hideTimer.Start();
