@@ -49,11 +49,10 @@ namespace InputFramework.MultiUserControls.Ink
         /// </summary>
         public override System.Windows.Ink.Stroke Clone()
         {
-            var clone = new Stroke(this.StylusPoints.Clone(), this.DrawingAttributes.Clone())
+            return new Stroke(this.StylusPoints.Clone(), this.DrawingAttributes.Clone())
             {
                 Id = this.Id
             };
-            return clone;
         }
 
         private void OnInvalidated(object sender, EventArgs e)
