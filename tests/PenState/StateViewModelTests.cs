@@ -74,7 +74,7 @@ namespace Tests.PenState
 
             vm.UpdateAndProcessDecodingErrors(pen);
 
-            Assert.Equal(reported ? (object)DP_DecodingStatusType.DP_DECODING_FAILED_NONANOTO_PAPERTYPE_OUTLIER : null, status);
+            Assert.Equal(reported ? DP_DecodingStatusType.DP_DECODING_FAILED_NONANOTO_PAPERTYPE_OUTLIER : null, status);
             Assert.Equal(reported ? 0 : failures, pen.DecodeFailedCnt);
         }
 
@@ -93,7 +93,7 @@ namespace Tests.PenState
 
             vm.UpdateAndProcessPatternErrors(pen);
 
-            Assert.Equal((object)expected, status);
+            Assert.Equal(expected, status);
             Assert.Equal(expected == null ? strokes : 0, pen.StrokeEventCnt);
         }
 

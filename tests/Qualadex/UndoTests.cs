@@ -389,7 +389,7 @@ namespace Tests.Qualadex
             public static Recorded Of(object owner, Operation change, Operation inverse)
             {
                 return change is IStrokeOperation
-                    ? (Recorded)new RecordedStroke(owner, change, inverse)
+                    ? new RecordedStroke(owner, change, inverse)
                     : new RecordedElement(owner, change, inverse);
             }
 
