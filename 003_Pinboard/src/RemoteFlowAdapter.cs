@@ -927,8 +927,7 @@ namespace Pinboard
             if (_session.DataModel?.TiledBackground?.ImageSource != null)
             {
                 var backgroundItem = _session.DataModel.TiledBackground;
-                var inkItem = backgroundItem;
-                string path = inkItem.ImageSource;
+                string path = backgroundItem.ImageSource;
                 // pack: resources and https URLs are not uploaded. The update is sent in either
                 // case. After an I/O upload failure it still carries the local path.
                 if (!path.StartsWith("pack:") && !path.StartsWith("https:"))
