@@ -59,8 +59,8 @@ namespace Pinboard.View
             this.SelectionStateChanged += new MetaViewer.SelectionStateChangedEvent(OnSelectionStateChanged);
 
             // Update title and keyword strings
-            this.uxTitleTextBlock.Text = (item as WebNoteItem).Title;
-            this.uxKeywordTextBlock.Text = (item as WebNoteItem).Tags;
+            this.uxTitleTextBlock.Text = item.Title;
+            this.uxKeywordTextBlock.Text = item.Tags;
 
             // Register edit toggle handling
             EditModeChanged += OnEditStateChanged;
@@ -78,7 +78,7 @@ namespace Pinboard.View
 
             // Change image source in html code to absolute path
             // Otherwise the images won't be found in the CollapsibleWebViewer
-            WebString web = new WebString((item as WebNoteItem).Data.Replace("en-note", "body"));
+            WebString web = new WebString(item.Data.Replace("en-note", "body"));
             foreach (WebString tag in web.GetImageTags())
             {
                 string imgSrc = tag.GetPath("src");
