@@ -71,21 +71,21 @@ namespace Pinboard.View
         public void AddPoint(Point point)
         {
             //filter points with a small distance
-            bool addVisualPoint = _itemHitTester.Points.Count == 0 || (point - _itemHitTester.Points[_itemHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE
-                || _groupHitTester.Points.Count == 0 || (point - _groupHitTester.Points[_groupHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE;
-            if (_itemHitTester.Points.Count == 0 || (point - _itemHitTester.Points[_itemHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE)
+            bool addItemPoint = _itemHitTester.Points.Count == 0 || (point - _itemHitTester.Points[_itemHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE;
+            bool addGroupPoint = _groupHitTester.Points.Count == 0 || (point - _groupHitTester.Points[_groupHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE;
+            if (addItemPoint)
             {
                 //check if the last point isn't too close to the new one
                 _itemHitTester.AddPoint(point, true, false);
             }
 
-            if (_groupHitTester.Points.Count == 0 || (point - _groupHitTester.Points[_groupHitTester.Points.Count - 1]).Length > MINIMAL_DISTANCE)
+            if (addGroupPoint)
             {
                 //check if the last point isn't too close to the new one
                 _groupHitTester.AddPoint(point, true, false);
             }
 
-            if (addVisualPoint)
+            if (addItemPoint || addGroupPoint)
             {
                 var transform = MainView.Instance.uxWallView.uxContentTransform;
                 var point2 = transform.Transform(point);
