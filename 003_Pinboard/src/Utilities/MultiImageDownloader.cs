@@ -128,28 +128,28 @@ namespace Pinboard.Utilities
             // and tif are re-encoded as PNG.
             if (format != ".jpg" && format != ".jpeg" && format != ".png" && format != ".gif" && format != ".bmp" && format != ".tif")
             {
-                CountImageWithoutStore();
+                CountFinishedImage();
                 return;
             }
 
             if (bitmapImage.IsDownloading)
             {
-                bitmapImage.DownloadFailed += (s, e) => CountImageWithoutStore();
+                bitmapImage.DownloadFailed += (s, e) => CountFinishedImage();
                 if (format == ".jpg" || format == ".jpeg")
                     bitmapImage.DownloadCompleted += OnDownloadCompletedStoreJPG;
-                else if (format == ".png" || format == ".gif" || format == ".bmp" || format == ".tif")
+                else
                     bitmapImage.DownloadCompleted += OnDownloadCompletedStorePNG;
             }
             else
             {
                 if (format == ".jpg" || format == ".jpeg")
                     OnDownloadCompletedStoreJPG(bitmapImage, new EventArgs());
-                else if (format == ".png" || format == ".gif" || format == ".bmp" || format == ".tif")
+                else
                     OnDownloadCompletedStorePNG(bitmapImage, new EventArgs());
             }
         }
 
-        private void CountImageWithoutStore()
+        private void CountFinishedImage()
         {
             _downloadCounter++;
 
@@ -164,10 +164,7 @@ namespace Pinboard.Utilities
             // The sender is looked up to recover the original source string, which becomes the key
             // of the result mapping.
             _sourceMappingOfDownloadedImages.Add(_downloadedImages[tmpImg],Directory + guid.ToString() + ".png");
-            _downloadCounter++;
-
-            if (_downloadCounter == 0)
-                RaiseCompletedEvent(_sourceMappingOfDownloadedImages);
+            CountFinishedImage();
         }
 
         private void OnDownloadCompletedStoreJPG(object sender, EventArgs e)
@@ -175,10 +172,7 @@ namespace Pinboard.Utilities
             Guid guid = StoreJPG(sender);
             BitmapImage tmpImg = (BitmapImage)sender;
             _sourceMappingOfDownloadedImages.Add(_downloadedImages[tmpImg], Directory + guid.ToString() + ".jpg");
-            _downloadCounter++;
-
-            if (_downloadCounter == 0)
-                RaiseCompletedEvent(_sourceMappingOfDownloadedImages);
+            CountFinishedImage();
         }
 
         private Guid StorePNG(object imageObject) //imageObject contains a BitmapImage
