@@ -25,8 +25,7 @@ namespace StrokeServiceHost
                 {
                     if (line == "lock" || line == "unlock")
                     {
-                        // The flag it sets is IsSessionUnlocked.
-                        StrokeService.SetSessionLock(line == "unlock");
+                        StrokeService.SetSessionLock(line == "lock");
                     }
                     else if (line.StartsWith("legacy "))
                     {

@@ -3,8 +3,10 @@ namespace StrokeServiceLib
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.Net;
     using System.Reflection;
     using System.ServiceModel;
+    using System.ServiceModel.Channels;
     using System.ServiceModel.Description;
     using System.Threading;
     using System.Threading.Tasks;
@@ -192,7 +194,7 @@ namespace StrokeServiceLib
 
         public static void SetSessionLock(bool sessionLock)
         {
-            IsSessionUnlocked = sessionLock;
+            IsSessionUnlocked = !sessionLock;
         }
 
         // Subscribes new callback if not already known: takes care of stale callbacks
@@ -380,6 +382,15 @@ namespace StrokeServiceLib
         public void RegisterForAutoStart(string startRange = "", string endRange = "", string exeName = "", string target = "", string workingDir = "")
         {
             IPenEventCallback callback = OperationContext.Current.GetCallbackChannel<IPenEventCallback>();
+
+            // The registered program starts on this machine, so only a client on this machine may register one.
+            object endpoint;
+            if (OperationContext.Current.IncomingMessageProperties.TryGetValue(RemoteEndpointMessageProperty.Name, out endpoint)
+                && !IPAddress.IsLoopback(IPAddress.Parse(((RemoteEndpointMessageProperty)endpoint).Address)))
+            {
+                WriteLogEntry("autostart refused for remote client " + ((RemoteEndpointMessageProperty)endpoint).Address, "Error");
+                return;
+            }
 
             if (subscribers.ContainsKey(callback))
             {
