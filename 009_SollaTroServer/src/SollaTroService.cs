@@ -60,7 +60,7 @@ namespace SollaTroServer
 		/// </summary>
 		BlockingCollection<Action> _actionCollection = new BlockingCollection<Action>();
 		private readonly CancellationTokenSource _shutdownTokenSource = new CancellationTokenSource();
-		private readonly PatternAddressRegistry _registeredPages = new PatternAddressRegistry();
+		private static readonly PatternAddressRegistry _registeredPages = new PatternAddressRegistry();
 		private readonly HashSet<string> _usedPens = new HashSet<string>();
 		private int _disposed;
 		private static readonly object CallbackLock = new object();

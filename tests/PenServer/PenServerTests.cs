@@ -129,8 +129,10 @@ namespace Tests.PenServer
         {
             using (var client = TestClient.Start())
             using (var pen = TestPen.On("v2 paired"))
+            using (var v1 = TestPen.On("v1 paired"))
             {
                 client.Next<PenEventArgs>(pen, "Authenticated");
+                client.Next<PenEventArgs>(v1, "Authenticated");
 
                 client.Client.RegisterPattern(3, 27);
                 client.Client.RegisterPattern(3, 27, 5);
@@ -140,6 +142,10 @@ namespace Tests.PenServer
                 pen.Play("dots 4.1.1.1 1,1,100 2,2,100");
                 pen.Play("dots 5.1.1.1 3,3,100 4,4,100");
                 Assert.Equal(4, client.Next<DotReceivedEventArgs>(pen, "DotReceived").Dot.X);
+
+                // Another client's pattern is added to the area that this client's patterns set.
+                _client.Client.RegisterPattern(6, 2);
+                Assert.EndsWith("area=3.27.-1,3.27.-1,5.1.-1,6.2.-1", v1.Play("show"));
 
                 client.Client.RegisterPattern();
                 Assert.EndsWith("area=all", pen.Play("show"));
