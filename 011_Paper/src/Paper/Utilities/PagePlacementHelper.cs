@@ -137,6 +137,7 @@ namespace Paper.Utilities
             var y = maxHeight / 2 + PAGE_DISTANCE;
 
             var newPageCoordinates = new Dictionary<PageViewModel, Point>();
+            double rowMaxY = 0;
 
             foreach (var group in DocumentViewModel.GetItems<GroupViewModel>())
             {
@@ -178,11 +179,13 @@ namespace Paper.Utilities
                 // than the container is still placed and overflows.
                 if ((x + groupSize + marginX) > PageContainer.ActualWidth)
                 {
-                    // The row step uses the tallest page of the group that wraps, not the tallest
-                    // page of the row it leaves.
-                    y += maxY + PAGE_DISTANCE;
+                    // The row step clears the tallest page of the row it leaves and of the group
+                    // that wraps.
+                    y += rowMaxY / 2 + maxY / 2 + PAGE_DISTANCE;
                     x = PAGE_DISTANCE;
+                    rowMaxY = 0;
                 }
+                rowMaxY = Math.Max(rowMaxY, maxY);
 
                 x += groupSize;
 
