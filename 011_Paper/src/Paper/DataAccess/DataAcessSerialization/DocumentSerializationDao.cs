@@ -85,12 +85,9 @@ namespace Paper.DataAccess.DataAcessSerialization
             using (ZipFile zipFile = ZipFile.Read(filename))
             {
                 var model = Load(zipFile);
-                // A file name stored in the document wins. Only an empty or whitespace one is
-                // replaced by the path it was read from.
-                if (String.IsNullOrWhiteSpace(model.Filename))
-                {
-                    model.Filename = filename;
-                }
+                // The path it was read from replaces the file name stored in the document, which
+                // may name where the file was before it was copied or moved.
+                model.Filename = filename;
 
                 return model;
             }
